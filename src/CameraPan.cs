@@ -1,0 +1,17 @@
+using UnityEngine;
+
+/// <summary>
+/// Sets CustomMovement at Start, then moves the camera by Speed units per second.
+/// </summary>
+public class CameraPan : MonoBehaviour
+{
+    public Vector3 Speed = Vector3.right;
+    
+	void Start () {
+        SingletonMonoBehaviour<Game>.Instance.MainCamera.CustomMovement = true;
+    }
+
+    void FixedUpdate () {
+        SingletonMonoBehaviour<Game>.Instance.MainCamera.transform.position += Speed * Time.fixedDeltaTime;
+    }
+}

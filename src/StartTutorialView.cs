@@ -1,0 +1,315 @@
+using UnityEngine;
+using System.Collections;
+using System.Collections.Generic;
+using System;
+
+/// <summary>
+/// Guided first flight: hold left, then hold right, then press both. The lander is frozen and the
+/// camera zoomed in during the lesson, then the saved state is restored and the lander is dropped
+/// above platform 2.
+/// </summary>
+public class StartTutorialView : GuiView {
+
+  public Animation LeftHint;
+
+  public Animation RightHint;
+
+  public Animation LeftHint2;
+
+  public Animation RightHint2;
+
+  public Vector3 LandPlatformOffset = new Vector3(0, 10, 0);
+
+  public Vector3 LandPlatformVelocity = new Vector3(0, -2, 0);
+
+  public float MinimumHoldTime = 1;
+
+  public float StartWaitTime = 1;
+
+  public void DoTutorial() {
+    // Skipped when the lander is auto-controlled.
+    if (SingletonMonoBehaviour<Game>.Instance.CurrentLander.GetComponent<AutoLander>() != null || SingletonMonoBehaviour<Game>.Instance.CurrentLander.GetComponent<AutoLander2> () != null) {
+      return;
+    }
+    StartCoroutine(DoTutorialCoroutine());
+  }
+
+  private IEnumerator DoTutorialCoroutine() {
+    // Input stays off during the opening wait so no thrust lands before the hints appear.
+    SingletonMonoBehaviour<GameInput>.Instance.Enabled = false;
+
+    yield return new WaitForSeconds(StartWaitTime);
+
+    Quaternion previousCameraRotation =
+      SingletonMonoBehaviour<Game>.Instance.MainCamera.transform.rotation;
+    var target = SingletonMonoBehaviour<Game>.Instance.CurrentLander.transform.position;
+    target.z = SingletonMonoBehaviour<Game>.Instance.MainCamera.transform.position.z;
+    SingletonMonoBehaviour<Game>.Instance.MainCamera.CustomMovement = true;
+
+    // Practice thrust burns no fuel; the saved rate is put back after the lesson.
+    float fuelPerFrame = SingletonMonoBehaviour<Game>.Instance.CurrentLander.FuelPerFrame;
+    SingletonMonoBehaviour<Game>.Instance.CurrentLander.FuelPerFrame = 0;
+
+    Gui.Instance.OnlyTouchView = this;
+    Gui.Instance.OnlyVisibleView = this;
+
+    var rigidbody = SingletonMonoBehaviour<Game>.Instance.CurrentLander.Rigidbody;
+    // No gravity and extra drag hold the lander in place while the player practises; both are
+    // restored before the drop.
+    rigidbody.useGravity = false;
+    float previousDrag = rigidbody.drag;
+    rigidbody.drag = 1;
+
+    float startFov = SingletonMonoBehaviour<Game>.Instance.MainCamera.HorizontalFov.HorizontalFieldOfView;
+    // The target position is read each frame, so the camera keeps following the drifting lander
+    // while it zooms to a third of the starting FOV.
+    var animation = AnimateMainCamera(() => {
+      var t = SingletonMonoBehaviour<Game>.Instance.CurrentLander.transform.position;
+      t.z = SingletonMonoBehaviour<Game>.Instance.MainCamera.transform.position.z;
+      return t;
+    }, Quaternion.AngleAxis(90, Vector3.right), startFov / 3, 0.8f);
+    // Velocity shrinks 5% per physics step while the camera moves, e.g. 0.95^10 ≈ 0.6 after ten
+    // steps, and is zeroed afterwards.
+    while (animation.MoveNext()) {
+      rigidbody.velocity *= 0.95f;
+      yield return new WaitForFixedUpdate();
+    }
+    rigidbody.velocity = Vector3.zero;
+
+    SingletonMonoBehaviour<Game>.Instance.MainCamera.Camera.GetComponent<FlareLayer>().enabled = false;
+    int previousCullingMask = SingletonMonoBehaviour<Game>.Instance.MainCamera.Camera.cullingMask;
+    // Hides the Default layer until the lesson ends; the saved mask is restored afterwards.
+    SingletonMonoBehaviour<Game>.Instance.MainCamera.Camera.cullingMask =
+      previousCullingMask & ~(1 << LayerMask.NameToLayer("Default"));
+
+    // Never ends by itself and must be stopped before the return animation moves the camera.
+    var updateCoroutine = UpdateCoroutine();
+    StartCoroutine(updateCoroutine);
+
+    var timerSequence = Sequences["Timer"];
+    timerSequence.gameObject.SetActive(true);
+
+    Show();
+    Play("Intro");
+    SingletonMonoBehaviour<GameInput>.Instance.Enabled = true;
+    // Part 1 accepts only left thrust.
+    SingletonMonoBehaviour<GameInput>.Instance.RightEnabled = false;
+
+    while (true) {
+      PlaySingle("LeftIntro");
+      while (!SingletonMonoBehaviour<GameInput>.Instance.Left) {
+        if (!LeftHint.isPlaying) {
+          LeftHint.gameObject.SetActive(true);
+          LeftHint.Play();
+        }
+        if (LeftHint2 != null && !LeftHint2.isPlaying) {
+          LeftHint2.Play();
+        }
+        yield return null;
+      }
+      PlaySingle("LeftOutro");
+      if (LeftHint2 != null) {
+        LeftHint2.Stop();
+      }
+      // Real time, so the hold length does not depend on the time scale.
+      float startTime = Time.realtimeSinceStartup;
+      PlaySingle("TimerIntro");
+      timerSequence.SetCurrentFrame(0);
+      // Releasing early ends this loop short of the hold time, and the outer loop starts the left
+      // prompt again.
+      while (SingletonMonoBehaviour<GameInput>.Instance.Left &&
+          Time.realtimeSinceStartup - startTime < MinimumHoldTime) {
+        // Fraction of the hold done, 0 to 1; e.g. 0.5 s of a 1 s hold on a 20-frame timer shows
+        // frame 10.
+        float amount =
+          (Time.realtimeSinceStartup - startTime) / MinimumHoldTime;
+        timerSequence.SetCurrentFrame(Mathf.RoundToInt(
+              amount * timerSequence.Length));
+        yield return null;
+      }
+      if (Time.realtimeSinceStartup - startTime >= MinimumHoldTime) {
+        PlaySingle("TimerComplete");
+        break;
+      }
+      PlaySingle("TimerOutro");
+    }
+
+    Play("Part1Out");
+    {
+      // Waits up to 3 s for the player to let go. The flags are then cleared so the next part does
+      // not see a held press.
+      float startTime = Time.realtimeSinceStartup;
+      while ((SingletonMonoBehaviour<GameInput>.Instance.Left ||
+          SingletonMonoBehaviour<GameInput>.Instance.Right) &&
+          Time.realtimeSinceStartup - startTime < 3) {
+        yield return null;
+      }
+    }
+    SingletonMonoBehaviour<GameInput>.Instance.Left =
+      SingletonMonoBehaviour<GameInput>.Instance.Right = false;
+
+    Play("Part2In");
+    SingletonMonoBehaviour<GameInput>.Instance.RightEnabled = true;
+    // Part 2 accepts only right thrust.
+    SingletonMonoBehaviour<GameInput>.Instance.LeftEnabled = false;
+    while (true) {
+      PlaySingle("RightIntro");
+      while (!SingletonMonoBehaviour<GameInput>.Instance.Right) {
+        if (!RightHint.isPlaying) {
+          RightHint.gameObject.SetActive(true);
+          RightHint.Play();
+        }
+        if (RightHint2 != null && !RightHint2.isPlaying) {
+          RightHint2.Play();
+        }
+        yield return null;
+      }
+      PlaySingle("RightOutro");
+      if (RightHint2 != null) {
+        RightHint2.Stop();
+      }
+      float startTime = Time.realtimeSinceStartup;
+      PlaySingle("TimerIntro");
+      timerSequence.SetCurrentFrame(0);
+      while (SingletonMonoBehaviour<GameInput>.Instance.Right &&
+          Time.realtimeSinceStartup - startTime < MinimumHoldTime) {
+        float amount =
+          (Time.realtimeSinceStartup - startTime) / MinimumHoldTime;
+        timerSequence.SetCurrentFrame(Mathf.RoundToInt(
+              amount * timerSequence.Length));
+        yield return null;
+      }
+      if (Time.realtimeSinceStartup - startTime >= MinimumHoldTime) {
+        PlaySingle("TimerComplete");
+        break;
+      }
+      PlaySingle("TimerOutro");
+    }
+
+    SingletonMonoBehaviour<GameInput>.Instance.LeftEnabled = true;
+    Play("Part2Out");
+    {
+      float startTime = Time.realtimeSinceStartup;
+      while ((SingletonMonoBehaviour<GameInput>.Instance.Left ||
+          SingletonMonoBehaviour<GameInput>.Instance.Right) &&
+          Time.realtimeSinceStartup - startTime < 3) {
+        yield return null;
+      }
+    }
+    SingletonMonoBehaviour<GameInput>.Instance.Left =
+      SingletonMonoBehaviour<GameInput>.Instance.Right = false;
+
+    Play("Part3In");
+    PlaySingle("LeftIntro");
+    PlaySingle("RightIntro");
+    // Both buttons must be down in the same frame.
+    while (!(SingletonMonoBehaviour<GameInput>.Instance.Right &&
+        SingletonMonoBehaviour<GameInput>.Instance.Left)) {
+      if (!LeftHint.isPlaying) {
+        LeftHint.gameObject.SetActive(true);
+        LeftHint.Play();
+      }
+      if (!RightHint.isPlaying) {
+        RightHint.gameObject.SetActive(true);
+        RightHint.Play();
+      }
+      yield return null;
+    }
+
+    PlaySingle("LeftOutro");
+    if (LeftHint2 != null) {
+      LeftHint2.Stop();
+    }
+    PlaySingle("RightOutro");
+    if (RightHint2 != null) {
+      RightHint2.Stop();
+    }
+    Play("Outro");
+
+    // Moves the lander above platform 2 by LandPlatformOffset; it falls at LandPlatformVelocity
+    // once physics is restored.
+    SingletonMonoBehaviour<Game>.Instance.CurrentLander.transform.position =
+      SingletonMonoBehaviour<WorldGenerator>.Instance.PlatformGenerator.GetInstancePosition(2) +
+        LandPlatformOffset;
+
+    // Gives the follow coroutine one frame with the moved lander before it is stopped.
+    yield return null;
+
+    StopCoroutine(updateCoroutine);
+    SingletonMonoBehaviour<Game>.Instance.MainCamera.Camera.GetComponent<FlareLayer>().enabled = true;
+    SingletonMonoBehaviour<Game>.Instance.CurrentLander.FuelPerFrame = fuelPerFrame;
+    SingletonMonoBehaviour<Game>.Instance.MainCamera.Camera.cullingMask = previousCullingMask;
+    rigidbody.drag = previousDrag;
+    rigidbody.useGravity = true;
+    rigidbody.velocity = LandPlatformVelocity;
+
+    animation = AnimateMainCamera(SingletonMonoBehaviour<Game>.Instance.MainCamera.Target, 
+        previousCameraRotation,
+        startFov);
+    while (animation.MoveNext()) {
+      yield return null;
+    }
+
+    // Stays raised until the lander reaches platform 2, then reverts.
+    float previousFallingFastMinThreshold =
+      SingletonMonoBehaviour<Game>.Instance.CurrentLander.FallingFastMinThreshold;
+    SingletonMonoBehaviour<Game>.Instance.CurrentLander.FallingFastMinThreshold = 10;
+
+    SingletonMonoBehaviour<Game>.Instance.MainCamera.CustomMovement = false;
+
+    while (IsPlaying) {
+      yield return null;
+    }
+
+    Gui.Instance.OnlyTouchView = null;
+    Gui.Instance.OnlyVisibleView = null;
+
+    Hide();
+
+    // Keeps running after Hide until platform 2 is reached.
+    while (SaveGame.Instance.LanderPlatform < 2) {
+      yield return null;
+    }
+
+    SingletonMonoBehaviour<Game>.Instance.CurrentLander.FallingFastMinThreshold =
+      previousFallingFastMinThreshold;
+  }
+
+  /// <summary>
+  /// Eases the camera over delta seconds of scaled time, then snaps exactly to the target. With
+  /// delta &lt;= 0 it only snaps.
+  /// </summary>
+  private static IEnumerator AnimateMainCamera(Func<Vector3> targetPosition,
+      Quaternion targetRotation, float targetFov, float delta = 0.3f) {
+    float startTime = Time.time;
+    var cameraFov = SingletonMonoBehaviour<Game>.Instance.MainCamera.HorizontalFov;
+    float startSize = cameraFov.HorizontalFieldOfView;
+    var startPosition = SingletonMonoBehaviour<Game>.Instance.MainCamera.transform.position;
+    var startRotation = SingletonMonoBehaviour<Game>.Instance.MainCamera.transform.rotation;
+    while (Time.time - startTime < delta) {
+      float t = (Time.time - startTime) / delta;
+      t = Tween.CubicEaseInOut(t, 0, 1, 1);
+      cameraFov.HorizontalFieldOfView = Mathf.Lerp(startSize, targetFov, t);
+      SingletonMonoBehaviour<Game>.Instance.MainCamera.transform.position =
+        Vector3.Lerp(startPosition, targetPosition(), t);
+      SingletonMonoBehaviour<Game>.Instance.MainCamera.transform.rotation = Quaternion.Slerp(
+          startRotation, targetRotation, t);
+      yield return null;
+    }
+    SingletonMonoBehaviour<Game>.Instance.MainCamera.transform.position = targetPosition();
+    SingletonMonoBehaviour<Game>.Instance.MainCamera.transform.rotation = targetRotation;
+    cameraFov.HorizontalFieldOfView = targetFov;
+  }
+
+  /// <summary>
+  /// Pins the camera over the lander each frame, keeping its own z.
+  /// </summary>
+  private IEnumerator UpdateCoroutine() {
+    while (true) {
+      var position = SingletonMonoBehaviour<Game>.Instance.CurrentLander.transform.position;
+      position.z = SingletonMonoBehaviour<Game>.Instance.MainCamera.transform.position.z;
+      SingletonMonoBehaviour<Game>.Instance.MainCamera.transform.position = position;
+      yield return null;
+    }
+  }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+
+/// <summary>
+/// Empty: it defines no fields, messages or methods.
+/// </summary>
+public class iCloudEventListener : MonoBehaviour
+{
+}
