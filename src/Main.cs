@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Threading;
 using UnityEngine;
@@ -7,8 +8,8 @@ using UnityEngine;
 /// <summary>
 /// The start: registers the build's scenes with the engine stand-in's host, loads scene 0 and runs
 /// frames on input lines until "quit" or the end of the input. Arguments name the tool components
-/// put on the player's lander (AutoLander, AutoLander2, AutoLander2Coroutine, TrajectoryDraw,
-/// ForwardLander).
+/// put on the player's lander (AutoLander, AutoLander2, AutoLander2Coroutine, FloatCoinPositioner,
+/// TrajectoryDraw, ForwardLander, CameraPan), or set a tool's field ("Tool.Field=Value").
 /// </summary>
 public static class Boot
 {
@@ -47,8 +48,9 @@ public static class Boot
 
 	/// <summary>
 	/// One input line: "down KEY", "up KEY" (left, right, escape, return, space ...), "tap X Y" (a
-	/// screen point), "touch ID X Y", "move ID X Y", "release ID", "wait SECONDS". Returns how long
-	/// to run frames before the next line.
+	/// screen point), "touch ID X Y", "move ID X Y", "release ID", "push KEY VALUE" (a push message
+	/// carrying that data pair), "code JSON" (a codes answer reaching the game), "wait SECONDS".
+	/// Returns how long to run frames before the next line.
 	/// </summary>
 	public static float Command(string line)
 	{
@@ -63,6 +65,8 @@ public static class Boot
 			case "touch": InputDevice.TouchDown((int)f(1), new Vector2(f(2), f(3))); break;
 			case "move": InputDevice.TouchMove((int)f(1), new Vector2(f(2), f(3))); break;
 			case "release": InputDevice.TouchUp((int)f(1)); break;
+			case "push": OneSignal.Deliver("", new Dictionary<string, object> { { p[1], p[2] } }, true); break;
+			case "code": new CodeResult(line.Trim().Substring(4)).Apply(); break;
 			case "wait": return f(1);
 			default: Console.Error.WriteLine("unknown input: " + line); break;
 		}

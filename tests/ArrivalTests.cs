@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -134,7 +133,9 @@ public class ArrivalTests
 	public void PushMessageWithACharacterGivesIt()
 	{
 		GameRun.Start();
-		OneSignal.Deliver("A gift", new Dictionary<string, object> { { "character", "Kite" } }, true);
+		Boot.Command("push message hello");
+		Assert.Equal(1, Characters.OwnedCount);
+		Boot.Command("push character Kite");
 		Assert.True(Save.CharacterOwned("Kite"));
 		Save.Load();
 		Assert.True(Save.CharacterOwned("Kite"));

@@ -185,9 +185,9 @@ public class SavingTests
 	{
 		Boot(save => { save.LanderPlatform = 20; save.MaxLanderPlatform = 20; save.Coins = 10; });
 		var save = SaveGame.Instance;
-		new CodeResult("{\"platfrom\":30,\"loop_number\":1,\"coins\":50,\"characters\":[\"Kite\",\"Dash\"]}").Apply();
-		new CodeResult("{\"platfrom\":5,\"coins\":40}").Apply();
-		new CodeResult("not json").Apply();
+		global::Boot.Command("code {\"platfrom\":30, \"loop_number\":1, \"coins\":50, \"characters\":[\"Kite\",\"Dash\"]}");
+		global::Boot.Command("code {\"platfrom\":5,\"coins\":40}");
+		global::Boot.Command("code not json");
 		Assert.Equal((30, 1, 100), (save.MaxLanderPlatform, save.MaxLoop, save.Coins));
 		Assert.True(save.CharacterOwned("Kite") && save.CharacterOwned("Dash") && !save.CharacterOwned("Rocket"));
 		Assert.Contains("\"coins\":100", PlayerPrefs.GetString("savegame"));

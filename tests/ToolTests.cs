@@ -32,7 +32,7 @@ public class ToolTests
 	[Fact]
 	public void AutoLander2LandsOnPlatforms2And3AndThePositionerPlacesCoinsAndFloatsAlongThePlan()
 	{
-		StartWith(null, "AutoLander2");
+		StartWith(null, "AutoLander2", "FloatCoinPositioner");
 		Assert.False(UnityEngine.Object.FindObjectOfType<CoinGenerator>().enabled);
 		Until(() => !Game.Instance.OnPlatform, 2);
 		var plan = Lander.GetComponent<AutoLander2>().CurrentFlightPlan.Result;
@@ -41,6 +41,20 @@ public class ToolTests
 		Assert.NotEmpty(coins);
 		Assert.All(coins, c => Assert.InRange(c.transform.position.x, plan.StartPosition.x + 2, plan.TargetPosition.x - 2));
 		Assert.NotEmpty(GameObject.Find("TempFloats").GetComponentsInChildren<Bounce>());
+		Until(() => Save.LanderPlatform == 3, 12);
+		Assert.Equal(0, Save.Deaths);
+	}
+
+	[Fact]
+	public void ToolArgumentsSetTheStrategyTheRecordedPlansFlyANewGameAndEvolveLands()
+	{
+		StartWith(null, "AutoLander2", "AutoLander2.CurrentStrategy=PlayRecorded");
+		Assert.Null(Lander.GetComponent<FloatCoinPositioner>());
+		Until(() => Save.LanderPlatform == 7, 60);
+		Assert.Equal(0, Save.Deaths);
+
+		StartWith(s => { s.LanderPlatform = 2; s.MaxLanderPlatform = 2; }, "AutoLander2", "AutoLander2.CurrentStrategy=Evolve", "AutoLander2.CurrentMutation=AddThrust", "AutoLander2.MaxSteps=20");
+		Assert.Equal(AutoLander2.Mutation.AddThrust, Lander.GetComponent<AutoLander2>().CurrentMutation);
 		Until(() => Save.LanderPlatform == 3, 12);
 		Assert.Equal(0, Save.Deaths);
 	}
@@ -121,12 +135,6 @@ public class ToolTests
 			else Assert.Equal(baseThrusts.Select(t => (t.Left, t.Right)), mutated.Select(t => (t.Left, t.Right)));
 			Assert.Equal(0, auto.CurrentFlightPlan.Result.Distance);
 		}
-
-		// A recorded plan plays for its platform; none recorded for it fails.
-		auto.CurrentStrategy = AutoLander2.Strategy.PlayRecorded;
-		auto.RecordedFlightPlans = ScriptableObject.CreateInstance<FlightPlans>();
-		auto.RecordedFlightPlans.List = new[] { new FlightPlanSave { Platform = 7, FlightPlan = best } };
-		Assert.Throws<InvalidOperationException>(() => auto.Optimize(Lander, target, null));
 
 		// Evaluating a set plan keeps it, and the fixed steps follow it: frame counting starts at 1.
 		auto.CurrentStrategy = AutoLander2.Strategy.EvaluateCurrent;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -75,6 +76,7 @@ public static class LanderScene
 	/// <summary>
 	/// The named tools go on once the game is ready and the splash is gone, as in the editor: they
 	/// start with the world's customizer set, and the objects they make land in a scene that stays.
+	/// An argument "Tool.Field=Value" sets a public field of a tool named before it, as the inspector would.
 	/// </summary>
 	static IEnumerator MountTools(GameObject root)
 	{
@@ -82,9 +84,19 @@ public static class LanderScene
 		if (root == null) yield break;
 		foreach (var tool in BuildScenes.Tools)
 		{
-			root.AddComponent(Type.GetType(tool, true, true));
+			int dot = tool.IndexOf('.'), equals = tool.IndexOf('=');
+			if (equals > dot && dot > 0)
+			{
+				var component = root.GetComponent(Type.GetType(tool.Substring(0, dot), true, true));
+				var field = component.GetType().GetField(tool.Substring(dot + 1, equals - dot - 1));
+				var value = tool.Substring(equals + 1);
+				field.SetValue(component, field.FieldType.IsEnum ? Enum.Parse(field.FieldType, value) : Convert.ChangeType(value, field.FieldType, CultureInfo.InvariantCulture));
+				continue;
+			}
+			var added = root.AddComponent(Type.GetType(tool, true, true));
+			if (added is AutoLander2) ((AutoLander2)added).RecordedFlightPlans = Resources.Load<FlightPlans>("FlightPlans");
 			// Floats keep clear of the plan by their whole box: the physics stand-in's sphere collider.
-			if (tool == "AutoLander2") root.AddComponent<FloatCoinPositioner>().FloatRadiusFactor = 1.6f;
+			if (added is FloatCoinPositioner) ((FloatCoinPositioner)added).FloatRadiusFactor = 1.6f;
 		}
 	}
 }

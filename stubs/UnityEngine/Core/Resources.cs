@@ -10,7 +10,7 @@ namespace UnityEngine
 {
     public static class Resources
     {
-        static readonly JsonSerializerOptions options = new JsonSerializerOptions { IncludeFields = true, PropertyNameCaseInsensitive = true };
+        static readonly JsonSerializerOptions options = new JsonSerializerOptions { IncludeFields = true, PropertyNameCaseInsensitive = true, NumberHandling = System.Text.Json.Serialization.JsonNumberHandling.AllowNamedFloatingPointLiterals };
 
         /// <summary>Makes a T and fills its serialized fields from Resources/name.json; null when there is no such file.</summary>
         public static T Load<T>(string name) where T : Object
