@@ -11,6 +11,7 @@ public class ChunkLayers
     public class ChunkLayersData {
         public TerrainLayer[]		Layers;
         public string				ToSetTag;
+        public FloorDeathMode		DeathMode;
         public float				Scale = 1f;
         public Vector3				Offset;
         public Material				Material;
@@ -44,7 +45,7 @@ public class ChunkLayers
         var					rigidBody = GameObject.AddComponent<Rigidbody>();
         rigidBody.isKinematic = true;
         rigidBody.useGravity = false;
-        GameObject.AddComponent<Floor>();
+        GameObject.AddComponent<Floor>().DeathMode = Data.DeathMode;
 
         Filter.mesh			= new Mesh();
         mesh				= Filter.sharedMesh;

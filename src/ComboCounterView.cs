@@ -24,7 +24,7 @@ public class ComboCounterView : GuiView
             }
             if(SingletonMonoBehaviour<GooglePlayManager>.Instance.LoggedIn)
             {
-                GooglePlayGames.PlayGamesPlatform.Instance.ShowLeaderboardUI("YOUR_LEADERBOARD_ID");
+                GooglePlayGames.PlayGamesPlatform.Instance.ShowLeaderboardUI("LEADERBOARD_ID_PLACEHOLDER");
             }
         };
     }

@@ -19,6 +19,9 @@ public class GooglePlayManager : SingletonMonoBehaviour<GooglePlayManager> {
 	}
 
 	public static void Create() {
+		if(HasInstance()) {
+			return;
+		}
 		GameObject go = new GameObject("GooglePlayManager");
 		go.AddComponent<GooglePlayManager>();
 		DontDestroyOnLoad(go);
@@ -32,8 +35,12 @@ public class GooglePlayManager : SingletonMonoBehaviour<GooglePlayManager> {
 
 	/// <summary>
 	/// Signs in, then hands the cloud save to SaveGame, which keeps whichever has played longer.
+	/// Already signed in (the game reloaded after a reset), it loads nothing: the local save stands.
 	/// </summary>
 	public IEnumerator LoginAndLoad() {
+		if(LoggedIn) {
+			yield break;
+		}
 		bool done = false;
 		PlayGamesPlatform.Instance.Authenticate(success => done = true);
 		while(!done) {

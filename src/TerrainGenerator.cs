@@ -101,7 +101,8 @@ public class TerrainGenerator : BaseMonoBehaviour
       Material = FloorMaterial,
       TextureClass = TextureCustomizer.TextureClass.FrontPalette,
       Layers = floorLayers.ToArray(),
-      ToSetTag = "Floor"
+      ToSetTag = "Floor",
+      DeathMode = FloorDeathMode.Absorb
     });
   }
 

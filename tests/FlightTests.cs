@@ -126,17 +126,13 @@ public class FlightTests
 	[Fact]
 	public void ACoinBoxTouchedBeforeLandingFliesToTheCameraAndOpensOnATap()
 	{
-		GameRun.Start(s => { s.LanderPlatform = 5; s.MaxLanderPlatform = 5; });
-		var box = WorldGenerator.Instance.PlatformGenerator.GetInstance(6).GetComponent<Platform>().SupplyBox;
-		Assert.True(box.activeInHierarchy);
-		var home = Lander.transform.position;
-		Drop(box.transform.position + Vector3.up * 0.3f);
-		Host.Run(2);
-		Drop(home + Vector3.up * 0.5f);
-		Until(() => OnPlatform);
+		GameRun.Start(s => { s.LanderPlatform = 14; s.MaxLanderPlatform = 14; });
+		var box = UnityEngine.Object.FindObjectOfType<CoinDrop>().gameObject;
+		Drop(box.transform.position + Vector3.up * 1.2f);
+		Until(() => OnPlatform && Save.LanderPlatform == 15);
 		Host.RunSeconds(0.6f);
 		Assert.Same(Game.Instance.MainCamera.transform, box.transform.parent);
-		Assert.Equal(new CoinDrop().TargetCameraPosition, box.transform.localPosition);
+		Assert.True((new CoinDrop().TargetCameraPosition - box.transform.localPosition).magnitude < 0.01f);
 		Assert.False(GameInput.Instance.Enabled);
 		InputDevice.Tap(Game.Instance.MainCamera.Camera.WorldToScreenPoint(box.transform.position));
 		Until(() => !box.activeSelf);
@@ -175,7 +171,7 @@ public class FlightTests
 	public void EachLanderKindFliesByItsRuleLandsAndDies()
 	{
 		GameRun.Start(s => { s.LanderPlatform = 2; s.MaxLanderPlatform = 2; s.SelfieTutorialDone = true; });
-		foreach (var kind in new[] { "Dash", "Kite", "Rocket", "Wobble" })
+		foreach (var kind in new[] { "Kite", "Dash", "Rocket", "Wobble" })
 		{
 			Game.Instance.LoadCharacter(kind);
 			Until(() => Lander.name == "Lander" + kind && GameInput.Instance.Enabled && OnPlatform && !Lander.IsDead, 5, kind);
@@ -184,18 +180,21 @@ public class FlightTests
 			Assert.False(OnPlatform, kind);
 			var v = Lander.Rigidbody.velocity;
 			var turn = Lander.transform.rotation;
-			Script("down left", "wait 0.3");
+			// The kite swings to the side held and pulls that way: held on to the right, it flies onto the next platform.
+			string side = kind == "Kite" ? "right" : "left";
+			Script("down " + side, "wait 0.3");
 			switch (kind)
 			{
 				case "Dash": Assert.True(Lander.Rigidbody.velocity.x > v.x + 3 && Lander.Fuel == 0.9f, kind); break;
 				case "Kite": Assert.NotEqual(Quaternion.identity, ((LanderKite)Lander).Kite.localRotation); break;
 				default: Assert.NotEqual(turn, Lander.transform.rotation); break;
 			}
-			Script("up left");
+			Script("up " + side);
 			Lander.transform.rotation = Quaternion.identity;
 			Lander.Rigidbody.angularVelocity = Vector3.zero;
-			Drop(Lander.GetPositionInPlatform(from + 1) + Vector3.up * 0.5f);
-			Until(() => Save.LanderPlatform == from + 1 && OnPlatform, 3, kind);
+			if (kind == "Kite") Script("down right", "wait 1", "up right");
+			else Drop(Lander.GetPositionInPlatform(from + 1) + Vector3.up * 0.5f);
+			Until(() => Save.LanderPlatform == from + 1 && OnPlatform, 6, kind);
 			Host.RunSeconds(0.6f);
 			Drop(Lander.transform.position + new Vector3(3.5f, 0, 0));
 			Until(() => Lander.IsDead, 3, kind);
@@ -250,6 +249,7 @@ public class FlightTests
 		Until(() => OnPlatform);
 		Assert.True(Save.HasAchieved("SkipOver"));
 		Assert.True(Gui.Views.AchievementMessage.Visible);
+		Until(() => !Gui.Views.AchievementMessage.Visible);
 
 		// Past the last target the target doubles.
 		Host.RunSeconds(0.6f);
@@ -274,7 +274,9 @@ public class FlightTests
 		GameRun.Start(s => { s.LanderPlatform = 3; s.MaxLanderPlatform = 3; });
 		var home = Lander.transform.position;
 		var shake = Game.Instance.MainCamera.GetComponent<Animation>();
-		Drop(home + new Vector3(3.5f, 0, 0));
+		// On the mountain it explodes; at once again there, it falls through the pieces and explodes again.
+		var mountain = home + new Vector3(-5.5f, 0, 0);
+		Drop(mountain);
 		Until(() => Lander.IsDead);
 		Assert.True(shake.IsPlaying("shake1") || shake.IsPlaying("shake2"));
 		Assert.True(Lander.Explosion.isPlaying && Lander.ExplosionSound.isPlaying);
@@ -282,9 +284,12 @@ public class FlightTests
 		Assert.Contains(UnityEngine.Object.FindObjectsOfType<Rigidbody>(), r => r.gameObject.layer == LayerMask.NameToLayer("ExplodedCharacter") && r.useGravity);
 		Until(() => !Lander.IsDead);
 		Assert.True(home == Lander.transform.position);
+		Drop(mountain);
+		Until(() => Lander.IsDead);
+		Until(() => !Lander.IsDead);
 
-		foreach (var floor in UnityEngine.Object.FindObjectsOfType<Floor>()) floor.DeathMode = FloorDeathMode.Absorb;
-		Drop(home + new Vector3(-3.5f, 0, 0));
+		// The floor between the platforms absorbs it.
+		Drop(home + new Vector3(-3, 0, 0));
 		Until(() => Lander.IsDead);
 		Assert.True(shake.IsPlaying("shake3"));
 		Assert.Contains(UnityEngine.Object.FindObjectsOfType<Rigidbody>(), r => r.gameObject.layer == LayerMask.NameToLayer("ExplodedCharacter") && !r.useGravity);
@@ -297,6 +302,6 @@ public class FlightTests
 		Until(() => Gui.Views.Fade.Visible);
 		Until(() => !Lander.IsDead && !Gui.Views.Fade.Visible, 5);
 		Assert.True(home == Lander.transform.position);
-		Assert.Equal(3, Save.Deaths);
+		Assert.Equal(4, Save.Deaths);
 	}
 }

@@ -115,12 +115,7 @@ public class GuiTests
 	public void CharacterSelectCentresScrollsRefusesABuyRestoresAndResets()
 	{
 		Billing.Store.Owned.Clear();
-		// Signed out: a signed-in reset would load the cloud copy back (it has played longer).
-		GameRun.Start(save =>
-		{
-			save.LanderPlatform = 10; save.MaxLanderPlatform = 10; save.SetCharacterOwned("Dash", true); save.CurrentCharacter = "Dash";
-			PlayGamesPlatform.SignInSucceeds = false;
-		});
+		GameRun.Start(save => { save.LanderPlatform = 10; save.MaxLanderPlatform = 10; save.SetCharacterOwned("Dash", true); save.CurrentCharacter = "Dash"; });
 		var select = V.CharacterSelect;
 		select.ShowAnimated();
 		Host.Run(2);

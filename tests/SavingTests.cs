@@ -141,6 +141,8 @@ public class SavingTests
 		Assert.Equal(6, SaveGame.Instance.Combo);
 		Assert.Contains("Achievement[Combo6]", PlayerPrefs.GetString("savegame"));
 		Assert.Contains("ReportScore LEADERBOARD_ID_PLACEHOLDER 6", Play.Sent);
+		GameRun.Tap(Gui.Views.ComboCounter.Button);
+		Assert.Contains("ShowLeaderboardUI LEADERBOARD_ID_PLACEHOLDER", Play.Sent);
 		Achievements.AchievementManager.Instance.Combo6();
 		Assert.Single(Play.Sent, "ReportProgress Combo6 100");
 		Assert.Equal(1, Achievements.AchievementManager.Instance.AchievedCount);
@@ -178,6 +180,15 @@ public class SavingTests
 		Assert.Equal(120, save.Coins);
 		save.Load("{\"coins\":5,\"PlayTime\":" + (save.PlayTime + 1) + "}");
 		Assert.Equal(5, save.Coins);
+
+		// A reset while signed in: the reload loads no cloud copy, and the next save writes the cleared one.
+		for (int i = 0; i < 6; i++) { InputDevice.Tap(new Vector2(50, 1050)); Host.Run(3); }
+		Assert.True(Host.RunUntil(() => Game.HasInstance() && Game.Instance.Ready && !SceneManager.GetSceneByName("Splash").IsValid(), 20));
+		Assert.Equal((1, 0), (save.LanderPlatform, save.Coins));
+		Assert.Single(UnityEngine.Object.FindObjectsOfType<GooglePlayManager>());
+		LandOnNext();
+		Restart();
+		Assert.Equal((2, 0), (save.LanderPlatform, save.Coins));
 	}
 
 	[Fact]

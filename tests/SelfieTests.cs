@@ -31,7 +31,10 @@ public class SelfieTests
 		// The tutorial shows on the zone's platform and points at the zone until dismissed.
 		Assert.True(Host.RunUntil(() => V.TutorialSelfie.Visible && !V.TutorialSelfie.IsPlaying, 3), "no selfie tutorial");
 		Assert.Same(zone.SelfieArea.GetComponent<SelfieArea>().TutorialReference, V.TutorialSelfie.Track.TrackTransform);
-		GameRun.Tap(V.TutorialSelfie.Dismiss);
+		var dismiss = Gui.Instance.GuiCamera.WorldToScreenPoint(V.TutorialSelfie.Dismiss.transform.position);
+		Assert.True(dismiss.x > 0 && dismiss.x < 1920 && dismiss.y > 0 && dismiss.y < 1080, "off screen: " + dismiss);
+		InputDevice.Tap(dismiss);
+		Host.Run(2);
 		Assert.True(Host.RunUntil(() => !V.TutorialSelfie.Visible, 2));
 
 		// Launch: the top of the arc stays inside the zone.

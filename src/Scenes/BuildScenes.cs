@@ -18,8 +18,10 @@ public static class BuildScenes
 	public static void Register(params string[] tools)
 	{
 		Tools = tools;
-		// The project's physics setting: the gravity the landers and the autopilots' flight plans are made for.
+		// The project's physics settings: the gravity the landers and the autopilots' flight plans are made for,
+		// and a lander that passes through the pieces of its last crash.
 		Physics.gravity = new Vector3(0, -4, 0);
+		Physics.IgnoreLayerCollision(LayerMask.NameToLayer("Lander"), LayerMask.NameToLayer("ExplodedCharacter"));
 		Host.RegisterScene("Splash", Splash);
 		Host.RegisterScene("Game", Game);
 		foreach (var character in Characters.Instance.SerializeList)

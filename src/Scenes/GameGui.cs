@@ -8,7 +8,8 @@ using UnityEngine;
 /// texts, tracks, scrolls, animations and sequences their code uses. Views lie in the GUI camera's
 /// plane (17.8 x 10 units around its centre) on the "UI" layer, far behind the world's cameras, and
 /// start hidden. Buttons sit in rows: y = -3 for dialogs (x -6, -3, 0, 3, 6), the counters at the
-/// top corners, a tracked view's buttons 2 units above the point it follows.
+/// top corners, a tracked view's buttons 2 units above the point it follows (below it for the
+/// selfie tutorial, whose point is high in the zone).
 /// </summary>
 public static class GameGui
 {
@@ -27,6 +28,15 @@ public static class GameGui
 		protected override void OnTrigger(float timeSinceTrigger)
 		{
 			Owner.gameObject.SetActive(Active);
+		}
+	}
+
+	/// <summary>Hides its track's owner, a view, when the sequence reaches it: the achievement message goes.</summary>
+	class HideEvent : FEvent
+	{
+		protected override void OnTrigger(float timeSinceTrigger)
+		{
+			Owner.GetComponent<GuiView>().HideAnimated();
 		}
 	}
 
@@ -149,13 +159,15 @@ public static class GameGui
 		fuelTutorial.Close = Button(Content(fuelTutorial), "Close", 6, -3);
 		var selfieTutorial = views.TutorialSelfie = View<TutorialSelfieView>(t, "TutorialSelfie", 2);
 		selfieTutorial.Track = Content(selfieTutorial).gameObject.AddComponent<GuiTrack>();
-		selfieTutorial.Dismiss = Button(Content(selfieTutorial), "Dismiss", 0, 2);
+		selfieTutorial.Dismiss = Button(Content(selfieTutorial), "Dismiss", 0, -2);
 		views.TutorialTicket = Hint<TutorialTicketView>(t, "TutorialTicket", "Tap the coins for a ticket");
 		views.TutorialTicketAppleTV = Hint<TutorialTicketView>(t, "TutorialTicketAppleTV", "Click the coins for a ticket");
 		views.ArriveHurryMessage = Hint<TutorialTicketView>(t, "ArriveHurryMessage", "Tap the coins to arrive now");
 
 		var achievement = views.AchievementMessage = View<AchievementMessage>(t, "AchievementMessage", 1);
 		achievement.Text = Text(Content(achievement), "Text", "{Text}", 2);
+		// Its "Intro" holds the message two seconds, then hides it.
+		achievement.transform.Find("Intro").GetComponent<FSequence>().Add<FTrack>(achievement.transform).Add<HideEvent>(120, 121);
 
 		views.Fade = View<GuiView>(t, "Fade", 10, true);
 		SceneKit.Art(SceneKit.Obj("Black", Content(views.Fade)), new Vector3(17.8f, 10, 0.01f));

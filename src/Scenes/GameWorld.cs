@@ -203,7 +203,8 @@ public static class GameWorld
 		platform.Monitor = Part("Monitor", go.transform, new Vector3(-0.8f, 0.7f, 0.4f), new Vector3(0.8f, 0.6f, 0.1f), look);
 		platform.Monitor.SetActive(false);
 		Part("Antenna", go.transform, new Vector3(1, 0.5f, 0.6f), new Vector3(0.05f, 0.6f, 0.05f), look).AddComponent<PlatformEnable>();
-		platform.SupplyBox = SupplyBox(go.transform, look);
+		platform.SupplyBox = Part("SupplyBox", go.transform, new Vector3(0.7f, 0.55f, 0), new Vector3(0.6f, 0.6f, 0.6f), look);
+		platform.SupplyBox.SetActive(false);
 
 		var lights = SceneKit.Obj("Lights", go.transform, new Vector3(0, 0, -PlatformSize.z / 2));
 		lights.AddComponent<TextureCustomizerIgnore>();
@@ -215,18 +216,17 @@ public static class GameWorld
 		return go;
 	}
 
-	/// <summary>The coin box on a platform: touched, then tapped on the main camera, it opens.</summary>
-	static GameObject SupplyBox(Transform platform, Material look)
+	/// <summary>A coin box: touched before a landing, then tapped on the main camera, it opens.</summary>
+	public static GameObject CoinBox(Transform parent, Vector3 localPosition)
 	{
-		var box = SceneKit.Button(platform, "SupplyBox", new Vector3(0.7f, 0.55f, 0), new Vector2(0.7f, 0.7f));
+		var box = SceneKit.Button(parent, "CoinBox", localPosition, new Vector2(0.7f, 0.7f));
 		box.gameObject.layer = 0;
 		var trigger = box.gameObject.AddComponent<BoxCollider>();
 		trigger.isTrigger = true;
 		trigger.size = new Vector3(0.7f, 0.7f, 0.7f);
 		var drop = box.gameObject.AddComponent<CoinDrop>();
-		drop.Mesh = Part("Mesh", box.transform, Vector3.zero, new Vector3(0.6f, 0.6f, 0.6f), look);
+		drop.Mesh = Part("Mesh", box.transform, Vector3.zero, new Vector3(0.6f, 0.6f, 0.6f), Look("CoinBox"));
 		SceneKit.Sequence(box.transform, "OpenBox", 30);
-		box.gameObject.SetActive(false);
 		return box.gameObject;
 	}
 

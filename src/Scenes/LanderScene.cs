@@ -66,7 +66,16 @@ public static class LanderScene
 		root.GetComponent<LanderThrusterAudio>().Loop.loop = root.GetComponent<LanderLoopAudio>().Loop.loop = true;
 		root.AddComponent<CowPicker>().PickSFX = sound("PickSound");
 
-		if (lander is LanderKite) ((LanderKite)lander).Kite = SceneKit.Obj("Kite", root.transform, new Vector3(0, 1.5f, 0)).transform;
+		// The kite swings in degrees a second and pulls in units a second squared: a hold to the right after the
+		// launch carries a hop from platform 2 onto 3, and one to the left back onto 2.
+		if (lander is LanderKite)
+		{
+			var kite = (LanderKite)lander;
+			kite.Kite = SceneKit.Obj("Kite", root.transform, new Vector3(0, 1.5f, 0)).transform;
+			kite.KiteAcceleration = 60;
+			kite.MaxKiteSpeed = 30;
+			kite.ThrustFactor = 1.5f;
+		}
 		if (lander is LanderRotateRocket) ((LanderRotateRocket)lander).RocketParticles = SceneKit.Obj<ParticleSystem>("RocketParticles", root.transform);
 
 		if (BuildScenes.Tools.Length > 0) Game.Instance.StartCoroutine(MountTools(root));

@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// A milestone scene: its first root holds the Milestone, placed at the course position of its
 /// bounds, and one selfie zone (a trigger with its selfie camera, whose child holds the lander
-/// for the photo) for each selfie it counts, with the selfie tutorial's zone.
+/// for the photo) for each selfie it counts, with the selfie tutorial's zone, or else a coin box.
 /// </summary>
 public static class MilestoneScene
 {
@@ -23,8 +23,14 @@ public static class MilestoneScene
 			zone.AddComponent<SelfieTrigger>().SelfieCamera = camera;
 		}
 		SceneLife.Milestone(root.transform);
+		// A milestone without selfies holds a coin box over its platform, where a landing passes.
+		if (def.SelfieCount == 0)
+		{
+			var platform = Resources.Load<PrePosition>(GameWorld.PlatformPositions).Values[def.Platform - 1].Position;
+			GameWorld.CoinBox(root.transform, platform - root.transform.position + new Vector3(0, 1.6f, 0));
+			return;
+		}
 		// The selfie tutorial's zone covers the milestone's bounds: its platform and the first selfie zone.
-		if (def.SelfieCount == 0) return;
 		var tutorial = SceneKit.Obj("SelfieTutorial", root.transform, new Vector3(0, def.Bounds.center.y, 0));
 		var box = tutorial.AddComponent<BoxCollider>();
 		box.isTrigger = true;

@@ -11,6 +11,20 @@ namespace UnityEngine
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
         public static bool queriesHitTriggers { get; set; } = true;
 
+        // The layer collision matrix: colliders on a pair of layers set here neither touch nor trigger.
+        static readonly HashSet<int> ignoredLayers = new HashSet<int>();
+
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+        {
+            int pair = Math.Min(layer1, layer2) * 32 + Math.Max(layer1, layer2);
+            if (ignore) ignoredLayers.Add(pair); else ignoredLayers.Remove(pair);
+        }
+
+        internal static bool IgnoresLayers(int layer1, int layer2)
+        {
+            return ignoredLayers.Contains(Math.Min(layer1, layer2) * 32 + Math.Max(layer1, layer2));
+        }
+
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
             hitInfo = default(RaycastHit);
