@@ -247,9 +247,10 @@ public class GuiTests
 		Vector2 seen = Game.Instance.MainCamera.Camera.WorldToViewportPoint(point), shown = Gui.Instance.GuiCamera.WorldToViewportPoint(ad.Track.transform.position);
 		Assert.True((seen - shown).magnitude < 0.01f, seen + " " + shown);
 
-		// The coin box on the main camera takes taps only while the second camera is set.
-		var box = WorldGenerator.Instance.PlatformGenerator.GetInstance(2).GetComponentInChildren<CoinDrop>(true);
-		box.gameObject.SetActive(true);
+		// The coin box, flown to the main camera, takes taps only while the second camera is set.
+		var box = UnityEngine.Object.FindObjectOfType<CoinDrop>();
+		box.transform.SetParent(Game.Instance.MainCamera.transform, false);
+		box.transform.localPosition = box.TargetCameraPosition;
 		Vector2 at = Game.Instance.MainCamera.Camera.WorldToScreenPoint(box.transform.position);
 		Assert.Null(Gui.Instance.FindViewInPosition(at));
 		Gui.Instance.SecondaryCamera = Game.Instance.MainCamera.Camera;

@@ -12,17 +12,11 @@ namespace UnityEngine
         public static bool queriesHitTriggers { get; set; } = true;
 
         // The layer collision matrix: colliders on a pair of layers set here neither touch nor trigger.
-        static readonly HashSet<int> ignoredLayers = new HashSet<int>();
+        internal static readonly bool[,] ignoredLayers = new bool[32, 32];
 
         public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
         {
-            int pair = Math.Min(layer1, layer2) * 32 + Math.Max(layer1, layer2);
-            if (ignore) ignoredLayers.Add(pair); else ignoredLayers.Remove(pair);
-        }
-
-        internal static bool IgnoresLayers(int layer1, int layer2)
-        {
-            return ignoredLayers.Contains(Math.Min(layer1, layer2) * 32 + Math.Max(layer1, layer2));
+            ignoredLayers[layer1, layer2] = ignoredLayers[layer2, layer1] = ignore;
         }
 
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)

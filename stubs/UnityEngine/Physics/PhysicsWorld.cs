@@ -52,7 +52,7 @@ namespace UnityEngine
                 {
                     Entry A = entries[i], B = entries[j];
                     bool trigger = A.c.isTrigger || B.c.isTrigger;
-                    if (A.rb == B.rb || Physics.IgnoresLayers(A.c.gameObject.layer, B.c.gameObject.layer) || !trigger && !A.dynamic && !B.dynamic || !A.whole.Touches(B.whole, Tolerance)) continue;
+                    if (A.rb == B.rb || Physics.ignoredLayers[A.c.gameObject.layer, B.c.gameObject.layer] || !trigger && !A.dynamic && !B.dynamic || !A.whole.Touches(B.whole, Tolerance)) continue;
                     Collision ca = null, cb = null;
                     if (trigger ? !Overlapping(A, B) : !Solve(A, B, byBody, touched, out ca, out cb)) continue;
                     if (!trigger) solids.Add(new[] { A, B });
