@@ -115,12 +115,7 @@ public class GuiTests
 	public void CharacterSelectCentresScrollsRefusesABuyRestoresAndResets()
 	{
 		Billing.Store.Owned.Clear();
-		// Signed out: a signed-in reset would load the cloud copy back (it has played longer).
-		GameRun.Start(save =>
-		{
-			save.LanderPlatform = 10; save.MaxLanderPlatform = 10; save.SetCharacterOwned("Dash", true); save.CurrentCharacter = "Dash";
-			PlayGamesPlatform.SignInSucceeds = false;
-		});
+		GameRun.Start(save => { save.LanderPlatform = 10; save.MaxLanderPlatform = 10; save.SetCharacterOwned("Dash", true); save.CurrentCharacter = "Dash"; });
 		var select = V.CharacterSelect;
 		select.ShowAnimated();
 		Host.Run(2);
@@ -252,9 +247,10 @@ public class GuiTests
 		Vector2 seen = Game.Instance.MainCamera.Camera.WorldToViewportPoint(point), shown = Gui.Instance.GuiCamera.WorldToViewportPoint(ad.Track.transform.position);
 		Assert.True((seen - shown).magnitude < 0.01f, seen + " " + shown);
 
-		// The coin box on the main camera takes taps only while the second camera is set.
-		var box = WorldGenerator.Instance.PlatformGenerator.GetInstance(2).GetComponentInChildren<CoinDrop>(true);
-		box.gameObject.SetActive(true);
+		// The coin box, flown to the main camera, takes taps only while the second camera is set.
+		var box = UnityEngine.Object.FindObjectOfType<CoinDrop>();
+		box.transform.SetParent(Game.Instance.MainCamera.transform, false);
+		box.transform.localPosition = box.TargetCameraPosition;
 		Vector2 at = Game.Instance.MainCamera.Camera.WorldToScreenPoint(box.transform.position);
 		Assert.Null(Gui.Instance.FindViewInPosition(at));
 		Gui.Instance.SecondaryCamera = Game.Instance.MainCamera.Camera;
