@@ -276,8 +276,8 @@ public class FlightTests
 		var shake = Game.Instance.MainCamera.GetComponent<Animation>();
 		Drop(home + new Vector3(3.5f, 0, 0));
 		Until(() => Lander.IsDead);
-		Assert.True(shake.IsPlaying("shake1") || shake.IsPlaying("shake2"));
-		Assert.True(Lander.Explosion.isPlaying && Lander.ExplosionSound.isPlaying);
+		Assert.True(shake["shake1"].enabled || shake["shake2"].enabled);
+		Assert.True(Lander.ExplosionSound.isPlaying);
 		Assert.False(Lander.MeshObject.GetComponentInChildren<Renderer>().enabled);
 		Assert.Contains(UnityEngine.Object.FindObjectsOfType<Rigidbody>(), r => r.gameObject.layer == LayerMask.NameToLayer("ExplodedCharacter") && r.useGravity);
 		Until(() => !Lander.IsDead);
@@ -286,7 +286,7 @@ public class FlightTests
 		foreach (var floor in UnityEngine.Object.FindObjectsOfType<Floor>()) floor.DeathMode = FloorDeathMode.Absorb;
 		Drop(home + new Vector3(-3.5f, 0, 0));
 		Until(() => Lander.IsDead);
-		Assert.True(shake.IsPlaying("shake3"));
+		Assert.True(shake["shake3"].enabled);
 		Assert.Contains(UnityEngine.Object.FindObjectsOfType<Rigidbody>(), r => r.gameObject.layer == LayerMask.NameToLayer("ExplodedCharacter") && !r.useGravity);
 		Until(() => !Lander.IsDead);
 

@@ -278,10 +278,10 @@ public class GuiTests
 		Vector2 middle = new Vector2(960 + 3 * 108, 540); // between the centred item and its neighbour
 		InputDevice.TouchDown(1, middle);
 		Host.Run(1);
-		InputDevice.TouchMove(1, middle + Vector2.left * 216);
+		InputDevice.TouchMove(1, new Vector2(middle.x - 216, middle.y));
 		Host.Run(1);
 		Assert.Equal(-2, scroll.Offset.x, 2);
-		InputDevice.TouchMove(1, middle + Vector2.right * 2000);
+		InputDevice.TouchMove(1, new Vector2(middle.x + 2000, middle.y));
 		Host.Run(1);
 		Assert.Equal(0, scroll.Offset.x, 2);
 		InputDevice.TouchUp(1);

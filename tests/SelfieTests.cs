@@ -46,7 +46,7 @@ public class SelfieTests
 		InputDevice.TouchDown(1, new Vector2(900, 500)); Host.Run(1);
 		InputDevice.TouchMove(1, new Vector2(800, 550)); Host.Run(1);
 		InputDevice.TouchUp(1); Host.Run(1);
-		Assert.InRange(Quaternion.Angle(before, camera.transform.rotation), 1f, 2.9f);
+		Assert.InRange(Vector3.Angle(before * Vector3.forward, camera.transform.forward), 1f, 2.9f);
 
 		GameRun.Tap(V.SelfieCamera.TakePictureButton);
 		var thumb = Selfies.GetThumbnailPath("Milestone1");
@@ -94,9 +94,7 @@ public class SelfieTests
 	public void PassingThroughAZoneRewindsItsTimerAndTheGalleryFollowsFilesAndTheFurthestPlatform()
 	{
 		var pattern = new Texture2D(8, 4, TextureFormat.RGB24, false);
-		for (int y = 0; y < 4; y++)
-			for (int x = 0; x < 8; x++)
-				pattern.SetPixel(x, y, new Color32((byte)(x * 30), (byte)(y * 60), 7, 255));
+		pattern.LoadRawTextureData(Enumerable.Range(0, 32).SelectMany(i => new[] { (byte)(i % 8 * 30), (byte)(i / 8 * 60), (byte)7 }).ToArray());
 		GameRun.Start(save => { save.LanderPlatform = 8; save.MaxLanderPlatform = 8; save.SelfieTutorialDone = true; Selfies.Write("Milestone2", pattern); });
 		Assert.False(V.TutorialSelfie.Visible);
 
@@ -118,7 +116,7 @@ public class SelfieTests
 		Assert.True(items[0].SkippedBox.gameObject.activeSelf && !items[0].PictureBox.gameObject.activeSelf);
 		Assert.True(items[1].PictureBox.gameObject.activeSelf && !items[1].EmptyBox.gameObject.activeSelf);
 		var loaded = (Texture2D)items[1].Picture.material.mainTexture;
-		Assert.Equal(pattern.GetPixels(), loaded.GetPixels());
+		Assert.Equal(pattern.GetRawTextureData(), loaded.GetRawTextureData());
 
 		GameRun.Tap(items[0].Button);
 		Assert.True(Host.RunUntil(() => !V.SelfieGallery.Visible && SaveGame.Instance.LanderPlatform == 4, 2));

@@ -21,7 +21,7 @@ public class ToolTests
 	static void StartWith(Action<SaveGame> setup, params string[] tools)
 	{
 		GameRun.Start(setup, tools);
-		Until(() => Lander.GetComponent(typeof(Lander).Assembly.GetType(tools[0])) != null, 1);
+		Until(() => Lander.gameObject.GetComponent(typeof(Lander).Assembly.GetType(tools[0])) != null, 1);
 	}
 
 	static Platform PlatformAt(int index)
@@ -75,7 +75,7 @@ public class ToolTests
 			Assert.True(Lander.Invincible && Lander.CustomMovement && Game.Instance.MainCamera.CustomMovement);
 			float x = Game.Instance.Offset + Lander.transform.position.x, t = Time.fixedTime;
 			Host.RunSeconds(1);
-			Assert.Equal(x + 2 * Mathf.Round((Time.fixedTime - t) / Time.fixedDeltaTime), Game.Instance.Offset + Lander.transform.position.x, 1);
+			Assert.Equal(x + 2 * MathF.Round((Time.fixedTime - t) / Time.fixedDeltaTime), Game.Instance.Offset + Lander.transform.position.x, 1);
 			Assert.False(Lander.IsDead);
 			Assert.Equal(0, exceptions);
 		}
@@ -183,7 +183,7 @@ public class ToolTests
 		var sky = GameObject.Find("Game/SkyCamera/SkyDome/MediaEsfera").GetComponent<Renderer>().material;
 		Assert.Equal(Time.time * 0.1f % 1, sky.GetFloat("_Offset"), 3);
 		var sea = UnityEngine.Object.FindObjectOfType<FloorGradientUpdate>();
-		Assert.NotEqual(Vector4.zero, sea.GetComponent<Renderer>().material.GetVector("_FloorReference"));
+		Assert.NotEqual(new Vector4(), sea.GetComponent<Renderer>().material.GetVector("_FloorReference"));
 
 		// Each small plant shows one bush. Reused from the pool, a plant takes its berry's pose, and puts
 		// the berry back there (held still) each time it is pooled again.

@@ -16,7 +16,6 @@ namespace Flux
     {
         public int Start { get; set; }
         public int End { get; set; }
-        public int Length { get { return End - Start; } }
         public FrameRange(int start, int end) { Start = start; End = end; }
     }
 
@@ -27,7 +26,6 @@ namespace Flux
         public FrameRange FrameRange { get { return frameRange; } set { frameRange = value; } }
         public int Start { get { return frameRange.Start; } set { frameRange.Start = value; } }
         public int End { get { return frameRange.End; } set { frameRange.End = value; } }
-        public int Length { get { return frameRange.Length; } }
 
         public FTrack Track { get { return GetComponent<FTrack>(); } }
         public FSequence Sequence { get { var t = Track; return t == null ? null : t.Sequence; } }

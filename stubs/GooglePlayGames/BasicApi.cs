@@ -1,9 +1,9 @@
 // Stand-in for GooglePlayGames.BasicApi (Google Play Games plugin): client configuration and status enums.
 namespace GooglePlayGames.BasicApi
 {
-    public enum UIStatus { Valid = 1, InternalError = -2, NotAuthorized = -3, VersionUpdateRequired = -4, Timeout = -5, UserClosedUI = -6, UiBusy = -12 }
+    public enum UIStatus { Valid = 1, NotAuthorized = -3 }
 
-    public enum DataSource { ReadCacheOrNetwork = 1, ReadNetworkOnly = 2 }
+    public enum DataSource { ReadCacheOrNetwork = 1 }
 
     public struct PlayGamesClientConfiguration
     {

@@ -47,7 +47,7 @@ namespace GooglePlayGames
 
         PlayGamesPlatform()
         {
-            user = new LocalUser(this);
+            user = new LocalUser();
             savedGame = new FileSavedGameClient(this);
         }
 
@@ -56,7 +56,6 @@ namespace GooglePlayGames
             if (DebugLogEnabled) Debug.Log("[Play Games] " + text);
         }
 
-        public ILocalUser localUser { get { return user; } }
         public ISavedGameClient SavedGame { get { return savedGame; } }
 
         public bool IsAuthenticated() { return user.authenticated; }
@@ -70,12 +69,6 @@ namespace GooglePlayGames
             if (callback != null) callback(user.authenticated);
         }
 
-        public void SignOut()
-        {
-            user.authenticated = false;
-            Note("signed out");
-        }
-
         public void ReportProgress(string achievementID, double progress, Action<bool> callback)
         {
             bool ok = IsAuthenticated() && !string.IsNullOrEmpty(achievementID);
@@ -86,7 +79,6 @@ namespace GooglePlayGames
                 if (!achievements.TryGetValue(achievementID, out a))
                     achievements[achievementID] = a = new Achievement { id = achievementID };
                 a.percentCompleted = Math.Max(a.percentCompleted, progress);
-                a.lastReportedDate = DateTime.Now;
             }
             if (callback != null) callback(ok);
         }
@@ -103,15 +95,6 @@ namespace GooglePlayGames
             if (callback != null) callback(ok);
         }
 
-        public void LoadAchievements(Action<IAchievement[]> callback)
-        {
-            callback(IsAuthenticated() ? achievements.Values.Cast<IAchievement>().ToArray() : new IAchievement[0]);
-        }
-
-        public IAchievement CreateAchievement() { return new Achievement(); }
-
-        public void ShowAchievementsUI() { ShowAchievementsUI(null); }
-
         public void ShowAchievementsUI(Action<UIStatus> callback)
         {
             Sent.Add("ShowAchievementsUI");
@@ -121,8 +104,6 @@ namespace GooglePlayGames
                     string.Join(", ", achievements.Values.Select(a => a.id + (a.completed ? " (unlocked)" : " " + a.percentCompleted + "%")))));
             if (callback != null) callback(status);
         }
-
-        public void ShowLeaderboardUI() { ShowLeaderboardUI(null, null); }
 
         public void ShowLeaderboardUI(string leaderboardId) { ShowLeaderboardUI(leaderboardId, null); }
 
@@ -140,23 +121,17 @@ namespace GooglePlayGames
             if (callback != null) callback(status);
         }
 
-        class LocalUser : ILocalUser
+        class LocalUser
         {
-            readonly PlayGamesPlatform platform;
-            public LocalUser(PlayGamesPlatform platform) { this.platform = platform; }
             public bool authenticated { get; set; }
             public string userName { get { return authenticated ? "Player" : ""; } }
-            public string id { get { return authenticated ? "local-player" : ""; } }
-            public void Authenticate(Action<bool> callback) { platform.Authenticate(callback); }
         }
 
-        class Achievement : IAchievement
+        class Achievement
         {
             public string id { get; set; }
             public double percentCompleted { get; set; }
             public bool completed { get { return percentCompleted >= 100; } }
-            public DateTime lastReportedDate { get; set; }
-            public void ReportProgress(Action<bool> callback) { Instance.ReportProgress(id, percentCompleted, callback); }
         }
     }
 }

@@ -5,17 +5,14 @@ using System.Text.RegularExpressions;
 
 namespace GooglePlayGames.BasicApi.SavedGame
 {
-    public enum SavedGameRequestStatus { Success = 1, TimeoutError = -1, InternalError = -2, AuthenticationError = -3, BadInputError = -4 }
+    public enum SavedGameRequestStatus { Success = 1, InternalError = -2, AuthenticationError = -3, BadInputError = -4 }
 
-    public enum ConflictResolutionStrategy { UseLongestPlaytime, UseOriginal, UseUnmerged, UseManual, UseLastKnownGood, UseMostRecentlySaved }
+    public enum ConflictResolutionStrategy { UseLongestPlaytime }
 
     public interface ISavedGameMetadata
     {
         bool IsOpen { get; }
         string Filename { get; }
-        string Description { get; }
-        TimeSpan TotalTimePlayed { get; }
-        DateTime LastModifiedTimestamp { get; }
     }
 
     public struct SavedGameMetadataUpdate
@@ -27,8 +24,6 @@ namespace GooglePlayGames.BasicApi.SavedGame
         {
             string description;
             TimeSpan? playedTime;
-
-            public Builder WithUpdatedDescription(string description) { this.description = description; return this; }
 
             public Builder WithUpdatedPlayedTime(TimeSpan playedTime) { this.playedTime = playedTime; return this; }
 

@@ -9,7 +9,6 @@ namespace I2.Loc
     public static class LocalizationManager
     {
         public static string CurrentLanguage { get; set; } = "English";
-        public static string CurrentLanguageCode { get; set; } = "en";
     }
 
     public static class ScriptLocalization

@@ -45,11 +45,8 @@ namespace SimpleJSON
     {
         internal static readonly CultureInfo CI = CultureInfo.InvariantCulture;
 
-        public virtual JSONNode this[int aIndex] { get { return null; } set { } }
         public virtual JSONNode this[string aKey] { get { return null; } set { } }
         public virtual string Value { get { return ""; } set { } }
-        public virtual int Count { get { return 0; } }
-        public virtual IEnumerable<JSONNode> Children { get { yield break; } }
         public virtual void Add(string aKey, JSONNode aItem) { }
         public void Add(JSONNode aItem) { Add(null, aItem); }
 
@@ -118,13 +115,12 @@ namespace SimpleJSON
     {
         readonly List<JSONNode> list = new List<JSONNode>();
 
-        public override JSONNode this[int aIndex]
+        public JSONNode this[int aIndex]
         {
             get { return aIndex >= 0 && aIndex < list.Count ? list[aIndex] : new JSONLazyCreator(this, null); }
             set { if (aIndex >= 0 && aIndex < list.Count) list[aIndex] = value; else list.Add(value); }
         }
-        public override int Count { get { return list.Count; } }
-        public override IEnumerable<JSONNode> Children { get { return list; } }
+        public int Count { get { return list.Count; } }
         public override void Add(string aKey, JSONNode aItem) { list.Add(aItem); }
         public override string ToString() { return "[" + string.Join(",", list.Select(n => n.ToString())) + "]"; }
     }
@@ -138,13 +134,6 @@ namespace SimpleJSON
             get { return dict.TryGetValue(aKey, out var n) ? n : new JSONLazyCreator(this, aKey); }
             set { dict[aKey] = value; }
         }
-        public override JSONNode this[int aIndex]
-        {
-            get { return aIndex >= 0 && aIndex < dict.Count ? dict.ElementAt(aIndex).Value : null; }
-            set { if (aIndex >= 0 && aIndex < dict.Count) dict[dict.ElementAt(aIndex).Key] = value; }
-        }
-        public override int Count { get { return dict.Count; } }
-        public override IEnumerable<JSONNode> Children { get { return dict.Values; } }
         public override void Add(string aKey, JSONNode aItem) { dict[aKey ?? Guid.NewGuid().ToString()] = aItem; }
         public override string ToString() { return "{" + string.Join(",", dict.Select(p => Quote(p.Key) + ":" + p.Value.ToString())) + "}"; }
     }

@@ -33,7 +33,6 @@ namespace UnityEngine
 
         internal void Attach(Component c) { c.gameObjectField = this; components.Add(c); }
 
-        public GameObject gameObject { get { return this; } }
         public bool activeSelf { get { return activeField; } }
         public bool activeInHierarchy { get { return activeField && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); } }
         internal bool IsPrefab { get { return transform.root.gameObject.prefabRoot; } }
@@ -100,7 +99,6 @@ namespace UnityEngine
             }
             return null;
         }
-        public static GameObject FindWithTag(string tag) { return Host.LiveObjects().FirstOrDefault(g => g.activeInHierarchy && g.tag == tag); }
     }
 
     public class Component : Object
@@ -110,16 +108,12 @@ namespace UnityEngine
         public GameObject gameObject { get { return gameObjectField; } }
         public Transform transform { get { return gameObjectField.transform; } }
         public override string name { get { return gameObjectField.name; } set { gameObjectField.name = value; } }
-        public string tag { get { return gameObjectField.tag; } set { gameObjectField.tag = value; } }
-        public bool CompareTag(string t) { return gameObjectField.tag == t; }
-        public Component GetComponent(Type type) { return gameObjectField.GetComponent(type); }
         public T GetComponent<T>() { return gameObjectField.GetComponent<T>(); }
         public T[] GetComponents<T>() { return gameObjectField.GetComponents<T>(); }
         public T GetComponentInChildren<T>(bool includeInactive = false) { return gameObjectField.GetComponentInChildren<T>(includeInactive); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return gameObjectField.GetComponentsInChildren<T>(includeInactive); }
         public T GetComponentInParent<T>() { return gameObjectField.GetComponentInParent<T>(); }
         public T[] GetComponentsInParent<T>(bool includeInactive = false) { return gameObjectField.GetComponentsInParent<T>(includeInactive); }
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { gameObjectField.SendMessage(methodName, value, options); }
     }
 
     public class Behaviour : Component
@@ -141,16 +135,7 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         public Coroutine StartCoroutine(IEnumerator routine) { return Host.StartCoroutine(this, routine); }
-        public Coroutine StartCoroutine(string methodName)
-        {
-            var m = GetType().GetMethod(methodName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
-            return StartCoroutine((IEnumerator)m.Invoke(this, null));
-        }
-        public void StopCoroutine(IEnumerator routine) { Host.StopCoroutines(this, routine, null); }
-        public void StopCoroutine(Coroutine routine) { Host.StopCoroutines(this, null, routine); }
-        public void StopAllCoroutines() { Host.StopCoroutines(this, null, null); }
-        public void Invoke(string methodName, float time) { StartCoroutine(Host.InvokeLater(this, methodName, time)); }
-        public static void print(object message) { Debug.Log(message); }
+        public void StopCoroutine(IEnumerator routine) { Host.StopCoroutines(this, routine); }
     }
 
     public sealed class Coroutine : YieldInstruction
@@ -174,7 +159,5 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }
-        public float progress { get { return isDone ? 1f : 0f; } }
-        public bool allowSceneActivation { get; set; } = true;
     }
 }

@@ -41,7 +41,6 @@ namespace UnityEngine
             FrameHooks += MediaClock.Step;
         }
 
-        public static IReadOnlyList<string> SceneNames { get { return buildList.Select(p => p.Key).ToList(); } }
         public static void RegisterScene(string name, Action build) { buildList.Add(new KeyValuePair<string, Action>(name, build)); }
 
         /// <summary>Objects made inside build run as prefabs: assets outside any scene.</summary>
@@ -207,7 +206,7 @@ namespace UnityEngine
             bool enable = live && ((Behaviour)c).enabled && !c.destroyed;
             if (enable && !c.enabledSent) { c.enabledSent = true; Send(c, "OnEnable", null); }
             else if (!enable && c.enabledSent) { c.enabledSent = false; Send(c, "OnDisable", null); }
-            if (!live) StopCoroutines((MonoBehaviour)c, null, null);
+            if (!live) StopCoroutines((MonoBehaviour)c, null);
         }
 
         internal static IEnumerable<GameObject> LiveObjects()
@@ -244,7 +243,7 @@ namespace UnityEngine
         static void DestroyComponent(Component c)
         {
             if (c.enabledSent) { c.enabledSent = false; Send(c, "OnDisable", null); }
-            if (c is MonoBehaviour mb) StopCoroutines(mb, null, null);
+            if (c is MonoBehaviour mb) StopCoroutines(mb, null);
             if (c.awoken) Send(c, "OnDestroy", null);
             c.destroyed = true;
             PhysicsWorld.Changes++;
@@ -383,16 +382,10 @@ namespace UnityEngine
                     Advance(co);
         }
 
-        internal static void StopCoroutines(MonoBehaviour owner, IEnumerator routine, Coroutine which)
+        internal static void StopCoroutines(MonoBehaviour owner, IEnumerator routine)
         {
             foreach (var co in coroutines.ToArray())
-                if (co.owner == (object)owner && (routine == null || co.routine == routine) && (which == null || co == which)) Finish(co);
-        }
-
-        internal static IEnumerator InvokeLater(MonoBehaviour owner, string method, float time)
-        {
-            yield return new WaitForSeconds(time);
-            Send(owner, method, null);
+                if (co.owner == (object)owner && (routine == null || co.routine == routine)) Finish(co);
         }
 
         // ---- scenes ----

@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
+    public enum HideFlags { DontSave = 52 }
 
     public class Object
     {
@@ -37,13 +37,7 @@ namespace UnityEngine
         public static void DontDestroyOnLoad(Object target) { Host.DontDestroyOnLoad(target); }
 
         public static T Instantiate<T>(T original) where T : Object { return (T)Host.Instantiate(original, null, false, null, null); }
-        public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Host.Instantiate(original, parent, false, null, null); }
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)Host.Instantiate(original, parent, worldPositionStays, null, null); }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Host.Instantiate(original, null, false, position, rotation); }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)Host.Instantiate(original, parent, false, position, rotation); }
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Host.Instantiate(original, null, false, position, rotation); }
 
-        public static Object[] FindObjectsOfType(Type type) { return Host.LiveComponents(type).Cast<Object>().ToArray(); }
         public static Object FindObjectOfType(Type type) { return Host.LiveComponents(type).FirstOrDefault(); }
         public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
         public static T[] FindObjectsOfType<T>() where T : Object { return Host.LiveComponents(typeof(T)).Cast<T>().ToArray(); }

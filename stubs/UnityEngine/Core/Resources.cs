@@ -50,9 +50,6 @@ namespace UnityEngine
         public static bool HasKey(string key) { return Keys.ContainsKey(key); }
         public static string GetString(string key, string defaultValue = "") { return Keys.TryGetValue(key, out var v) ? v : defaultValue; }
         public static void SetString(string key, string value) { Keys[key] = value; }
-        public static int GetInt(string key, int defaultValue = 0) { return Keys.TryGetValue(key, out var v) && int.TryParse(v, out var i) ? i : defaultValue; }
-        public static void SetInt(string key, int value) { Keys[key] = value.ToString(); }
-        public static void DeleteKey(string key) { Keys.Remove(key); }
         public static void DeleteAll() { Keys.Clear(); }
         public static void Save() { File.WriteAllText(FilePath, JsonSerializer.Serialize(Keys)); }
     }

@@ -10,13 +10,9 @@ namespace UnityEngine.SceneManagement
         internal readonly SceneData data;
         internal Scene(SceneData data) { this.data = data; }
         public string name { get { return data == null ? null : data.name; } }
-        public int buildIndex { get { return data == null ? -1 : data.buildIndex; } }
         public bool isLoaded { get { return data != null && data.isLoaded; } }
         public bool IsValid() { return data != null; }
-        public int rootCount { get { return data == null ? 0 : data.roots.Count; } }
         public GameObject[] GetRootGameObjects() { return data == null ? new GameObject[0] : data.roots.ToArray(); }
-        public static bool operator ==(Scene a, Scene b) { return a.data == b.data; }
-        public static bool operator !=(Scene a, Scene b) { return a.data != b.data; }
         public override bool Equals(object o) { return o is Scene s && s.data == data; }
         public override int GetHashCode() { return data == null ? 0 : data.GetHashCode(); }
     }
@@ -26,7 +22,6 @@ namespace UnityEngine.SceneManagement
         public static int sceneCount { get { return Host.loaded.Count; } }
         public static Scene GetSceneAt(int index) { return new Scene(Host.loaded[index]); }
         public static Scene GetSceneByName(string name) { return new Scene(Host.loaded.FirstOrDefault(s => s.name == name)); }
-        public static Scene GetActiveScene() { return new Scene(Host.ActiveScene()); }
 
         public static void LoadScene(string name, LoadSceneMode mode = LoadSceneMode.Single) { LoadSceneAsync(name, mode); }
         public static void LoadScene(int index, LoadSceneMode mode = LoadSceneMode.Single) { LoadSceneAsync(index, mode); }
@@ -39,6 +34,5 @@ namespace UnityEngine.SceneManagement
         public static AsyncOperation LoadSceneAsync(int index, LoadSceneMode mode = LoadSceneMode.Single) { return Host.Load(index, mode); }
 
         public static bool UnloadScene(string name) { return Host.Unload(Host.loaded.FirstOrDefault(s => s.name == name)); }
-        public static bool UnloadScene(Scene scene) { return Host.Unload(scene.data); }
     }
 }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum WrapMode { Default = 0, Once = 1, Clamp = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
+    public enum WrapMode { Default = 0, Loop = 2, PingPong = 4, ClampForever = 8 }
 
     public class AnimationClip : Object
     {
@@ -21,15 +21,9 @@ namespace UnityEngine
         public AnimationClip clip;
         public float time;
         public float speed = 1f;
-        public float weight = 1f;
         public bool enabled;
         public WrapMode wrapMode;
         public float length { get { return clip != null ? clip.length : 0f; } }
-        public float normalizedTime
-        {
-            get { return length > 0f ? time / length : 0f; }
-            set { time = value * length; }
-        }
     }
 
     public sealed class Animation : Behaviour, MediaClock.ITimed
@@ -58,7 +52,6 @@ namespace UnityEngine
 
         public AnimationState this[string name] { get { return States.Find(s => s.name == name); } }
         public bool isPlaying { get { return States.Exists(s => s.enabled); } }
-        public bool IsPlaying(string name) { var s = this[name]; return s != null && s.enabled; }
 
         public void AddClip(AnimationClip clip, string newName)
         {
@@ -142,18 +135,12 @@ namespace UnityEngine
         public bool isInitialized { get { return runtimeAnimatorController != null && isActiveAndEnabled && !gameObject.IsPrefab; } }
 
         public void SetBool(string name, bool value) { parameters[name] = value ? 1f : 0f; }
-        public bool GetBool(string name) { return parameters.TryGetValue(name, out var v) && v != 0f; }
         public void SetFloat(string name, float value) { parameters[name] = value; }
-        public float GetFloat(string name) { return parameters.TryGetValue(name, out var v) ? v : 0f; }
 
         public int GetLayerIndex(string layerName)
         {
             return runtimeAnimatorController == null ? -1 : System.Array.IndexOf(runtimeAnimatorController.layers, layerName);
         }
         public void SetLayerWeight(int layerIndex, float weight) { layerWeights[layerIndex] = weight; }
-        public float GetLayerWeight(int layerIndex)
-        {
-            return layerWeights.TryGetValue(layerIndex, out var w) ? w : layerIndex == 0 ? 1f : 0f;
-        }
     }
 }

@@ -20,8 +20,6 @@ namespace UnityEngine
     // The listener hears nothing here; its global volume and pause only keep their values.
     public sealed class AudioListener : Behaviour
     {
-        public static float volume { get; set; } = 1f;
-        public static bool pause { get; set; }
     }
 
     public sealed class AudioSource : Behaviour, MediaClock.ITimed

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum ParticleSystemSimulationSpace { Local = 0, World = 1, Custom = 2 }
+    public enum ParticleSystemSimulationSpace { Local = 0, World = 1 }
 
     public sealed class ParticleSystem : Component, MediaClock.ITimed
     {
@@ -30,18 +30,6 @@ namespace UnityEngine
             public MinMaxCurve rateOverTime { get { return ps.rate; } set { ps.rate = value; } }
         }
 
-        public struct MainModule
-        {
-            readonly ParticleSystem ps;
-            internal MainModule(ParticleSystem ps) { this.ps = ps; }
-            public bool loop { get { return ps.looping; } set { ps.looping = value; } }
-            public float duration { get { return ps.duration; } }
-            public MinMaxCurve startLifetime { get { return ps.lifetime; } set { ps.lifetime = value; } }
-            public ParticleSystemSimulationSpace simulationSpace { get { return ps.space; } set { ps.space = value; } }
-            public bool playOnAwake { get { return ps.playOnAwake; } set { ps.playOnAwake = value; } }
-            public int maxParticles { get { return ps.maxParticles; } set { ps.maxParticles = value; } }
-        }
-
         // Unity's defaults for a new system.
         bool emissionEnabled = true, looping = true, playOnAwake = true;
         MinMaxCurve rate = 10f, lifetime = 5f;
@@ -56,11 +44,8 @@ namespace UnityEngine
         public ParticleSystem() { MediaClock.Register(this); }
 
         public EmissionModule emission { get { return new EmissionModule(this); } }
-        public MainModule main { get { return new MainModule(this); } }
         public ParticleSystemSimulationSpace simulationSpace { get { return space; } }
-        public bool isPlaying { get { return run.playing; } }
         public int particleCount { get { return run.particles.Count; } }
-        public float time { get { return run.elapsed; } }
 
         public void Play(bool withChildren = true)
         {
@@ -71,12 +56,6 @@ namespace UnityEngine
                 ps.run.playing = true;
                 ps.run.elapsed = ps.run.pending = 0f;
             }
-        }
-
-        // Stops emitting; live particles play out their lifetime.
-        public void Stop(bool withChildren = true)
-        {
-            foreach (var ps in Family(withChildren)) ps.run.playing = false;
         }
 
         public void Clear(bool withChildren = true)

@@ -1,16 +1,13 @@
 // Stand-in for UnityEngine.Collision, ContactPoint, RaycastHit and QueryTriggerInteraction (engine stand-in): what contacts and queries report.
 namespace UnityEngine
 {
-    public enum QueryTriggerInteraction { UseGlobal = 0, Ignore = 1, Collide = 2 }
+    public enum QueryTriggerInteraction { UseGlobal = 0, Collide = 2 }
 
     public struct ContactPoint
     {
         internal Vector3 p, n;
         internal Collider self, other;
-        public Vector3 point { get { return p; } }
         public Vector3 normal { get { return n; } }
-        public Collider thisCollider { get { return self; } }
-        public Collider otherCollider { get { return other; } }
     }
 
     public class Collision
@@ -21,9 +18,7 @@ namespace UnityEngine
         internal ContactPoint[] points = new ContactPoint[0];
 
         public Collider collider { get { return other; } }
-        public Rigidbody rigidbody { get { return body; } }
         public GameObject gameObject { get { return body != null ? body.gameObject : other.gameObject; } }
-        public Transform transform { get { return gameObject.transform; } }
         public Vector3 relativeVelocity { get { return relative; } }
         public ContactPoint[] contacts { get { return points; } }
     }
@@ -34,10 +29,6 @@ namespace UnityEngine
         internal float d;
         internal Collider c;
         public Vector3 point { get { return p; } }
-        public Vector3 normal { get { return n; } }
-        public float distance { get { return d; } }
         public Collider collider { get { return c; } }
-        public Transform transform { get { return c != null ? c.transform : null; } }
-        public Rigidbody rigidbody { get { return c != null ? c.attachedRigidbody : null; } }
     }
 }

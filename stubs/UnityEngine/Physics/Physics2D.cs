@@ -1,14 +1,9 @@
-// Stand-in for UnityEngine.Collider2D, BoxCollider2D and Physics2D (engine stand-in): world rectangles that point queries (GUI taps) hit.
-using System.Collections.Generic;
+// Stand-in for UnityEngine.Collider2D and BoxCollider2D (engine stand-in): world rectangles that point queries (GUI taps) hit.
 
 namespace UnityEngine
 {
     public class Collider2D : Behaviour
     {
-        internal static readonly List<Collider2D> all = new List<Collider2D>();
-
-        public Collider2D() { all.Add(this); }
-
         public Vector2 offset { get; set; }
         public virtual Bounds bounds { get { return new Bounds(transform.TransformPoint(new Vector3(offset.x, offset.y, 0f)), Vector3.zero); } }
 
@@ -17,8 +12,6 @@ namespace UnityEngine
             var b = bounds;
             return point.x >= b.min.x && point.x <= b.max.x && point.y >= b.min.y && point.y <= b.max.y;
         }
-
-        internal bool Live { get { return !destroyed && enabled && !gameObject.destroyed && gameObject.activeInHierarchy && !gameObject.IsPrefab; } }
     }
 
     public class BoxCollider2D : Collider2D
@@ -40,29 +33,6 @@ namespace UnityEngine
                 b.SetMinMax(new Vector3(lo.x, lo.y, transform.position.z), new Vector3(hi.x, hi.y, transform.position.z));
                 return b;
             }
-        }
-    }
-
-    public static class Physics2D
-    {
-        public const int IgnoreRaycastLayer = 4, DefaultRaycastLayers = -5, AllLayers = -1;
-
-        public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers)
-        {
-            var hits = OverlapPointAll(point, layerMask);
-            return hits.Length > 0 ? hits[0] : null;
-        }
-
-        public static Collider2D[] OverlapPointAll(Vector2 point, int layerMask = DefaultRaycastLayers)
-        {
-            Collider2D.all.RemoveAll(c => c.destroyed);
-            var found = new List<Collider2D>();
-            for (int i = 0; i < Collider2D.all.Count; i++)
-            {
-                var c = Collider2D.all[i];
-                if (c.Live && (layerMask & (1 << c.gameObject.layer)) != 0 && c.OverlapPoint(point)) found.Add(c);
-            }
-            return found.ToArray();
         }
     }
 }

@@ -4,7 +4,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
+    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3 }
 
     public class Camera : Behaviour
     {
@@ -18,7 +18,6 @@ namespace UnityEngine
         public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
         public int cullingMask { get; set; } = -1;
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
-        public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
         public float depth { get; set; }
         public RenderTexture targetTexture { get; set; }
 
@@ -34,21 +33,17 @@ namespace UnityEngine
                 return new Rect(x0 * w, y0 * h, (x1 - x0) * w, (y1 - y0) * h);
             }
         }
-        public int pixelWidth { get { return (int)pixelRect.width; } }
-        public int pixelHeight { get { return (int)pixelRect.height; } }
 
         public float aspect
         {
             get { if (aspectSet.HasValue) return aspectSet.Value; var p = pixelRect; return p.height > 0 ? p.width / p.height : 1f; }
             set { aspectSet = value; }
         }
-        public void ResetAspect() { aspectSet = null; }
 
         public static Camera[] allCameras
         {
             get { return FindObjectsOfType<Camera>().Where(c => c.isActiveAndEnabled).OrderBy(c => c.depth).ToArray(); }
         }
-        public static Camera main { get { return allCameras.FirstOrDefault(c => c.CompareTag("MainCamera")); } }
 
         public void Render() { }
 
@@ -99,22 +94,6 @@ namespace UnityEngine
         }
         public Vector3 WorldToScreenPoint(Vector3 position) { return ViewportToScreenPoint(WorldToViewportPoint(position)); }
         public Vector3 ScreenToWorldPoint(Vector3 position) { return ViewportToWorldPoint(ScreenToViewportPoint(position)); }
-        public Ray ScreenPointToRay(Vector3 position) { return ViewportPointToRay(ScreenToViewportPoint(position)); }
-
-        public Matrix4x4 worldToCameraMatrix
-        {
-            get { return Matrix4x4.Scale(new Vector3(1, 1, -1)) * Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one).inverse; }
-        }
-        public Matrix4x4 cameraToWorldMatrix { get { return worldToCameraMatrix.inverse; } }
-        public Matrix4x4 projectionMatrix
-        {
-            get
-            {
-                Vector2 h = HalfSize;
-                return orthographic ? Matrix4x4.Ortho(-h.x, h.x, -h.y, h.y, nearClipPlane, farClipPlane)
-                    : Matrix4x4.Perspective(fieldOfView, aspect, nearClipPlane, farClipPlane);
-            }
-        }
 
         // A world box is seen unless all its corners lie outside one of the frustum's six planes.
         internal bool Sees(Bounds b)

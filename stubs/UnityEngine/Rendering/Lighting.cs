@@ -1,14 +1,11 @@
 // Stand-in for UnityEngine.Light, Flare, LensFlare, FlareLayer, QualitySettings, Gizmos (engine stand-in): settings kept, nothing drawn.
 namespace UnityEngine
 {
-    public enum LightType { Spot = 0, Directional = 1, Point = 2, Area = 3 }
+    public enum LightType { Directional = 1, Point = 2 }
 
     public class Light : Behaviour
     {
         public LightType type { get; set; } = LightType.Point;
-        public Color color { get; set; } = Color.white;
-        public float intensity { get; set; } = 1f;
-        public Flare flare { get; set; }
     }
 
     public class Flare : Object { }
@@ -16,8 +13,6 @@ namespace UnityEngine
     public class LensFlare : Behaviour
     {
         public Flare flare { get; set; }
-        public float brightness { get; set; } = 1f;
-        public Color color { get; set; } = Color.white;
     }
 
     public class FlareLayer : Behaviour { }

@@ -6,17 +6,11 @@ namespace UnityEngine
     public sealed class Shader : Object
     {
         static readonly Dictionary<string, Shader> shaders = new Dictionary<string, Shader>();
-        static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
 
         public static Shader Find(string name)
         {
             if (!shaders.TryGetValue(name, out var s)) shaders[name] = s = new Shader { name = name };
             return s;
-        }
-        public static int PropertyToID(string name)
-        {
-            if (!ids.TryGetValue(name, out var id)) ids[name] = id = ids.Count + 1;
-            return id;
         }
     }
 
@@ -39,7 +33,6 @@ namespace UnityEngine
             keywords = new HashSet<string>(source.keywords);
         }
 
-        public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
         public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
 
@@ -48,7 +41,6 @@ namespace UnityEngine
 
         T Get<T>(string name, T fallback) { return values.TryGetValue(name, out var v) && v is T t ? t : fallback; }
         public void SetColor(string name, Color value) { values[name] = value; }
-        public Color GetColor(string name) { return Get(name, new Color(0, 0, 0, 0)); }
         public void SetFloat(string name, float value) { values[name] = value; }
         public float GetFloat(string name) { return Get(name, 0f); }
         public void SetVector(string name, Vector4 value) { values[name] = value; }
@@ -60,24 +52,14 @@ namespace UnityEngine
         public Vector2 GetTextureOffset(string name) { var st = Get(name + "_ST", new Vector4(1, 1, 0, 0)); return new Vector2(st.z, st.w); }
 
         public void EnableKeyword(string keyword) { keywords.Add(keyword); }
-        public void DisableKeyword(string keyword) { keywords.Remove(keyword); }
-        public bool IsKeywordEnabled(string keyword) { return keywords.Contains(keyword); }
     }
 
     public sealed class MaterialPropertyBlock
     {
         internal Dictionary<string, object> values = new Dictionary<string, object>();
 
-        public bool isEmpty { get { return values.Count == 0; } }
-        public void Clear() { values.Clear(); }
-        T Get<T>(string name, T fallback) { return values.TryGetValue(name, out var v) && v is T t ? t : fallback; }
         public void SetColor(string name, Color value) { values[name] = value; }
-        public Color GetColor(string name) { return Get(name, new Color(0, 0, 0, 0)); }
-        public void SetFloat(string name, float value) { values[name] = value; }
-        public float GetFloat(string name) { return Get(name, 0f); }
         public void SetVector(string name, Vector4 value) { values[name] = value; }
-        public Vector4 GetVector(string name) { return Get(name, new Vector4(0, 0, 0, 0)); }
         public void SetTexture(string name, Texture value) { values[name] = value; }
-        public Texture GetTexture(string name) { return Get<Texture>(name, null); }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Mesh, MeshFilter, BoneWeight (engine stand-in): geometry kept as arrays, bounds and normals computed.
+// Stand-in for UnityEngine.Mesh, MeshFilter, BoneWeight (engine stand-in): geometry kept as arrays, bounds computed.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -6,16 +6,13 @@ namespace UnityEngine
 {
     public struct BoneWeight
     {
-        public int boneIndex0, boneIndex1, boneIndex2, boneIndex3;
-        public float weight0, weight1, weight2, weight3;
+        public int boneIndex0;
+        public float weight0;
     }
 
     public sealed class Mesh : Object
     {
         Vector3[] verts = new Vector3[0];
-        Vector3[] norms = new Vector3[0];
-        Vector2[] uvs = new Vector2[0];
-        Color[] cols = new Color[0];
         BoneWeight[] weights = new BoneWeight[0];
         Matrix4x4[] poses = new Matrix4x4[0];
         List<int[]> subMeshes = new List<int[]> { new int[0] };
@@ -23,9 +20,6 @@ namespace UnityEngine
         public Bounds bounds { get; set; }
         public int vertexCount { get { return verts.Length; } }
         public Vector3[] vertices { get { return (Vector3[])verts.Clone(); } set { verts = (Vector3[])value.Clone(); RecalculateBounds(); } }
-        public Vector3[] normals { get { return (Vector3[])norms.Clone(); } set { norms = (Vector3[])value.Clone(); } }
-        public Vector2[] uv { get { return (Vector2[])uvs.Clone(); } set { uvs = (Vector2[])value.Clone(); } }
-        public Color[] colors { get { return (Color[])cols.Clone(); } set { cols = (Color[])value.Clone(); } }
         public BoneWeight[] boneWeights { get { return (BoneWeight[])weights.Clone(); } set { weights = (BoneWeight[])value.Clone(); } }
         public Matrix4x4[] bindposes { get { return (Matrix4x4[])poses.Clone(); } set { poses = (Matrix4x4[])value.Clone(); } }
         public int[] triangles { get { return subMeshes.SelectMany(s => s).ToArray(); } set { subMeshes = new List<int[]> { (int[])value.Clone() }; RecalculateBounds(); } }
@@ -37,24 +31,20 @@ namespace UnityEngine
         }
 
         public void SetVertices(List<Vector3> inVertices) { vertices = inVertices.ToArray(); }
-        public void SetTriangles(int[] tris, int submesh) { SetTriangles(tris.ToList(), submesh); }
         public void SetTriangles(List<int> tris, int submesh)
         {
             if (submesh >= subMeshCount) subMeshCount = submesh + 1;
             subMeshes[submesh] = tris.ToArray();
             RecalculateBounds();
         }
-        public int[] GetTriangles(int submesh) { return (int[])subMeshes[submesh].Clone(); }
 
         public void Clear()
         {
-            verts = new Vector3[0]; norms = new Vector3[0]; uvs = new Vector2[0]; cols = new Color[0];
+            verts = new Vector3[0];
             weights = new BoneWeight[0];
             for (int i = 0; i < subMeshes.Count; i++) subMeshes[i] = new int[0];
             bounds = new Bounds();
         }
-
-        public void MarkDynamic() { }
 
         public void RecalculateBounds()
         {
@@ -64,20 +54,8 @@ namespace UnityEngine
             bounds = new Bounds((min + max) * 0.5f, max - min);
         }
 
-        // Each vertex gets the normalized sum of its triangles' area-weighted face normals.
-        public void RecalculateNormals()
-        {
-            var n = new Vector3[verts.Length];
-            foreach (var tris in subMeshes)
-                for (int i = 0; i + 2 < tris.Length; i += 3)
-                {
-                    int a = tris[i], b = tris[i + 1], c = tris[i + 2];
-                    Vector3 face = Vector3.Cross(verts[b] - verts[a], verts[c] - verts[a]);
-                    n[a] += face; n[b] += face; n[c] += face;
-                }
-            for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
-            norms = n;
-        }
+        // Nothing reads normals here (nothing is lit or drawn).
+        public void RecalculateNormals() { }
     }
 
     public class MeshFilter : Component

@@ -4,12 +4,12 @@ using System.Linq;
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+    public enum ShadowCastingMode { Off, On }
 }
 
 namespace UnityEngine
 {
-    public enum SkinQuality { Auto = 0, Bone1 = 1, Bone2 = 2, Bone4 = 4 }
+    public enum SkinQuality { Bone1 = 1 }
 
     public class Renderer : Component
     {
@@ -19,17 +19,11 @@ namespace UnityEngine
 
         public bool enabled { get; set; } = true;
         public Rendering.ShadowCastingMode shadowCastingMode { get; set; } = Rendering.ShadowCastingMode.On;
-        public bool receiveShadows { get; set; } = true;
 
         public Material sharedMaterial
         {
             get { return shared.Length > 0 ? shared[0] : null; }
             set { var m = (Material[])shared.Clone(); if (m.Length == 0) m = new Material[1]; m[0] = value; shared = m; }
-        }
-        public Material[] sharedMaterials
-        {
-            get { return (Material[])shared.Clone(); }
-            set { shared = value == null ? new Material[0] : (Material[])value.Clone(); }
         }
         // The first get makes this renderer's own copy of its shared material (a blank one when it has none).
         public Material material
@@ -111,7 +105,6 @@ namespace UnityEngine
     {
         public Mesh sharedMesh { get; set; }
         public Transform[] bones { get; set; } = new Transform[0];
-        public Transform rootBone { get; set; }
         public SkinQuality quality { get; set; }
         public bool updateWhenOffscreen { get; set; }
         internal override Mesh BoundsMesh { get { return sharedMesh; } }

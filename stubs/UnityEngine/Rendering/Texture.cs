@@ -5,7 +5,7 @@ using Hjg.Pngcs;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4 }
 
     public class Texture : Object
     {
@@ -49,30 +49,6 @@ namespace UnityEngine
         {
             format = textureFormat;
             Allocate(width, height, textureFormat == TextureFormat.RGB24 ? 3 : textureFormat == TextureFormat.Alpha8 ? 1 : 4);
-        }
-
-        static byte ToByte(float f) { return (byte)Mathf.RoundToInt(Mathf.Clamp01(f) * 255f); }
-
-        public Color GetPixel(int x, int y)
-        {
-            var p = new byte[4];
-            Read(Mathf.Clamp(x, 0, w - 1), Mathf.Clamp(y, 0, h - 1), p);
-            return new Color(p[0] / 255f, p[1] / 255f, p[2] / 255f, p[3] / 255f);
-        }
-        public void SetPixel(int x, int y, Color color)
-        {
-            if (x < 0 || y < 0 || x >= w || y >= h) return;
-            Write(x, y, new[] { ToByte(color.r), ToByte(color.g), ToByte(color.b), ToByte(color.a) });
-        }
-        public Color[] GetPixels()
-        {
-            var result = new Color[w * h];
-            for (int y = 0; y < h; y++) for (int x = 0; x < w; x++) result[y * w + x] = GetPixel(x, y);
-            return result;
-        }
-        public void SetPixels(Color[] colors)
-        {
-            for (int y = 0; y < h; y++) for (int x = 0; x < w; x++) SetPixel(x, y, colors[y * w + x]);
         }
 
         // Pixels already live on this side; nothing to upload.
@@ -161,12 +137,6 @@ namespace UnityEngine
         public int depth { get; set; }
 
         public RenderTexture(int width, int height, int depth) { Allocate(width, height, 4); this.depth = depth; }
-
-        public bool IsCreated() { return true; }
-        public bool Create() { return true; }
-        public void Release() { }
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0) { return new RenderTexture(width, height, depthBuffer); }
-        public static void ReleaseTemporary(RenderTexture temp) { }
     }
 
     public static class Graphics

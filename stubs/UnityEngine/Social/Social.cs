@@ -14,13 +14,7 @@ namespace UnityEngine
             set { active = value; }
         }
 
-        public static ILocalUser localUser { get { return Active.localUser; } }
-
         public static void ReportProgress(string achievementID, double progress, Action<bool> callback) { Active.ReportProgress(achievementID, progress, callback); }
         public static void ReportScore(long score, string board, Action<bool> callback) { Active.ReportScore(score, board, callback); }
-        public static void LoadAchievements(Action<IAchievement[]> callback) { Active.LoadAchievements(callback); }
-        public static IAchievement CreateAchievement() { return Active.CreateAchievement(); }
-        public static void ShowAchievementsUI() { Active.ShowAchievementsUI(); }
-        public static void ShowLeaderboardUI() { Active.ShowLeaderboardUI(); }
     }
 }
