@@ -46,16 +46,6 @@ public static class SceneKit
 		return renderer;
 	}
 
-	/// <summary>A solid box: placeholder art and a box collider of that size.</summary>
-	public static GameObject Box(string name, Transform parent, Vector3 localPosition, Vector3 size, string layer = "Default")
-	{
-		var go = Obj(name, parent, localPosition);
-		go.layer = LayerMask.NameToLayer(layer);
-		Art(go, size);
-		go.AddComponent<BoxCollider>().size = size;
-		return go;
-	}
-
 	/// <summary>An audio source with a blank one-second clip.</summary>
 	public static AudioSource Sound(string name, Transform parent)
 	{

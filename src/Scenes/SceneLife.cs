@@ -11,8 +11,6 @@ public static class SceneLife
 {
 	public static void Game(GameObject root)
 	{
-		// Busy-waits real seconds each frame: a switch for debugging, off.
-		root.AddComponent<DebugSlowDown>().enabled = false;
 		root.AddComponent<Screenshooter>();
 		root.AddComponent<iCloudEventListener>();
 	}
