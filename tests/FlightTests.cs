@@ -4,7 +4,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J2 launch and fly, J3 land, J4 crash and replay, J6 pickups, J8 cameras, J21 lander kinds, J25 time and sound.</summary>
+/// <summary>J2 launch and fly, J3 land, J4 crash and replay, J6 pickups, J8 cameras, J21 lander kinds.</summary>
 public class FlightTests
 {
 	/// <summary>Input lines as the start reads them: each line takes a frame, a wait runs frames for its seconds.</summary>
@@ -201,35 +201,6 @@ public class FlightTests
 			Until(() => Lander.IsDead, 3, kind);
 			Until(() => !Lander.IsDead, 3, kind);
 		}
-	}
-
-	static float Mixer(string name)
-	{
-		float value;
-		Game.Instance.Mixer.GetFloat(name, out value);
-		return value;
-	}
-
-	[Fact]
-	public void FallingFastOntoAPlatformKillsInSlowMotionThatEndsAndTheMixerFollowsTheSoundSetting()
-	{
-		GameRun.Start(s => { s.LanderPlatform = 2; s.MaxLanderPlatform = 2; });
-		Drop(Lander.GetPositionInPlatform(3) + Vector3.up * 20);
-		Until(() => Lander.IsDead, 6);
-		Assert.Equal(2, Save.LanderPlatform);
-		Assert.True(Gui.Views.TutorialLanding.Visible);
-		Host.RunSeconds(0.4f);
-		Assert.Equal(0.09f, Time.timeScale);
-		Assert.Equal(0.02f * 0.09f, Time.fixedDeltaTime, 5);
-		Assert.Equal(0.2f, Mixer("masterPitch"));
-		GameRun.Tap(Gui.Views.TutorialLanding.Close);
-		Until(() => Time.timeScale == 1, 10);
-		Assert.Equal(1, Mixer("masterPitch"));
-
-		Assert.Equal(0, Mixer("masterVolume"));
-		Save.SoundSetting = false;
-		Game.Instance.UpdateSoundSetting();
-		Assert.Equal(-100, Mixer("masterVolume"));
 	}
 
 	[Fact]

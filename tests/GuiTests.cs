@@ -4,7 +4,7 @@ using UnityEngine.SceneManagement;
 using GooglePlayGames;
 using Xunit;
 
-/// <summary>J9 platform menu, J10 character select, J14 tutorials, J23 GUI.</summary>
+/// <summary>J9 platform menu, J10 character select, J14 tutorials, J23 GUI, J25 time and sound.</summary>
 public class GuiTests
 {
 	static GuiViews V { get { return Gui.Views; } }
@@ -151,8 +151,15 @@ public class GuiTests
 		Assert.IsNotType<LanderDiscrete>(Game.Instance.CurrentLander);
 	}
 
+	static float Mixer(string name)
+	{
+		float value;
+		Game.Instance.Mixer.GetFloat(name, out value);
+		return value;
+	}
+
 	[Fact]
-	public void CrashOnPlatform3AndEmptyTankOnPlatform2Tutorials()
+	public void CrashOnPlatform3InSlowMotionAndEmptyTankOnPlatform2TutorialsAndTheMixerFollowsTheSoundSetting()
 	{
 		GameRun.Start(save => { save.LanderPlatform = 2; save.MaxLanderPlatform = 2; });
 		var lander = Game.Instance.CurrentLander;
@@ -162,12 +169,16 @@ public class GuiTests
 		var landing = V.TutorialLanding;
 		Until(() => landing.Visible, 1, "no landing tutorial");
 		Assert.True(lander.IsDead);
+		Assert.Equal(2, Save.LanderPlatform);
 		Host.RunSeconds(0.5f);
-		Assert.True(Time.timeScale < 0.2f);
+		Assert.Equal(0.09f, Time.timeScale);
+		Assert.Equal(0.02f * 0.09f, Time.fixedDeltaTime, 5);
+		Assert.Equal(0.2f, Mixer("masterPitch"));
 		Assert.Same(landing.Close, Gui.Instance.FocusView);
 		Assert.True(V.FuelBar.ForceHide);
 		Press(KeyCode.Return);
 		Until(() => !landing.Visible && Time.timeScale == 1 && !V.FuelBar.ForceHide && OnPlatform, 5);
+		Assert.Equal(1, Mixer("masterPitch"));
 
 		Press(KeyCode.RightArrow);
 		Until(() => !OnPlatform, 1);
@@ -177,6 +188,11 @@ public class GuiTests
 		Assert.Same(fuel.Close, Gui.Instance.FocusView);
 		GameRun.Tap(fuel.Close);
 		Until(() => !fuel.Visible, 2);
+
+		Assert.Equal(0, Mixer("masterVolume"));
+		Save.SoundSetting = false;
+		Game.Instance.UpdateSoundSetting();
+		Assert.Equal(-100, Mixer("masterVolume"));
 	}
 
 	[Fact]

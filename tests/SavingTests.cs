@@ -126,7 +126,7 @@ public class SavingTests
 	public void ScreenshotMilestonesTakesTheMilestoneSelfies()
 	{
 		Boot();
-		CUDLR.Console.Run("screenshotmilestones");
+		Run("screenshotmilestones");
 		var first = Milestones.List[0].SceneName;
 		Assert.True(Host.RunUntil(() => Selfies.Exists(first), 30), "no selfie taken");
 		Assert.False(Gui.Instance.GuiCamera.enabled);
