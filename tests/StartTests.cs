@@ -47,10 +47,28 @@ public class StartTests
 	[Fact]
 	public void CrossingTheLoopEndStartsTheNextLoop()
 	{
-		GameRun.Start();
+		GameRun.Start(save => { save.LanderPlatform = GameVars.LastPlatform; save.MaxLanderPlatform = GameVars.LastPlatform; }, "ForwardLander");
 		var lander = Game.Instance.CurrentLander;
-		Game.Instance.Offset = GameVars.LoopEnd - Mathf.FloorToInt(lander.transform.position.x);
-		Host.Run(1);
-		Assert.True(Game.Instance.Offset + lander.transform.position.x < GameVars.LoopStart + 10);
+		Assert.NotNull(WorldGenerator.Instance.PlatformGenerator.GetInstance(GameVars.LastPlatform));
+		// The milestones past the seam are loaded ahead.
+		Assert.True(SceneManager.GetSceneByName("Milestone1").isLoaded);
+
+		// ForwardLander carries it over the loop end: the course shifts back by one loop.
+		int offset = Game.Instance.Offset;
+		Assert.True(Host.RunUntil(() => Game.Instance.Offset != offset, 5));
+		Assert.Equal(offset - (GameVars.LoopEnd - GameVars.LoopStart), Game.Instance.Offset);
+
+		// Stopped just over platform 1 (the camera jumps there: it follows at 10 units a second),
+		// it lands there and the next loop is counted and saved.
+		lander.GetComponent<ForwardLander>().enabled = false;
+		lander.transform.position = lander.GetPositionInPlatform(1) + Vector3.up * 0.3f;
+		Game.Instance.MainCamera.JumpToTarget();
+		Assert.True(Host.RunUntil(() => WorldGenerator.Instance.PlatformGenerator.GetInstance(1) != null, 3));
+		lander.CustomMovement = false;
+		Game.Instance.OnPlatform = false;
+		Assert.True(Host.RunUntil(() => SaveGame.Instance.LanderPlatform == 1, 3));
+		SaveGame.Instance.Load();
+		Assert.Equal(1, SaveGame.Instance.Loop);
+		Assert.Equal(1, SaveGame.Instance.MaxLoop);
 	}
 }

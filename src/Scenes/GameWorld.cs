@@ -1,8 +1,10 @@
+using System;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
 /// The world: the "WorldGenerator" root of the Game scene (base terrain, two background ranges,
-/// the course's platforms, coins and floats from their PrePosition resources, plants, small
+/// the course's platforms, coins and floats from their text resources, plants, small
 /// plants and cows), the prefabs it places, the sky and lights that follow the world's
 /// customizer, and the world scenes whose first root holds the WorldCustomizer.
 /// </summary>
@@ -166,11 +168,23 @@ public static class GameWorld
 		return baseTerrain;
 	}
 
+	/// <summary>
+	/// A generator over the course positions of a text resource, one entry a line: "x y" for the
+	/// platforms (line n is platform n), "platform x y" for coins and floats.
+	/// </summary>
 	static T PrePositions<T>(string name, Transform parent, string resource) where T : PrePositionsGenerator
 	{
 		var generator = SceneKit.Obj<T>(name, parent);
 		generator.Ranges = new GenerationRange[0];
-		generator.PrePosition = Resources.Load<PrePosition>(resource);
+		var lines = Resources.Load<TextAsset>(resource).text.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+		generator.PrePosition = ScriptableObject.CreateInstance<PrePosition>();
+		generator.PrePosition.Values = new PrePosition.Value[lines.Length];
+		for (int i = 0; i < lines.Length; i++)
+		{
+			var f = Array.ConvertAll(lines[i].Split(' '), v => float.Parse(v, CultureInfo.InvariantCulture));
+			int n = f.Length - 2;
+			generator.PrePosition.Values[i] = new PrePosition.Value { Position = new Vector3(f[n], f[n + 1]), Enabled = true, Platform = n > 0 ? (int)f[0] : i + 1 };
+		}
 		return generator;
 	}
 

@@ -53,4 +53,10 @@ namespace UnityEngine
     {
         public static T CreateInstance<T>() where T : ScriptableObject, new() { return new T(); }
     }
+
+    public class TextAsset : Object
+    {
+        public TextAsset(string text) { this.text = text; }
+        public string text { get; }
+    }
 }

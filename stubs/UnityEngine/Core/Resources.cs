@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Resources and PlayerPrefs (engine stand-in): resources are JSON files in
+// Stand-in for UnityEngine.Resources and PlayerPrefs (engine stand-in): resources are JSON files (text assets .txt) in
 // Resources/ beside the game's assembly; PlayerPrefs keeps its keys in a file under persistentDataPath.
 using System;
 using System.Collections.Generic;
@@ -12,9 +12,14 @@ namespace UnityEngine
     {
         static readonly JsonSerializerOptions options = new JsonSerializerOptions { IncludeFields = true, PropertyNameCaseInsensitive = true };
 
-        /// <summary>Makes a T and fills its serialized fields from Resources/name.json; null when there is no such file.</summary>
+        /// <summary>Makes a T and fills its serialized fields from Resources/name.json, or a TextAsset of Resources/name.txt; null when there is no such file.</summary>
         public static T Load<T>(string name) where T : Object
         {
+            if (typeof(T) == typeof(TextAsset))
+            {
+                var text = Path.Combine(AppContext.BaseDirectory, "Resources", name + ".txt");
+                return File.Exists(text) ? (T)(Object)new TextAsset(File.ReadAllText(text)) { name = name } : null;
+            }
             var path = Path.Combine(AppContext.BaseDirectory, "Resources", name + ".json");
             if (!File.Exists(path)) return null;
             var asset = (T)Activator.CreateInstance(typeof(T));
