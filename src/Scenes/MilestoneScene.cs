@@ -26,7 +26,7 @@ public static class MilestoneScene
 		// A milestone without selfies holds a coin box over its platform, where a landing passes.
 		if (def.SelfieCount == 0)
 		{
-			var platform = Resources.Load<PrePosition>(GameWorld.PlatformPositions).Values[def.Platform - 1].Position;
+			var platform = WorldGenerator.Instance.PlatformGenerator.PrePosition.Values[def.Platform - 1].Position;
 			GameWorld.CoinBox(root.transform, platform - root.transform.position + new Vector3(0, 1.6f, 0));
 			return;
 		}
