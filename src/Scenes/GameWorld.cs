@@ -314,7 +314,7 @@ public static class GameWorld
 
 	// ---- art ----
 
-	static GameObject Part(string name, Transform parent, Vector3 position, Vector3 size, Material look)
+	public static GameObject Part(string name, Transform parent, Vector3 position, Vector3 size, Material look)
 	{
 		var go = SceneKit.Obj(name, parent, position);
 		Paint(SceneKit.Art(go, size), look);

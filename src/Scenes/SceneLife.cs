@@ -25,9 +25,9 @@ public static class SceneLife
 	public static void SmallPlant(GameObject plant, Material look)
 	{
 		var bush = plant.transform.Find("Bush").gameObject;
-		var bush2 = Part("Bush2", plant.transform, bush.transform.localPosition, new Vector3(0.5f, 0.7f, 0.5f), look);
+		var bush2 = GameWorld.Part("Bush2", plant.transform, bush.transform.localPosition, new Vector3(0.5f, 0.7f, 0.5f), look);
 		plant.AddComponent<Chooser>().Options = new[] { bush, bush2 };
-		var fruit = Part("Berry", plant.transform, new Vector3(0.3f, 0.6f, 0), new Vector3(0.3f, 0.3f, 0.3f), look);
+		var fruit = GameWorld.Part("Berry", plant.transform, new Vector3(0.3f, 0.6f, 0), new Vector3(0.3f, 0.3f, 0.3f), look);
 		fruit.AddComponent<SphereCollider>().radius = 0.15f;
 		fruit.AddComponent<Rigidbody>();
 		plant.AddComponent<ResetRigidbodies>();
@@ -36,9 +36,9 @@ public static class SceneLife
 	/// <summary>An owl on a post that looks at the next platform, and a row of clouds that drifts down around the lander.</summary>
 	public static void World(Transform root, Material look)
 	{
-		var owl = Part("Owl", root, new Vector3(4, 3, 3), new Vector3(0.6f, 0.8f, 0.6f), look);
+		var owl = GameWorld.Part("Owl", root, new Vector3(4, 3, 3), new Vector3(0.6f, 0.8f, 0.6f), look);
 		owl.AddComponent<ReoffsetObject>();
-		owl.AddComponent<HeadTurner>().Head = Part("Head", owl.transform, new Vector3(0, 0.6f, 0), new Vector3(0.5f, 0.4f, 0.5f), look).transform;
+		owl.AddComponent<HeadTurner>().Head = GameWorld.Part("Head", owl.transform, new Vector3(0, 0.6f, 0), new Vector3(0.5f, 0.4f, 0.5f), look).transform;
 
 		var clouds = SceneKit.Obj("CloudRow", root);
 		var tracker = clouds.AddComponent<CrossTracker>();
@@ -46,7 +46,7 @@ public static class SceneLife
 		tracker.LowLeft = SceneKit.Obj("LowLeft", clouds.transform).transform;
 		tracker.UpRight = SceneKit.Obj("UpRight", clouds.transform, new Vector3(8, 6, 0)).transform;
 		for (int i = 0; i < 3; i++)
-			Part("Cloud" + i, clouds.transform, new Vector3(-8 + 8 * i, 3, 0), new Vector3(3, 1, 0.2f), look);
+			GameWorld.Part("Cloud" + i, clouds.transform, new Vector3(-8 + 8 * i, 3, 0), new Vector3(3, 1, 0.2f), look);
 	}
 
 	/// <summary>
@@ -95,12 +95,5 @@ public static class SceneLife
 	{
 		look.shader = Shader.Find("Pomelo/Sky");
 		return look;
-	}
-
-	static GameObject Part(string name, Transform parent, Vector3 position, Vector3 size, Material look)
-	{
-		var go = SceneKit.Obj(name, parent, position);
-		SceneKit.Art(go, size).sharedMaterial = look;
-		return go;
 	}
 }
