@@ -19,20 +19,37 @@ public class Jobs : SingletonMonoBehaviour<Jobs> {
   }
 
   private void run() {
-    while (true) {
+    while (runnerThread != null) {
       Action job = null;
       lock (jobQueue) {
         if (jobQueue.Count > 0) {
           job = jobQueue.Dequeue();
-        } else {
-          // Wait releases the lock until AddJob pulses; the loop then checks the queue again.
+        } else if (runnerThread != null) {
+          // Wait releases the lock until AddJob or OnDestroy pulses; the loop then checks again.
           Monitor.Wait(jobQueue);
         }
       }
       if (job != null) {
-        // Runs outside the lock so AddJob is not blocked by a long job.
-        job();
+        // Runs outside the lock so AddJob is not blocked by a long job. A failing job is logged and
+        // the runner goes on with the next one.
+        try {
+          job();
+        } catch (Exception e) {
+          UnityEngine.Debug.LogException(e);
+        }
       }
+    }
+  }
+
+  /// <summary>
+  /// Unity destroys every object when the application quits, so this also ends the runner then.
+  /// Jobs still queued are dropped.
+  /// </summary>
+  protected override void OnDestroy() {
+    base.OnDestroy();
+    lock (jobQueue) {
+      runnerThread = null;
+      Monitor.PulseAll(jobQueue);
     }
   }
 

@@ -1,4 +1,6 @@
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -70,5 +72,24 @@ public class StartTests
 		SaveGame.Instance.Load();
 		Assert.Equal(1, SaveGame.Instance.Loop);
 		Assert.Equal(1, SaveGame.Instance.MaxLoop);
+	}
+
+	[Fact]
+	public void TheJobRunnerOutlivesAThrowingJob()
+	{
+		GameRun.Start();
+		var ran = new ManualResetEventSlim();
+		Jobs.Instance.AddJob(() => { throw new System.InvalidOperationException("a failing job"); });
+		Jobs.Instance.AddJob(ran.Set);
+		Assert.True(ran.Wait(2000));
+	}
+
+	[Fact]
+	public void TheJobRunnerStopsWithItsObject()
+	{
+		GameRun.Start();
+		var runner = (Thread)typeof(Jobs).GetField("runnerThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Jobs.Instance);
+		UnityEngine.Object.DestroyImmediate(Jobs.Instance);
+		Assert.True(runner.Join(2000));
 	}
 }
