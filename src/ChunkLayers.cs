@@ -93,6 +93,9 @@ public class ChunkLayers
     IEnumerator genereateTerrainCoroutine(int from, int width, bool threaded) {
         if (Generating)
             Debug.LogWarning ("in use");
+        // A build still running owns the buffers and ready, so this one starts after it is uploaded.
+        while (Generating)
+            yield return null;
         Generating = true;
         From = from;
         Width = width;

@@ -25,7 +25,7 @@ public class PrePositionsGenerator : PrefabGenerator {
 		// FindX can return the entry just before the first position at or past x, so one more
 		// entry is scanned. The range check below skips any entry that falls outside the window.
 		int endIndex = FindX (endX, 0, PrePosition.Values.Length - 1) + 1;
-		for (int i = startIndex; i <= endIndex; i++) {
+		for (int i = startIndex; i <= endIndex && i < PrePosition.Values.Length; i++) {
 			if (PrePosition.Values[i].Enabled == false) {
 				continue;
 			}

@@ -112,7 +112,7 @@ public abstract class PrefabGenerator : MonoBehaviour
 				GenerationRange range = Ranges[i];
 				float pos = range.StartX;
 				while (pos < range.EndX) {
-					positions.Add(pos - SingletonMonoBehaviour<Game>.Instance.Offset);
+					positions.Add(pos);
 					float distance =
 						Mathf.Lerp(range.Distance.Min, range.Distance.Max, Noise01(pos));
 					// A step of zero or less would never reach EndX, so building stops with the
@@ -150,7 +150,7 @@ public abstract class PrefabGenerator : MonoBehaviour
 				
 		int startIndex = FindX (startX, 0, positions.Count - 1);
 		int endIndex = FindX (endX, 0, positions.Count - 1) + 1;
-		for (int i = startIndex; i <= endIndex; i++) {
+		for (int i = startIndex; i <= endIndex && i < positions.Count; i++) {
 			float pos = getOffsetedPositionAt(i);
 			
 			if(pos >= startX && pos <= endX) {

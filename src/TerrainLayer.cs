@@ -232,7 +232,7 @@ public class TerrainLayer
         from += NoiseStartX;
         float[,] v = heights;
         float previousNoise = TerrainNoise(from - 1);
-        float previousSlope = previousNoise / 2f + 0.5f;
+        float previousSlope = Mathf.Ceil((previousNoise / 2f + 0.5f) * 0.5f + BaseDepth);
 
         float noise = TerrainNoise(from);
         for (int i = 0; i < blocks + 2; i++)

@@ -74,6 +74,58 @@ public class StartTests
 		Assert.Equal(1, SaveGame.Instance.MaxLoop);
 	}
 
+	class Cliff : CliffLayer { public float[,] Rows { get { return heights; } } }
+
+	[Fact]
+	public void AChunksFirstRowIsFlaggedOnlyWhereTheDepthChanges()
+	{
+		var whole = new Cliff();
+		whole.GenerateMesh(new MeshData(), new MeshData(), 0, 60);
+		int k = Enumerable.Range(2, 50).First(i => Enumerable.Range(i - 2, 4).All(j => whole.Rows[j, 1] == whole.Rows[i, 1]));
+		var part = new Cliff();
+		part.GenerateMesh(new MeshData(), new MeshData(), k, 10);
+		Assert.Equal(whole.Rows[k, 2], part.Rows[0, 2]);
+		Assert.Equal(whole.Rows[k, 3], part.Rows[0, 3]);
+	}
+
+	[Fact]
+	public void ARebuildWaitsForTheChunksRunningBuild()
+	{
+		GameRun.Start();
+		var chunk = new GameObject("Probe").AddComponent<TerrainGenerator>().GetChunk();
+		var layers = chunk.ChunkLayers[0];
+		layers.Initialize(new GameObject("ProbeChunk"));
+		var gate = new ManualResetEventSlim();
+		Jobs.Instance.AddJob(gate.Wait);
+		layers.GenerateTerrain(0, 10, true);
+		layers.GenerateTerrain(100, 10, true);
+		gate.Set();
+		Assert.True(Host.RunUntil(() => !layers.Generating, 2));
+		Thread.Sleep(200);
+		Host.Run(3);
+		Assert.False(layers.Generating);
+
+		var fresh = new ChunkLayers { Data = layers.Data };
+		fresh.Initialize(new GameObject("FreshChunk"));
+		fresh.GenerateTerrain(100, 10, false);
+		Assert.Equal(fresh.GameObject.GetComponent<MeshFilter>().sharedMesh.vertices, layers.GameObject.GetComponent<MeshFilter>().sharedMesh.vertices);
+	}
+
+	[Fact]
+	public void RangesOfNoneOrOnePositionGenerate()
+	{
+		GameRun.Start();
+		var cows = WorldGenerator.Instance.PrefabGenerators.OfType<CowGenerator>().Single();
+		foreach (var ranges in new[] { new GenerationRange[0], new[] { new GenerationRange { StartX = 0, EndX = 1, Distance = new NumberRange { Min = 40, Max = 90 } } } })
+		{
+			cows.Ranges = ranges;
+			cows.positions = null;
+			cows.Clear();
+			cows.Generate(WorldGenerator.Instance, -10, 10);
+			Assert.Equal(ranges.Length, cows.positions.Count);
+		}
+	}
+
 	[Fact]
 	public void TheJobRunnerOutlivesAThrowingJob()
 	{
