@@ -244,8 +244,8 @@ public class FloatCoinPositioner : MonoBehaviour {
 	
 	/// <summary>
 	/// Starts on the path and scans up and down in 0.1 steps, up to twice the radius, for the first
-	/// spot the sphere check allows. Only test2Layer colliders are ignored, so the float must clear
-	/// the current plan's path.
+	/// spot the sphere check allows. The check counts every layer, so the float must clear both the
+	/// current plan's path and the reference plan's.
 	/// </summary>
 	private Vector3 PositionFloat(AutoLander2.FlightPlan plan) {
 		float radius = FloatGenerator.Prefab.GetComponent<Collider>().bounds.extents.x * FloatRadiusFactor;
@@ -260,13 +260,13 @@ public class FloatCoinPositioner : MonoBehaviour {
 			// now try placing the float close to this position
 			for (float step = 0f; step < radius * 2f; step += 0.1f) {
 				Vector3 position = initialPosition + Vector3.up * step;
-				if (!Physics.CheckSphere(position, radius, ~(1 << test2Layer)) &&
+				if (!Physics.CheckSphere(position, radius, ~0) &&
 				    GoodFloatPosition(position, radius)) {
 					return position;
 				}
 				
 				position = initialPosition + Vector3.down * step;
-				if (!Physics.CheckSphere(position, radius, ~(1 << test2Layer)) &&
+				if (!Physics.CheckSphere(position, radius, ~0) &&
 				    GoodFloatPosition(position, radius)) {
 					return position;
 				}

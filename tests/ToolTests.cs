@@ -46,6 +46,28 @@ public class ToolTests
 	}
 
 	[Fact]
+	public void FloatsKeepClearOfTheReferencePlansPath()
+	{
+		StartWith(null, "AutoLander2", "FloatCoinPositioner");
+		Until(() => !Game.Instance.OnPlatform, 2);
+		var positioner = Lander.GetComponent<FloatCoinPositioner>();
+		var plan = Lander.GetComponent<AutoLander2>().CurrentFlightPlan;
+		var shifted = plan.Result.Clone();
+		shifted.StartPosition += Vector3.up * 1.5f;
+		positioner.FloatCount = 10;
+		var floats = new List<Vector3>();
+		positioner.CreatePositions(plan, new List<Vector3>(), floats, new AutoLander2.FlightPlan { Thrusts = plan.Thrusts, Result = shifted });
+		Assert.NotEmpty(floats);
+
+		// The reference path's colliders, switched on again, touch no float.
+		int test2 = LayerMask.NameToLayer("LanderTest2");
+		foreach (var c in GameObject.Find("TempColliders").GetComponentsInChildren<Collider>(true))
+			if (c.gameObject.layer == test2) c.gameObject.SetActive(true);
+		float radius = positioner.FloatGenerator.Prefab.GetComponent<Collider>().bounds.extents.x * positioner.FloatRadiusFactor;
+		Assert.All(floats, f => Assert.False(Physics.CheckSphere(f, radius, 1 << test2)));
+	}
+
+	[Fact]
 	public void ToolArgumentsSetTheStrategyTheRecordedPlansFlyANewGameAndEvolveLands()
 	{
 		StartWith(null, "AutoLander2", "AutoLander2.CurrentStrategy=PlayRecorded");
