@@ -88,9 +88,9 @@ public class Chooser : MonoBehaviour {
 		}
 
 		CreateNoise();
-		// noise * Length can round up to Length, for example 0.95 * 3 gives 3, so it is clamped to
-		// the last index.
-		return Options[Mathf.Clamp(Mathf.RoundToInt(Noise01(x) * Options.Length), 0, Options.Length - 1)];
+		// Flooring gives each option an equal share of [0, 1); the clamp keeps a noise that rounds up
+		// to 1 on the last index.
+		return Options[Mathf.Clamp(Mathf.FloorToInt(Noise01(x) * Options.Length), 0, Options.Length - 1)];
 	}
 	
 	protected float Noise01(double x) {

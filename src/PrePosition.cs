@@ -24,7 +24,7 @@ public class PrePosition : ScriptableObject {
 	int Find(float x, int min, int max)
 	{
 		if (max - min <= 1)
-			return min;
+			return max > min && x >= Values[max].Position.x ? max : min;
 
 		float currMinX = Values[min].Position.x;
 		float currMaxX = Values[max].Position.x;

@@ -45,7 +45,7 @@ public class SmallPlantGenerator : PrefabGenerator {
 			return false;
 
 		int platformsMask = (1 << LayerMask.NameToLayer("Default")) | (1 << LayerMask.NameToLayer("Platform"));
-		if (Physics.SphereCast(new Ray(Offset + hitInfo.point, new Vector3(0,0,1)), 4, 20, platformsMask))
+		if (Physics.SphereCast(new Ray(hitInfo.point, new Vector3(0,0,1)), 4, 20, platformsMask))
 		{
 			return false;
 		}
