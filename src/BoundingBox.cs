@@ -52,11 +52,6 @@ public class BoundingBox : MonoBehaviour
             UpdateBounds();
             var mainCamera = Gui.Instance.GuiCamera;
             float ar = mainCamera.aspect;
-            // The aspect is kept at 1 or more, so portrait is handled like landscape.
-            if (ar < 1)
-            {
-                ar = 1 / ar;
-            }
             Bounds cameraBounds = new Bounds(mainCamera.transform.position, 
                 new Vector3(mainCamera.orthographicSize * ar * 2, mainCamera.orthographicSize * 2));
 

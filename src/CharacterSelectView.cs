@@ -335,8 +335,11 @@ public class CharacterSelectView : GuiView
             {
                 go = child.gameObject;
             }
-            itemView.Animator = go.GetComponentInChildren<Animator>();
-            if (itemView.Animator)
+            if (itemView != null)
+            {
+                itemView.Animator = go.GetComponentInChildren<Animator>();
+            }
+            if (itemView != null && itemView.Animator)
             {
                 itemView.Animator.SetBool("flying", true);
                 itemView.Animator.SetFloat("direction", 0.5f);

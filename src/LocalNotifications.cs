@@ -61,7 +61,7 @@ public class LocalNotifications : SingletonMonoBehaviour<LocalNotifications> {
         // A past time gives a negative delta. The cast to long drops fractional seconds.
         TimeSpan delta = time - DateTime.Now;
 
-        Prime31.AndroidNotificationConfiguration notificationConfig = new Prime31.AndroidNotificationConfiguration((long)delta.TotalSeconds, "Mars: Mars", config.Title, config.Title);
+        Prime31.AndroidNotificationConfiguration notificationConfig = new Prime31.AndroidNotificationConfiguration((long)delta.TotalSeconds, "Mars: Mars", config.Message, config.Title);
         if (config.Type == NotificationType.SupplyBox)
             notificationConfig.largeIcon = "ic_onesignal_large_icon_supply";
         else

@@ -60,8 +60,8 @@ public class MainCamera : MonoBehaviour {
 		
 		float depth = Camera.WorldToViewportPoint(newPosition).z;
 		
-		Vector3 bottomLeft = Camera.ViewportToWorldPoint( new Vector3(0, 1, depth));
-		Vector3 topRight = Camera.ViewportToWorldPoint( new Vector3(1, 0, depth));
+		Vector3 bottomLeft = Camera.ViewportToWorldPoint( new Vector3(0, 0, depth));
+		Vector3 topRight = Camera.ViewportToWorldPoint( new Vector3(1, 1, depth));
 
 		return new Bounds ((bottomLeft + topRight) / 2, topRight - bottomLeft);
 	}

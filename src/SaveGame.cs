@@ -659,11 +659,11 @@ public class SaveGame
   {
     SimpleJSON.JSONNode newJson = SimpleJSON.JSON.Parse(save);
     // Local data is loaded first so the comparison is against it. Cloud data wins only with
-    // strictly greater PlayTime.
+    // strictly greater PlayTime; an unparsable cloud save keeps the local data.
     if(!loaded) {
       Load();
     }
-    if(PlayTime < newJson["PlayTime"].AsFloat) {
+    if(newJson != null && PlayTime < newJson["PlayTime"].AsFloat) {
       Debug.Log("greater playtime from internet");
       json = newJson;
       loaded = true;

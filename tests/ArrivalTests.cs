@@ -283,6 +283,15 @@ public class ArrivalTests
 	}
 
 	[Fact]
+	public void ScheduledNotificationsShowTheirMessage()
+	{
+		GameRun.Start();
+		Save.SupplyBoxLandingTime = DateTime.Now.AddHours(1);
+		LocalNotifications.Instance.ReScheduleAll();
+		Assert.Equal("A supply box is waiting for you", Prime31.EtceteraAndroid.Scheduled.Values.First().subtitle);
+	}
+
+	[Fact]
 	public void SupplyBoxCoinsFollowTheWeightsAndTheMultiplier()
 	{
 		UnityEngine.Random.InitState(5);

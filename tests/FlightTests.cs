@@ -141,6 +141,15 @@ public class FlightTests
 	}
 
 	[Fact]
+	public void TheGamePlaneBoundsAtADepthHoldTheViewCentre()
+	{
+		GameRun.Start();
+		var main = Game.Instance.MainCamera;
+		var bounds = main.GamePlaneBoundsAt(20);
+		Assert.True(bounds.size.y > 0 && bounds.Contains(bounds.center), bounds.ToString());
+	}
+
+	[Fact]
 	public void TheCameraKeepsLanderAndNextPlatformInViewAndTheInsetFollowsOffScreen()
 	{
 		GameRun.Start(s => { s.LanderPlatform = 2; s.MaxLanderPlatform = 2; });

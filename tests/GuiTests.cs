@@ -146,6 +146,29 @@ public class GuiTests
 		Assert.IsNotType<LanderDiscrete>(Game.Instance.CurrentLander);
 	}
 
+	[Fact]
+	public void CharacterSelectShowsABareModelInTheCharactersParentAsNotOwned()
+	{
+		GameRun.Start();
+		var select = V.CharacterSelect;
+		var model = new GameObject("Kite");
+		SceneKit.Art(model, Vector3.one).sharedMaterial = new Material(Shader.Find("Unlit/Texture"));
+		model.transform.SetParent(select.CharactersParent, false);
+		select.ShowAnimated();
+		Assert.Same(select.NotOwnedMaterial, model.GetComponent<Renderer>().sharedMaterial);
+	}
+
+	[Fact]
+	public void PanelsFitAPortraitGuiCamera()
+	{
+		GameRun.Start();
+		var launch = V.LaunchMenu;
+		var camera = Gui.Instance.GuiCamera;
+		camera.aspect = 0.5f;
+		launch.GetComponentInChildren<BoundingBox>(true).Apply();
+		Assert.Equal(camera.orthographicSize * 2 * 0.5f / 17.8f, launch.transform.localScale.x, 3);
+	}
+
 	static float Mixer(string name)
 	{
 		float value;

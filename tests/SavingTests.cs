@@ -192,6 +192,14 @@ public class SavingTests
 	}
 
 	[Fact]
+	public void AnUnreadableCloudSaveKeepsTheLocalOne()
+	{
+		Boot(save => save.Coins = 30);
+		SaveGame.Instance.Load("{\"coins\":");
+		Assert.Equal(30, SaveGame.Instance.Coins);
+	}
+
+	[Fact]
 	public void ACodeResultRaisesProgressAddsCoinsAndCharactersAndClearingResets()
 	{
 		Boot(save => { save.LanderPlatform = 20; save.MaxLanderPlatform = 20; save.Coins = 10; });
