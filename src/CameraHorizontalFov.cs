@@ -10,9 +10,9 @@ public class CameraHorizontalFov : MonoBehaviour
 	public void Update()
 	{
 		camera = camera ?? GetComponent<Camera>();
-		// Converts the horizontal FOV to a vertical one for the current aspect. For example, 90 /
-		// (16/9) ≈ 50.6.
-		float vertical = HorizontalFieldOfView / camera.aspect;
+		// Converts the horizontal FOV to a vertical one for the current aspect, through the tangents
+		// of the half angles. For example, 90 at 16/9 gives about 58.7.
+		float vertical = 2 * Mathf.Atan(Mathf.Tan(HorizontalFieldOfView / 2 * Mathf.Deg2Rad) / camera.aspect) * Mathf.Rad2Deg;
 
 		// The 0.01 tolerance avoids rewriting the camera every frame.
 		if (Mathf.Abs(vertical - camera.fieldOfView) > 0.01f)

@@ -78,6 +78,7 @@ public class ComboCounterView : GuiView
         // it.
         lastCombo = SaveGame.Instance.Combo;
         ComboText.text = ComboText.sceneText.Replace("{N}", lastCombo.ToString());
+        UpdateCountBar(lastCombo);
         Play("Count");
         animating = false;
     }

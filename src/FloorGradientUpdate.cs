@@ -15,7 +15,7 @@ public class FloorGradientUpdate : MonoBehaviour
 	private float lastOriginX = float.PositiveInfinity;
 	private Renderer Renderer;
 	private Vector3 lastReference;
-	void FixedUpdate()
+	void Update()
 	{
 		if (Renderer == null)
 			Renderer = GetComponent<Renderer>();

@@ -597,7 +597,7 @@ public class Game : SingletonMonoBehaviour<Game>
 	
 		Analytics.LogCharacterLoad(name);
 		
-        SaveGame.Instance.CurrentCharacter = name;
+        SaveGame.Instance.CurrentCharacter = character.Name;
 
         var scenename = character.SceneName;
 

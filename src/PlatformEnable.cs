@@ -8,10 +8,18 @@ public class PlatformEnable : MonoBehaviour
   public bool TV = true;
 
   /// <summary>
-  /// Only the Android flag is read here, once, at Start.
+  /// The flag of the build's platform is read here, once, at Start.
   /// </summary>
   void Start()
   {
+#if UNITY_TVOS
+    gameObject.SetActive(TV);
+#elif UNITY_IOS
+    gameObject.SetActive(iOS);
+#elif UNITY_WEBGL
+    gameObject.SetActive(Web);
+#else
     gameObject.SetActive(Android);
+#endif
   }
 }

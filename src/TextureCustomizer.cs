@@ -50,7 +50,7 @@ public class TextureCustomizer : PropertyCustomizer
 		Renderers = new List<Renderer>();
 		foreach (var r in GetComponentsInChildren<Renderer>(true))
 		{
-			if (r.GetComponent<TextMeshPro>() == null && r.GetComponentsInParent<TextureCustomizerIgnore>().Length == 0)
+			if (r.GetComponent<TextMeshPro>() == null && r.GetComponentsInParent<TextureCustomizerIgnore>(true).Length == 0)
 			{
 				Renderers.Add(r);
 			}

@@ -13,6 +13,7 @@ namespace UnityEngine
 
         public static float Cos(float f) => (float)Math.Cos(f);
         public static float Tan(float f) => (float)Math.Tan(f);
+        public static float Atan(float f) => (float)Math.Atan(f);
         public static float Exp(float p) => (float)Math.Exp(p);
         public static float Log(float f) => (float)Math.Log(f);
         public static float Abs(float f) => Math.Abs(f);
