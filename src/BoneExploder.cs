@@ -101,12 +101,12 @@ public class BoneExploder : MonoBehaviour {
 	public void Explode(Vector3 collisionVelocity) {
 		GameObject copy = Instantiate(Lander.MeshObject);
 		// The coroutine runs on a component of the copy, so destroying the copy also stops it.
-		copy.AddComponent<MonoBehaviour>().StartCoroutine(ExplodeCoroutine(copy, collisionVelocity, null));
+		copy.AddComponent<BaseMonoBehaviour>().StartCoroutine(ExplodeCoroutine(copy, collisionVelocity, null));
 	}
 	
 	public void ExplodeAndAbsorb(Vector3 collisionVelocity, Transform absorb) {
 		GameObject copy = Instantiate(Lander.MeshObject);
-		copy.AddComponent<MonoBehaviour>().StartCoroutine(ExplodeCoroutine(copy, collisionVelocity, absorb));
+		copy.AddComponent<BaseMonoBehaviour>().StartCoroutine(ExplodeCoroutine(copy, collisionVelocity, absorb));
 	}
 	
 	private IEnumerator ExplodeCoroutine(GameObject copy, Vector3 collisionVelocity, Transform absorb) {

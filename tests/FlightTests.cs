@@ -275,4 +275,19 @@ public class FlightTests
 		Assert.True(home == Lander.transform.position);
 		Assert.Equal(4, Save.Deaths);
 	}
+
+	[Fact]
+	public void TheBrokenLandersPiecesFlyAndTheirCopyIsClearedAway()
+	{
+		GameRun.Start(s => { s.LanderPlatform = 3; s.MaxLanderPlatform = 3; });
+		var home = Lander.transform.position;
+		foreach (var at in new[] { new Vector3(-5.5f, 0, 0), new Vector3(-3, 0, 0) })
+		{
+			Drop(home + at);
+			Until(() => Lander.IsDead);
+			Assert.Contains(UnityEngine.Object.FindObjectsOfType<Rigidbody>(), r => r.gameObject.layer == LayerMask.NameToLayer("ExplodedCharacter"));
+			Until(() => GameObject.Find("Mesh(Clone)") == null, 12);
+			Until(() => !Lander.IsDead);
+		}
+	}
 }

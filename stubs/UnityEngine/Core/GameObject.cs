@@ -49,6 +49,8 @@ namespace UnityEngine
 
         public Component AddComponent(Type type)
         {
+            // Unity refuses the bare MonoBehaviour type: it logs an error and adds nothing.
+            if (type == typeof(MonoBehaviour)) { Debug.LogError("Cannot add component of type 'MonoBehaviour' because it is abstract. Add component of type that is derived from 'MonoBehaviour' instead."); return null; }
             var c = (Component)Activator.CreateInstance(type);
             Attach(c);
             Host.ComponentAdded(c);
