@@ -113,8 +113,8 @@ public class LanderRotateRocket : Lander {
 
 	private IEnumerator WaitForStabilization(Platform platform)
 	{
-		// The loop ends as soon as either linear or angular speed reaches zero.
-		while (Rigidbody.velocity.magnitude > 0 && Rigidbody.angularVelocity.magnitude > 0) {
+		// The loop ends once both linear and angular speed have reached zero.
+		while (Rigidbody.velocity.magnitude > 0 || Rigidbody.angularVelocity.magnitude > 0) {
 			Vector3 up = transform.TransformDirection(Vector3.up);
 
 			// Tipping more than 88.2° from vertical while settling counts as a crash.

@@ -203,6 +203,18 @@ public class FlightTests
 	}
 
 	[Fact]
+	public void TheRocketsLandingWaitsUntilItHasStoppedSliding()
+	{
+		GameRun.Start(s => { s.LanderPlatform = 2; s.MaxLanderPlatform = 2; s.SelfieTutorialDone = true; s.CurrentCharacter = "Rocket"; });
+		Until(() => Lander is LanderRotateRocket && OnPlatform, 5);
+		Drop(Lander.GetPositionInPlatform(3) + Vector3.up * 0.5f);
+		Lander.Rigidbody.velocity = Vector3.right * 2;
+		Until(() => OnPlatform, 6);
+		Assert.Equal(Vector3.zero, Lander.Rigidbody.velocity);
+		Assert.Equal(3, Save.LanderPlatform);
+	}
+
+	[Fact]
 	public void CombosRiseToTheirTargetsAndPayAndSkipsAndSideHitsAreNoticed()
 	{
 		GameRun.Start(s => { s.LanderPlatform = 2; s.MaxLanderPlatform = 2; s.SupplyBoxCount = 1; s.Combo = 5; s.BestCombo = 5; s.SelfieTutorialDone = true; });
