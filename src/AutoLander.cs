@@ -171,6 +171,11 @@ public class AutoLander : MonoBehaviour
 		// at 0.8.
 		var targetLeft = LookAheadSearch(lander, left, right, target - Vector3.right * OnTargetDistance * 4, 0, ThrustLookAhead, 0);
 		var targetRight = LookAheadSearch(lander, left, right, target + Vector3.right * OnTargetDistance * 4, 0, ThrustLookAhead, 0);
+		// With the right thruster alone the left-side point needs the longer thrust, so the ends
+		// are put in order first.
+		var shorter = Mathf.Min(targetLeft, targetRight);
+		targetRight = Mathf.Max(targetLeft, targetRight);
+		targetLeft = shorter;
 		// Floor the left end and ceil the right so snapping to whole steps only widens the window.
 		targetLeft = Mathf.Floor(targetLeft / Time.fixedDeltaTime) * Time.fixedDeltaTime;
 		targetRight = Mathf.Ceil(targetRight / Time.fixedDeltaTime) * Time.fixedDeltaTime;
