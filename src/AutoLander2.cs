@@ -317,7 +317,7 @@ public class AutoLander2 : MonoBehaviour
 		plan.Result = GetFlightPlanResult(lander, startPosition, plan, target, grab);
 		for (var i = 0; i < MaxSteps; i++)
 		{
-			var newPlan = Mutate(plan);
+			var newPlan = Mutate(plan, grab);
 			newPlan.Result = GetFlightPlanResult(lander, startPosition, newPlan, target, grab);
 			// Only a strictly lower cost replaces the current plan.
 			if (BetterFlightPlan(newPlan.Result, plan.Result)) plan = newPlan;
@@ -341,7 +341,7 @@ public class AutoLander2 : MonoBehaviour
 		{
 			// The list grows inside this loop, so a mutant created this step can be picked as a
 			// parent.
-			var newPlan = Mutate(plans[random.Next(0, plans.Count)]);
+			var newPlan = Mutate(plans[random.Next(0, plans.Count)], grab);
 			newPlan.Result = GetFlightPlanResult(lander, startPosition, newPlan, target, grab);
 			plans.Add(newPlan);
 		}
@@ -387,13 +387,13 @@ public class AutoLander2 : MonoBehaviour
 		return plan;
 	}
 
-	private FlightPlan Mutate(FlightPlan plan)
+	private FlightPlan Mutate(FlightPlan plan, Collider grab)
 	{
 		switch (CurrentMutation)
 		{
 			case Mutation.RandomDirection: return MutateRandomDirection(plan);
 			case Mutation.AddThrust: return MutateAddThrust(plan);
-			case Mutation.RandomKeepDirection: return MutateRandomKeepDirection(plan);
+			case Mutation.RandomKeepDirection: return MutateRandomKeepDirection(plan, grab);
 		}
 		// Any other mutation returns the input plan, sharing its thrust array.
 		return plan;
@@ -407,7 +407,7 @@ public class AutoLander2 : MonoBehaviour
 		return newPlan;
 	}
 
-	private FlightPlan MutateRandomKeepDirection(FlightPlan plan)
+	private FlightPlan MutateRandomKeepDirection(FlightPlan plan, Collider grab)
 	{
 		var direction = new int[plan.Thrusts.Length];
 		for (var i = 0; i < direction.Length; i++) direction[i] = random.Next(-MutationRange, MutationRange + 1);
@@ -419,8 +419,8 @@ public class AutoLander2 : MonoBehaviour
 		{
 			var newPlan = AddPlanDirection(p, direction, 1);
 			// Requires an evaluated plan, because the start and target are read from its Result.
-			// These evaluations pass no coin, so their GrabDistance is 0.
-			newPlan.Result = GetFlightPlanResult(Game.Instance.CurrentLander, plan.Result.StartPosition, newPlan, plan.Result.TargetPosition, null);
+			// They pass the coin, so their cost compares with the plan's own.
+			newPlan.Result = GetFlightPlanResult(Game.Instance.CurrentLander, plan.Result.StartPosition, newPlan, plan.Result.TargetPosition, grab);
 			if (BetterFlightPlan(newPlan.Result, p.Result)) p = newPlan;
 			else break;
 		}
@@ -444,6 +444,9 @@ public class AutoLander2 : MonoBehaviour
 				for (var i = 0; i < plan.Thrusts.Length; i++) newPlan.Thrusts[i] = plan.Thrusts[i];
 				newPlan.Thrusts[plan.Thrusts.Length] = new Thrust(Mathf.RoundToInt(plan.Result.FreefallTime / Time.fixedDeltaTime), false, false);
 			}
+			// The extended plan is the one mutated below.
+			plan = newPlan;
+			newPlan = new FlightPlan();
 		}
 		// In this method the codes are 0 both, 1 none, 2 right only, 3 left only. A drawn
 		// direction equal to the thrust at or before index has that thrust's length jittered, and
@@ -458,7 +461,7 @@ public class AutoLander2 : MonoBehaviour
 			newPlan.Thrusts[index] = new Thrust { Left = plan.Thrusts[index].Left, Right = plan.Thrusts[index].Right, Frames = Mathf.Max(0, plan.Thrusts[index].Frames + random.Next(-MutationRange, MutationRange + 1)) };
 			if (newPlan.Thrusts[index].Frames == 0) newPlan = RemoveThrust(newPlan, index);
 		}
-		else if (index - 1 > 0 && plan.Thrusts[index - 1].Left == (thrust == 0 || thrust == 3) && plan.Thrusts[index - 1].Right == (thrust == 0 || thrust == 2))
+		else if (index - 1 >= 0 && plan.Thrusts[index - 1].Left == (thrust == 0 || thrust == 3) && plan.Thrusts[index - 1].Right == (thrust == 0 || thrust == 2))
 		{
 			newPlan.Thrusts = new Thrust[plan.Thrusts.Length];
 			for (var i = 0; i < plan.Thrusts.Length; i++) newPlan.Thrusts[i] = plan.Thrusts[i];
@@ -564,11 +567,11 @@ public class AutoLander2 : MonoBehaviour
 				trajectory.Step(ref position, ref speed);
 				ret.MeanPosition += position;
 				frames++;
+				if (grab != null) ret.GrabDistance = Mathf.Min(ret.GrabDistance, Vector3.Distance(grab.transform.position, position));
 				// collision
 				if (CheckCollisions && (ret.CollideTime == float.PositiveInfinity))
 				{
 					var count = Physics.OverlapBoxNonAlloc(position + off, b.extents, colliders, Quaternion.identity, mask);
-					if (grab != null) ret.GrabDistance = Mathf.Min(ret.GrabDistance, Vector3.Distance(grab.transform.position, position));
 					for (var j = 0; j < count; j++)
 					{
 						if (colliders[j].GetComponent<Floor>() || colliders[j].GetComponentInParent<Bounce>() || colliders[j].GetComponent<Platform>())

@@ -582,7 +582,7 @@ public class AutoLander2Coroutine : MonoBehaviour
 		plan.Result = GetFlightPlanResult(lander, startPosition, plan, target, grab);
 		for (int s = 0; s < MaxSteps; s++)
 		{
-			var newPlan = Mutate(plan);
+			var newPlan = Mutate(plan, grab);
 			newPlan.Result = GetFlightPlanResult(lander, startPosition, newPlan, target, grab);
 			if (BetterFlightPlan(newPlan.Result, plan.Result))
 			{
@@ -618,7 +618,7 @@ public class AutoLander2Coroutine : MonoBehaviour
 
 		for (int i = 0; i < MutationsPerStep; i++)
 		{
-			var newPlan = Mutate(plans[random.Next(0, plans.Count)]);
+			var newPlan = Mutate(plans[random.Next(0, plans.Count)], grab);
 			newPlan.Result = GetFlightPlanResult(lander, startPosition, newPlan, target, grab);
 			plans.Add(newPlan);
 		}
@@ -677,13 +677,13 @@ public class AutoLander2Coroutine : MonoBehaviour
 		return plan;
 	}
 
-	FlightPlan Mutate(FlightPlan plan)
+	FlightPlan Mutate(FlightPlan plan, Collider grab)
 	{
 		switch (CurrentMutation)
 		{
 			case Mutation.RandomDirection: return MutateRandomDirection(plan);
 			case Mutation.AddThrust: return MutateAddThrust(plan);
-			case Mutation.RandomKeepDirection: return MutateRandomKeepDirection(plan);
+			case Mutation.RandomKeepDirection: return MutateRandomKeepDirection(plan, grab);
 		}
 
 		return plan;
@@ -704,7 +704,7 @@ public class AutoLander2Coroutine : MonoBehaviour
 	/// Walks along one random direction for up to 50 steps while each step lowers the cost.
 	/// plan.Result must be set, because the start and target are read from it.
 	/// </summary>
-	FlightPlan MutateRandomKeepDirection(FlightPlan plan)
+	FlightPlan MutateRandomKeepDirection(FlightPlan plan, Collider grab)
 	{
 		int[] direction = new int[plan.Thrusts.Length];
 		for (int t = 0; t < direction.Length; t++)
@@ -716,7 +716,7 @@ public class AutoLander2Coroutine : MonoBehaviour
 		for (int i = 0; i < 50; i++)
 		{
 			var newPlan = AddPlanDirection(testPlan, direction, 1);
-			newPlan.Result = GetFlightPlanResult(Game.Instance.CurrentLander, plan.Result.StartPosition, newPlan, plan.Result.TargetPosition, null);
+			newPlan.Result = GetFlightPlanResult(Game.Instance.CurrentLander, plan.Result.StartPosition, newPlan, plan.Result.TargetPosition, grab);
 
 			if (BetterFlightPlan(newPlan.Result, testPlan.Result))
 			{
@@ -755,6 +755,9 @@ public class AutoLander2Coroutine : MonoBehaviour
 				}
 				newPlan.Thrusts[plan.Thrusts.Length] = new Thrust(Mathf.RoundToInt(plan.Result.FreefallTime / Time.fixedDeltaTime), false, false);
 			}
+			// The extended plan is the one mutated below.
+			plan = newPlan;
+			newPlan = new FlightPlan();
 		}
 
 		// index may equal Length, which means the end of the plan. direction encodes the thruster
@@ -780,7 +783,7 @@ public class AutoLander2Coroutine : MonoBehaviour
 			return newPlan;
 		}
 
-		if (index - 1 > 0 && plan.Thrusts[index - 1].Left == (direction == 0 || direction == 3) && plan.Thrusts[index - 1].Right == (direction == 0 || direction == 2))
+		if (index - 1 >= 0 && plan.Thrusts[index - 1].Left == (direction == 0 || direction == 3) && plan.Thrusts[index - 1].Right == (direction == 0 || direction == 2))
 		{
 			newPlan.Thrusts = new Thrust[plan.Thrusts.Length];
 			for (int t = 0; t < plan.Thrusts.Length; t++)
@@ -919,16 +922,15 @@ public class AutoLander2Coroutine : MonoBehaviour
 				result.MeanPosition += position;
 				steps++;
 
-				// After the first recorded collision, no further overlaps or coin distances are
-				// checked.
+				if (grab != null)
+				{
+					result.GrabDistance = Mathf.Min(result.GrabDistance, Vector3.Distance(grab.transform.position, position));
+				}
+
+				// After the first recorded collision, no further overlaps are checked.
 				if (CheckCollisions && result.CollideTime == Mathf.Infinity)
 				{
 					var hitsCount = Physics.OverlapBoxNonAlloc(position + boundsOffset, bounds.extents, hits, Quaternion.identity, layerMask);
-					if (grab != null)
-					{
-						result.GrabDistance = Mathf.Min(result.GrabDistance, Vector3.Distance(grab.transform.position, position));
-					}
-
 					for (int h = 0; h < hitsCount; h++)
 					{
 						// Only floors and bodies carrying Bounce count as collisions.
