@@ -212,6 +212,18 @@ public class FlightTests
 	}
 
 	[Fact]
+	public void TheRocketsLandingWaitsUntilItHasStoppedSliding()
+	{
+		GameRun.Start(s => { s.LanderPlatform = 2; s.MaxLanderPlatform = 2; s.SelfieTutorialDone = true; s.CurrentCharacter = "Rocket"; });
+		Until(() => Lander is LanderRotateRocket && OnPlatform, 5);
+		Drop(Lander.GetPositionInPlatform(3) + Vector3.up * 0.5f);
+		Lander.Rigidbody.velocity = Vector3.right * 2;
+		Until(() => OnPlatform, 6);
+		Assert.Equal(Vector3.zero, Lander.Rigidbody.velocity);
+		Assert.Equal(3, Save.LanderPlatform);
+	}
+
+	[Fact]
 	public void CombosRiseToTheirTargetsAndPayAndSkipsAndSideHitsAreNoticed()
 	{
 		GameRun.Start(s => { s.LanderPlatform = 2; s.MaxLanderPlatform = 2; s.SupplyBoxCount = 1; s.Combo = 5; s.BestCombo = 5; s.SelfieTutorialDone = true; });
@@ -283,5 +295,20 @@ public class FlightTests
 		Until(() => !Lander.IsDead && !Gui.Views.Fade.Visible, 5);
 		Assert.True(home == Lander.transform.position);
 		Assert.Equal(4, Save.Deaths);
+	}
+
+	[Fact]
+	public void TheBrokenLandersPiecesFlyAndTheirCopyIsClearedAway()
+	{
+		GameRun.Start(s => { s.LanderPlatform = 3; s.MaxLanderPlatform = 3; });
+		var home = Lander.transform.position;
+		foreach (var at in new[] { new Vector3(-5.5f, 0, 0), new Vector3(-3, 0, 0) })
+		{
+			Drop(home + at);
+			Until(() => Lander.IsDead);
+			Assert.Contains(UnityEngine.Object.FindObjectsOfType<Rigidbody>(), r => r.gameObject.layer == LayerMask.NameToLayer("ExplodedCharacter"));
+			Until(() => GameObject.Find("Mesh(Clone)") == null, 12);
+			Until(() => !Lander.IsDead);
+		}
 	}
 }
