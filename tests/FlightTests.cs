@@ -274,6 +274,8 @@ public class FlightTests
 		Assert.True(Lander.ExplosionSound.isPlaying);
 		Assert.False(Lander.MeshObject.GetComponentInChildren<Renderer>().enabled);
 		Assert.Contains(UnityEngine.Object.FindObjectsOfType<Rigidbody>(), r => r.gameObject.layer == LayerMask.NameToLayer("ExplodedCharacter") && r.useGravity);
+		// The broken copy is cleared away.
+		Until(() => GameObject.Find("Mesh(Clone)") == null, 12);
 		Until(() => !Lander.IsDead);
 		Assert.True(home == Lander.transform.position);
 		Drop(mountain);
@@ -295,20 +297,5 @@ public class FlightTests
 		Until(() => !Lander.IsDead && !Gui.Views.Fade.Visible, 5);
 		Assert.True(home == Lander.transform.position);
 		Assert.Equal(4, Save.Deaths);
-	}
-
-	[Fact]
-	public void TheBrokenLandersPiecesFlyAndTheirCopyIsClearedAway()
-	{
-		GameRun.Start(s => { s.LanderPlatform = 3; s.MaxLanderPlatform = 3; });
-		var home = Lander.transform.position;
-		foreach (var at in new[] { new Vector3(-5.5f, 0, 0), new Vector3(-3, 0, 0) })
-		{
-			Drop(home + at);
-			Until(() => Lander.IsDead);
-			Assert.Contains(UnityEngine.Object.FindObjectsOfType<Rigidbody>(), r => r.gameObject.layer == LayerMask.NameToLayer("ExplodedCharacter"));
-			Until(() => GameObject.Find("Mesh(Clone)") == null, 12);
-			Until(() => !Lander.IsDead);
-		}
 	}
 }
