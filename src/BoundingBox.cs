@@ -15,8 +15,8 @@ public class BoundingBox : MonoBehaviour
     private void UpdateBounds()
     {
         // The size is the local scale, flattened to z 0.
-        var s = transform.localScale;s.z = 0;
-        bounds = new Bounds(transform.position, s);
+        var size = transform.localScale;size.z = 0;
+        bounds = new Bounds(transform.position, size);
     }
 
     void Start()
@@ -50,10 +50,10 @@ public class BoundingBox : MonoBehaviour
             transform.parent.localScale = Vector3.one;
             
             UpdateBounds();
-            var mainCamera = Gui.Instance.GuiCamera;
-            float ar = mainCamera.aspect;
-            Bounds cameraBounds = new Bounds(mainCamera.transform.position, 
-                new Vector3(mainCamera.orthographicSize * ar * 2, mainCamera.orthographicSize * 2));
+            var guiCamera = Gui.Instance.GuiCamera;
+            float ar = guiCamera.aspect;
+            Bounds cameraBounds = new Bounds(guiCamera.transform.position, 
+                new Vector3(guiCamera.orthographicSize * ar * 2, guiCamera.orthographicSize * 2));
 
             var offset = cameraBounds.center - Bounds.center;
 
