@@ -41,10 +41,10 @@ public class CharacterSelectItemView : GuiView
             var amount = (transform.localScale.x - 1) / (Gui.Views.CharacterSelect.CenterScale - 1);
             if (Animator)
             {
-                var id = Animator.GetLayerIndex("PermanentLoop");
-                if (id >= 0)
+                var layerIndex = Animator.GetLayerIndex("PermanentLoop");
+                if (layerIndex >= 0)
                 {
-                    Animator.SetLayerWeight(id, amount);
+                    Animator.SetLayerWeight(layerIndex, amount);
                 }
             }
         }

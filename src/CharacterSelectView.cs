@@ -28,7 +28,7 @@ public class CharacterSelectView : GuiView
     protected override void Start()
     {
         base.Start();
-        var characterButtons = new List<GameObject>();
+        var characterModels = new List<GameObject>();
         // Children whose name matches no known character are destroyed. The rest become carousel
         // items in child order.
         for (int i = 0; i < CharactersParent.childCount; i++)
@@ -36,7 +36,7 @@ public class CharacterSelectView : GuiView
             var child = CharactersParent.GetChild(i).gameObject;
             if (Characters.ByName(child.name) != null)
             {
-                characterButtons.Add(child);
+                characterModels.Add(child);
             }
             else
             {
@@ -46,31 +46,31 @@ public class CharacterSelectView : GuiView
             }
         }
 
-        var p = Vector3.zero;
-        for (int i = 0; i < characterButtons.Count; i++)
+        var itemPosition = Vector3.zero;
+        for (int i = 0; i < characterModels.Count; i++)
         {
             // Items are cloned from ButtonTemplate and spaced Separation apart along x. With 16.1,
             // the third item starts at x 32.2.
             var go = Instantiate(ButtonTemplate);
             go.transform.parent = Scroll.Content;
-            go.transform.localPosition = p;
+            go.transform.localPosition = itemPosition;
             go.transform.localScale = Vector3.one;
             CharacterSelectItemView itemView = go.GetComponent<CharacterSelectItemView>();
             Buttons.Add(itemView);
 
             go.SetActive(true);
-            var character_id = characterButtons[i].name;
+            var characterName = characterModels[i].name;
             // i is copied so each click handler captures its own index rather than the loop
             // variable.
             var index = i;
 
-            var character = Characters.ByName(character_id);
+            var character = Characters.ByName(characterName);
             if (character == null)
             {
-                Debug.LogError("No character named " + character_id);
+                Debug.LogError("No character named " + characterName);
             }
-            var name = string.IsNullOrEmpty(character.DisplayName) ? character.Name : character.DisplayName;
-            itemView.Title.text = itemView.Title.sceneText.Replace("{Character}", name);
+            var displayName = string.IsNullOrEmpty(character.DisplayName) ? character.Name : character.DisplayName;
+            itemView.Title.text = itemView.Title.sceneText.Replace("{Character}", displayName);
             itemView.Character = character;
             itemView.Index = index;
             itemView.CharacterButton.Click = () =>
@@ -79,7 +79,7 @@ public class CharacterSelectView : GuiView
             };
             itemView.PlayButton.Click = () =>
             {
-                LoadCharacter(character_id);
+                LoadCharacter(characterName);
             };
             itemView.BuyButton.Click = () =>
             {
@@ -89,9 +89,9 @@ public class CharacterSelectView : GuiView
             itemView.SpecialBuyButton.Click = itemView.BuyButton.Click;
             // The character model moves under the item's Content, and CharacterMesh later finds it
             // there as child 0.
-            characterButtons[i].transform.parent = itemView.Content;
-            characterButtons[i].transform.localPosition = Vector3.back * 8;
-            p += Vector3.right * Separation;
+            characterModels[i].transform.parent = itemView.Content;
+            characterModels[i].transform.localPosition = Vector3.back * 8;
+            itemPosition += Vector3.right * Separation;
         }
         // The template is hidden only after cloning, and each clone was activated on its own, so
         // no extra empty item shows.
@@ -144,10 +144,10 @@ public class CharacterSelectView : GuiView
         for(int i = 0; i < CharactersParent.childCount; i++)
         {
             var child = CharactersParent.GetChild(i);
-            var characterList = child.GetComponent<CharacterSelectItemView>();
-            if(characterList != null && characterList.Content.GetChild(0).name == name)
+            var itemView = child.GetComponent<CharacterSelectItemView>();
+            if(itemView != null && itemView.Content.GetChild(0).name == name)
             {
-                return characterList.Content.GetChild(0).gameObject;
+                return itemView.Content.GetChild(0).gameObject;
             }
             else if(child.name == name)
             {
@@ -343,10 +343,10 @@ public class CharacterSelectView : GuiView
             {
                 itemView.Animator.SetBool("flying", true);
                 itemView.Animator.SetFloat("direction", 0.5f);
-                var id = itemView.Animator.GetLayerIndex("PermanentLoop");
-                if(id >= 0)
+                var layerIndex = itemView.Animator.GetLayerIndex("PermanentLoop");
+                if(layerIndex >= 0)
                 {
-                    itemView.Animator.SetLayerWeight(id, 0);
+                    itemView.Animator.SetLayerWeight(layerIndex, 0);
                 }
             }
 
