@@ -191,11 +191,11 @@ public class SelfieGalleryView : GuiView
 			data = Selfies.ReadFromPath(path, view.GetBuffer());
 			var reader = new Hjg.Pngcs.PngReader(new System.IO.MemoryStream(data));
 			// Three bytes per pixel. 100x50 needs 15000 bytes.
-			var newData = 3 * reader.ImgInfo.Rows * reader.ImgInfo.Cols;
+			var pixelBytes = 3 * reader.ImgInfo.Rows * reader.ImgInfo.Cols;
 			var buffer = view.GetBuffer();
-			if (newData > buffer.Length)
+			if (pixelBytes > buffer.Length)
 			{
-				buffer = new byte[newData];
+				buffer = new byte[pixelBytes];
 			}
 
 			// Rows are written bottom-up to flip the image. With 4 rows of 300 bytes, they start
@@ -241,12 +241,12 @@ public class SelfieGalleryView : GuiView
 		public IEnumerator Load()
 		{
 			item.Loading = true;
-			var Loading = true;
+			var loading = true;
 			var path = Selfies.GetPath(scenename);
 			int width = 1, height = 1;
 			var thumbPath = Selfies.GetThumbnailPath(scenename);
 			var thumbnailExists = Selfies.ThumbnailExists(scenename);
-			// Reading runs as a job. data, width and height are read only after it clears Loading.
+			// Reading runs as a job. data, width and height are read only after it clears loading.
 			SingletonMonoBehaviour<Jobs>.Instance.AddJob(() =>
 			{
 				if (thumbnailExists)
@@ -258,10 +258,10 @@ public class SelfieGalleryView : GuiView
 					loadFromPng(path, out width, out height);
 				}
 
-				Loading = false;
+				loading = false;
 			});
 
-			while (Loading)
+			while (loading)
 			{
 				yield return null;
 			}
@@ -312,9 +312,9 @@ public class SelfieGalleryView : GuiView
 		// offer a replay. Anything else shows an empty, unclickable box.
 		if (Selfies.Exists(scenename) && item.Milestone.Platform <= SaveGame.Instance.MaxLanderPlatform)
 		{
-			var tex = new TextureLoad(scenename, item, this);
-			loaders.Add(tex);
-			StartCoroutine(tex.Load());
+			var loader = new TextureLoad(scenename, item, this);
+			loaders.Add(loader);
+			StartCoroutine(loader.Load());
 
 			item.EmptyBox.gameObject.SetActive(false);
 			item.SkippedBox.gameObject.SetActive(false);
