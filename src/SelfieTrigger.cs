@@ -75,7 +75,7 @@ public class SelfieTrigger : MonoBehaviour {
 
 		Gui.RunOnInstance(this, () =>
 		                  {
-			SelfieArea = ((GameObject) Instantiate(Gui.Views.SelfieArea.gameObject)).GetComponent<GuiView>();
+			SelfieArea = Instantiate(Gui.Views.SelfieArea.gameObject).GetComponent<GuiView>();
 			SelfieArea.transform.parent = transform;
 			SelfieArea.transform.position = transform.position;
 			SelfieArea.gameObject.SetActive(true);
@@ -192,15 +192,15 @@ public class SelfieTrigger : MonoBehaviour {
 		{
 			if (SystemInfo.supportsGyroscope)
 			{
-				Vector3 dir = previousGyro
+				Vector3 backDirection = previousGyro
 					* Input.gyro.attitude
 					* Vector3.back;
-				Vector3 dir2 = previousGyro
+				Vector3 rightDirection = previousGyro
 					* Input.gyro.attitude
 					* Vector3.right;
-				Vector3 delta = new Vector3(Util.AngleInPlane(dir, Vector3.back, new Vector3(0, 1, 0)),
-				                            Util.AngleInPlane(dir, Vector3.back, new Vector3(1, 0, 0)),
-				                            Util.AngleInPlane(dir2, Vector3.right, new Vector3(0, 0, 1)));
+				Vector3 delta = new Vector3(Util.AngleInPlane(backDirection, Vector3.back, new Vector3(0, 1, 0)),
+				                            Util.AngleInPlane(backDirection, Vector3.back, new Vector3(1, 0, 0)),
+				                            Util.AngleInPlane(rightDirection, Vector3.right, new Vector3(0, 0, 1)));
 				delta *= AngleFactor;
 				previousGyro = Quaternion.Inverse(Input.gyro.attitude);
 				angle += delta;
@@ -311,18 +311,18 @@ public class SelfieTrigger : MonoBehaviour {
 		RenderToTexture(Game.Instance.ComposeCamera, textures[0]);
 		Game.Instance.ComposeCamera.gameObject.SetActive(false);
 
-		int n = 0;
+		int textureIndex = 0;
 		foreach (Camera camera in Camera.allCameras)
 		{
 			if (camera == Gui.Instance.GuiCamera)
 				continue;
 			// Only as many cameras as there are textures are captured, in Camera.allCameras order.
-			if (n >= textures.Length)
+			if (textureIndex >= textures.Length)
 				break;
 			camera.rect = new Rect(borderX, borderY, 1f - borderX * 2f, 1f - borderY * 2f);
-			RenderToTexture(camera, textures[n]);
+			RenderToTexture(camera, textures[textureIndex]);
 			camera.rect = new Rect(0, 0, 1, 1);
-			n++;
+			textureIndex++;
 		}
 
         Game.Instance.ComposeCamera.gameObject.SetActive(true);
