@@ -86,18 +86,18 @@ public class SupplyBoxGetView : GuiView {
   /// </summary>
   public static int GetSupplyBoxCoins() {
     int ret = GameVars.CoinsPerSupplyBoxBase;
-    float f = UnityEngine.Random.value;
+    float roll = UnityEngine.Random.value;
     float total = 0;
     for (int i = 1; i < delta.Length; i += 2) {
       total += delta[i];
     }
-    f *= total;
+    roll *= total;
     for (int i = 1; i < delta.Length; i += 2) {
-      if (f <= delta[i]) {
+      if (roll <= delta[i]) {
         ret += (int)delta[i - 1];
         break;
       }
-      f -= delta[i];
+      roll -= delta[i];
     }
     return ret * SaveGame.Instance.CoinMultiplier;
   }
