@@ -64,9 +64,9 @@ public class StartTutorialView : GuiView {
     // The target position is read each frame, so the camera keeps following the drifting lander
     // while it zooms to a third of the starting FOV.
     var animation = AnimateMainCamera(() => {
-      var t = SingletonMonoBehaviour<Game>.Instance.CurrentLander.transform.position;
-      t.z = SingletonMonoBehaviour<Game>.Instance.MainCamera.transform.position.z;
-      return t;
+      var position = SingletonMonoBehaviour<Game>.Instance.CurrentLander.transform.position;
+      position.z = SingletonMonoBehaviour<Game>.Instance.MainCamera.transform.position.z;
+      return position;
     }, Quaternion.AngleAxis(90, Vector3.right), startFov / 3, 0.8f);
     // Velocity shrinks 5% per physics step while the camera moves, e.g. 0.95^10 ≈ 0.6 after ten
     // steps, and is zeroed afterwards.
@@ -276,20 +276,20 @@ public class StartTutorialView : GuiView {
   }
 
   /// <summary>
-  /// Eases the camera over delta seconds of scaled time, then snaps exactly to the target. With
-  /// delta &lt;= 0 it only snaps.
+  /// Eases the camera over duration seconds of scaled time, then snaps exactly to the target. With
+  /// duration &lt;= 0 it only snaps.
   /// </summary>
   private static IEnumerator AnimateMainCamera(Func<Vector3> targetPosition,
-      Quaternion targetRotation, float targetFov, float delta = 0.3f) {
+      Quaternion targetRotation, float targetFov, float duration = 0.3f) {
     float startTime = Time.time;
     var cameraFov = SingletonMonoBehaviour<Game>.Instance.MainCamera.HorizontalFov;
-    float startSize = cameraFov.HorizontalFieldOfView;
+    float startFov = cameraFov.HorizontalFieldOfView;
     var startPosition = SingletonMonoBehaviour<Game>.Instance.MainCamera.transform.position;
     var startRotation = SingletonMonoBehaviour<Game>.Instance.MainCamera.transform.rotation;
-    while (Time.time - startTime < delta) {
-      float t = (Time.time - startTime) / delta;
+    while (Time.time - startTime < duration) {
+      float t = (Time.time - startTime) / duration;
       t = Tween.CubicEaseInOut(t, 0, 1, 1);
-      cameraFov.HorizontalFieldOfView = Mathf.Lerp(startSize, targetFov, t);
+      cameraFov.HorizontalFieldOfView = Mathf.Lerp(startFov, targetFov, t);
       SingletonMonoBehaviour<Game>.Instance.MainCamera.transform.position =
         Vector3.Lerp(startPosition, targetPosition(), t);
       SingletonMonoBehaviour<Game>.Instance.MainCamera.transform.rotation = Quaternion.Slerp(
