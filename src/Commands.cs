@@ -18,12 +18,12 @@ public class Commands
 	[Command("setcombo", "", true)]
 	public static void SetCombo(string[] args)
 	{
-		int c = 0;
+		int combo = 0;
 		if (args.Length <= 0)
 			return;
-		if (!int.TryParse(args[0], out c))
+		if (!int.TryParse(args[0], out combo))
 			return;
-		SaveGame.Instance.Combo = c;
+		SaveGame.Instance.Combo = combo;
 	}
 
 	[Command("toggleui", "", true)]
@@ -47,14 +47,14 @@ public class Commands
 	[Command("setplatform", "", true)]
 	public static void SetPlatform(string[] args)
 	{
-		int c = 0;
+		int platform = 0;
 		if (args.Length <= 0)
 			return;
-		if (!int.TryParse(args[0], out c))
+		if (!int.TryParse(args[0], out platform))
 			return;
 
 		// MaxLanderPlatform is raised with it so it is never left below the current platform.
-		SaveGame.Instance.LanderPlatform = c;
+		SaveGame.Instance.LanderPlatform = platform;
 		if (SaveGame.Instance.MaxLanderPlatform < SaveGame.Instance.LanderPlatform)
 			SaveGame.Instance.MaxLanderPlatform = SaveGame.Instance.LanderPlatform;
 	}
@@ -62,12 +62,12 @@ public class Commands
 	[Command("setcoins", "", true)]
 	public static void SetCoins(string[] args)
 	{
-		int c = 0;
+		int coins = 0;
 		if (args.Length <= 0)
 			return;
-		if (!int.TryParse(args[0], out c))
+		if (!int.TryParse(args[0], out coins))
 			return;
-		SaveGame.Instance.Coins = c;
+		SaveGame.Instance.Coins = coins;
 	}
 
 	[Route("^/selfies/(.*)$", "(GET|HEAD)", true)]
