@@ -28,9 +28,9 @@ public class CodeResult {
 		}
 	}
 
-	int Int(Dictionary<string, object> values, string s) {
+	int Int(Dictionary<string, object> values, string key) {
 		object val;
-		if (values.TryGetValue (s, out val)) {
+		if (values.TryGetValue (key, out val)) {
 			if (val is long) {
 				return (int)(long)val;
 			} else if (val is int) {
