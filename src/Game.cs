@@ -777,7 +777,7 @@ public class Game : SingletonMonoBehaviour<Game>
         // When this is false, only characters not yet owned pass the check below. It needs more
         // than 5 owned, and a repeat-streak limit that loosens as the owned count grows. For
         // example, 8 owned needs a streak ≤ 1, and any count needs a streak ≤ 6.
-        var allowNonOwnedOnly = count > 5 && (count > 10 || SaveGame.Instance.CharacterRepeatStreak <= 1) && (count > 20 || SaveGame.Instance.CharacterRepeatStreak <= 3) &&
+        var allowOwned = count > 5 && (count > 10 || SaveGame.Instance.CharacterRepeatStreak <= 1) && (count > 20 || SaveGame.Instance.CharacterRepeatStreak <= 3) &&
                           (count > 30 || SaveGame.Instance.CharacterRepeatStreak <= 4) && SaveGame.Instance.CharacterRepeatStreak <= 6;
 
         // Up to ten random draws per candidate. After that the last line ignores every filter, so
@@ -788,7 +788,7 @@ public class Game : SingletonMonoBehaviour<Game>
 
             if (character.SceneName != CurrentLanderScene.name)
             {
-                if (allowNonOwnedOnly || !SaveGame.Instance.CharacterOwned(character.Name))
+                if (allowOwned || !SaveGame.Instance.CharacterOwned(character.Name))
                 {
                     if (character.Name != Characters.Instance.DoubleCoinCharacter && character.Name != Characters.Instance.InstantArrivalCharacter)
                     {
