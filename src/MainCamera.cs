@@ -32,9 +32,9 @@ public class MainCamera : MonoBehaviour {
 			{
 				// Orthographic branch: the bounds center is the viewport center and the size is
 				// twice the span from the center to the top-right corner.
-				Vector3 min = Camera.ViewportToWorldPoint( new Vector3(0.5f, 0.5f, 0));
-				Vector3 max = Camera.ViewportToWorldPoint( new Vector3(1, 1, 0));
-				return new Bounds (min, (max-min) * 2);
+				Vector3 center = Camera.ViewportToWorldPoint( new Vector3(0.5f, 0.5f, 0));
+				Vector3 topRight = Camera.ViewportToWorldPoint( new Vector3(1, 1, 0));
+				return new Bounds (center, (topRight-center) * 2);
 			}
 			else 
 			{
@@ -378,12 +378,12 @@ public class MainCamera : MonoBehaviour {
 		Vector3 vectorFW = gyroReferenceFrame * Vector3.back;
 		Vector3 vectorR = gyroReferenceFrame * Vector3.right;
 
-		Vector3 p = new Vector3(Util.AngleInPlane(vectorFW, Vector3.back, new Vector3(0,1,0)), Util.AngleInPlane(vectorFW, Vector3.back, new Vector3(1,0,0)), Util.AngleInPlane(vectorR, Vector3.right, new Vector3(0,0,1)));
-		p = new Vector3(RotationFactor.x * p.x, RotationFactor.y * p.y, RotationFactor.z * p.z);
+		Vector3 rotationDelta = new Vector3(Util.AngleInPlane(vectorFW, Vector3.back, new Vector3(0,1,0)), Util.AngleInPlane(vectorFW, Vector3.back, new Vector3(1,0,0)), Util.AngleInPlane(vectorR, Vector3.right, new Vector3(0,0,1)));
+		rotationDelta = new Vector3(RotationFactor.x * rotationDelta.x, RotationFactor.y * rotationDelta.y, RotationFactor.z * rotationDelta.z);
 
 			previousGyro = Quaternion.Inverse (Input.gyro.attitude);
 
-		rotationOffset = rotationOffset + p;
+		rotationOffset = rotationOffset + rotationDelta;
 		}
 
 		// With the default RotationRange of zero, the offset is clamped to zero and the camera
@@ -404,14 +404,14 @@ public class MainCamera : MonoBehaviour {
 	IEnumerator ResetRotationCoroutine() {
 
 		float startTime = Time.realtimeSinceStartup;
-		float delta = 0.3f;
+		float duration = 0.3f;
 
 		Vector3 startRotation = rotationOffset;
 		Vector3 targetRotation = Vector3.zero;		
 		
-		while (Time.realtimeSinceStartup - startTime < delta) {
+		while (Time.realtimeSinceStartup - startTime < duration) {
 			
-			float percent = (Time.realtimeSinceStartup - startTime) / delta;
+			float percent = (Time.realtimeSinceStartup - startTime) / duration;
 			percent = Tween.CubicEaseInOut (percent, 0, 1, 1);
 			
 			rotationOffset = Vector3.Lerp(startRotation, targetRotation, percent);
@@ -436,10 +436,10 @@ public class MainCamera : MonoBehaviour {
 		anim.Play("shake3");
 	}
 	
-	public void Reoffset(int reoffsetThreshold) {
+	public void Reoffset(int amount) {
 		for (int i=0; i<this.interests.Count; i++) {		
 			// Moves cached interests left by the same amount the world was shifted.
-			this.interests[i] = this.interests[i] - Vector3.right * reoffsetThreshold;
+			this.interests[i] = this.interests[i] - Vector3.right * amount;
 			}
 	}
 
