@@ -581,8 +581,7 @@ public class SaveGame
     get
     {
       // Stored total plus unsaved seconds from this session.
-      float current = GetFloat("PlayTime", 0);
-      return currentPlayTime + current;
+      return currentPlayTime + GetFloat("PlayTime", 0);
     }
   }
 
@@ -759,10 +758,10 @@ public class SaveGame
     SetString(key, dateTime.ToString(CultureInfo.InvariantCulture));
   }
 
-  DateTime GetDate(string key, DateTime dateTime)
+  DateTime GetDate(string key, DateTime defaultValue)
   {
       var dateString =
-        GetString(key, dateTime.ToString(CultureInfo.InvariantCulture));
+        GetString(key, defaultValue.ToString(CultureInfo.InvariantCulture));
       return DateTime.Parse(dateString, CultureInfo.InvariantCulture);
   }
 
