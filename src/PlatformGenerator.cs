@@ -4,10 +4,10 @@ using UnityEngine;
 public class PlatformGenerator : PrePositionsGenerator {
 	public override GameObject Prefab {
 		get {
-			if (SingletonMonoBehaviour<Game>.Instance.CurrentCustomizer.Platform != null) {
-				return SingletonMonoBehaviour<Game>.Instance.CurrentCustomizer.Platform;
+			if (Game.Instance.CurrentCustomizer.Platform != null) {
+				return Game.Instance.CurrentCustomizer.Platform;
 			} else {
-				return SingletonMonoBehaviour<Game>.Instance.DefaultPlatform;
+				return Game.Instance.DefaultPlatform;
 			}
 		}
 	}

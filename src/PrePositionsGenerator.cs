@@ -10,8 +10,8 @@ public class PrePositionsGenerator : PrefabGenerator {
 	/// does not mark again is pooled below.
 	/// </summary>
 	public override void Generate(WorldGenerator worldGenerator, float startX, float endX) {
-		startX += SingletonMonoBehaviour<Game>.Instance.Offset;
-		endX += SingletonMonoBehaviour<Game>.Instance.Offset;
+		startX += Game.Instance.Offset;
+		endX += Game.Instance.Offset;
 		startX -= ExtraBounds;
 		endX += ExtraBounds;
 		for (int i = 0; i < CurrentInstances.Count; i++) {
@@ -108,7 +108,7 @@ public class PrePositionsGenerator : PrefabGenerator {
 		instance.KeepAlive = true;
 		CurrentInstances.Add (instance);
 		// Stored positions include the Offset, so it is subtracted to get the local position.
-		instance.transform.localPosition = (position - new Vector3(SingletonMonoBehaviour<Game>.Instance.Offset, 0f, 0f));
+		instance.transform.localPosition = (position - new Vector3(Game.Instance.Offset, 0f, 0f));
 		
 		// Rotation
 		if (MaxAngle != Vector3.zero) {
@@ -130,6 +130,6 @@ public class PrePositionsGenerator : PrefabGenerator {
 			return Vector3.zero;
 		}
 		
-		return PrePosition.Values [index].Position - new Vector3 (SingletonMonoBehaviour<Game>.Instance.Offset, 0f);
+		return PrePosition.Values [index].Position - new Vector3 (Game.Instance.Offset, 0f);
 	}
 }

@@ -129,7 +129,7 @@ public abstract class PrefabGenerator : MonoBehaviour
 	
 	float getOffsetedPositionAt (int i)
 	{
-		return positions [i] - SingletonMonoBehaviour<Game>.Instance.Offset;
+		return positions [i] - Game.Instance.Offset;
 	}
 	
 	float generatedStartX, generatedEndX;
@@ -156,7 +156,7 @@ public abstract class PrefabGenerator : MonoBehaviour
 			if(pos >= startX && pos <= endX) {
 				// Positions inside the span covered by the previous call only need their instance
 				// marked; new ones go through PlaceInstance.
-				if (pos >= generatedStartX - SingletonMonoBehaviour<Game>.Instance.Offset && pos <= generatedEndX - SingletonMonoBehaviour<Game>.Instance.Offset) {
+				if (pos >= generatedStartX - Game.Instance.Offset && pos <= generatedEndX - Game.Instance.Offset) {
 					KeepAlive (i + 1);
 				} else {
 					PlaceInstance(worldGenerator, pos, i + 1);
@@ -166,8 +166,8 @@ public abstract class PrefabGenerator : MonoBehaviour
 
 		// The span is stored with the Offset added, and the check above subtracts the current
 		// Offset again.
-		generatedStartX = startX + SingletonMonoBehaviour<Game>.Instance.Offset;
-		generatedEndX = endX + SingletonMonoBehaviour<Game>.Instance.Offset;
+		generatedStartX = startX + Game.Instance.Offset;
+		generatedEndX = endX + Game.Instance.Offset;
 		
 		// Remove and pool unused
 		for (int i = 0; i < CurrentInstances.Count;) {
@@ -307,6 +307,6 @@ public abstract class PrefabGenerator : MonoBehaviour
 	}
 
 	protected virtual Vector3 GetPositionAtX (float x) {
-		return new Vector3 (x, SingletonMonoBehaviour<WorldGenerator>.Instance.BaseTerrain.HeightAt(x));
+		return new Vector3 (x, WorldGenerator.Instance.BaseTerrain.HeightAt(x));
 	}
 }

@@ -4,10 +4,10 @@ using UnityEngine;
 public class SmallPlantGenerator : PrefabGenerator {
 	public override GameObject Prefab {
 		get {
-			if (SingletonMonoBehaviour<Game>.Instance.CurrentCustomizer.SmallPlant != null) {
-				return SingletonMonoBehaviour<Game>.Instance.CurrentCustomizer.SmallPlant;
+			if (Game.Instance.CurrentCustomizer.SmallPlant != null) {
+				return Game.Instance.CurrentCustomizer.SmallPlant;
 			} else {
-				return SingletonMonoBehaviour<Game>.Instance.DefaultSmallPlant;
+				return Game.Instance.DefaultSmallPlant;
 			}
 		}
 	}
