@@ -99,8 +99,8 @@ public class BaseTerrainGenerator : BaseMonoBehaviour
     public void Generate(float startX, float endX, int offset = 0, bool threaded = false) {
         float	ResolutionPerChunk = ChunkWidth * transform.localScale.x;
         // The resolution is truncated before dividing the offset, so 12.5 becomes 12.
-        int		start	= Mathf.FloorToInt(startX / ResolutionPerChunk) - 1 + (int)(offset / (int)ResolutionPerChunk);
-        int		end		= Mathf.CeilToInt (endX / ResolutionPerChunk) + 2 + (int)(offset / (int)ResolutionPerChunk);
+        int		start	= Mathf.FloorToInt(startX / ResolutionPerChunk) - 1 + offset / (int)ResolutionPerChunk;
+        int		end		= Mathf.CeilToInt (endX / ResolutionPerChunk) + 2 + offset / (int)ResolutionPerChunk;
 
         int		popped = 0;
         // Only chunks more than two below start are dropped, and only from the front. It stops at
@@ -140,8 +140,8 @@ public class BaseTerrainGenerator : BaseMonoBehaviour
     /// </summary>
     internal bool RangeReady(float startX, float endX, int offset) {
         float	ResolutionPerChunk = ChunkWidth * transform.localScale.x;
-        int		start	= Mathf.FloorToInt(startX / ResolutionPerChunk) - 1+ (int)(offset / (int)ResolutionPerChunk);
-        int		end		= Mathf.CeilToInt (endX / ResolutionPerChunk) + 2+ (int)(offset / (int)ResolutionPerChunk);
+        int		start	= Mathf.FloorToInt(startX / ResolutionPerChunk) - 1+ offset / (int)ResolutionPerChunk;
+        int		end		= Mathf.CeilToInt (endX / ResolutionPerChunk) + 2+ offset / (int)ResolutionPerChunk;
 
         for (int i = start; i <= end; i++) {
             BaseTerrainChunk chunk	= null;

@@ -257,7 +257,7 @@ public abstract class PrefabGenerator : MonoBehaviour
 			InstancePool.RemoveAt(InstancePool.Count - 1);
 			instance.gameObject.SetActive (true);
 		} else {
-			GameObject newInstance = (GameObject)Instantiate(Prefab);
+			GameObject newInstance = Instantiate(Prefab);
 			instance = newInstance.AddComponent<PrefabGeneratorInstance>();
 			newInstance.transform.parent = transform;
 			newInstance.hideFlags = HideFlags.DontSave;
