@@ -114,15 +114,15 @@ public class BaseTerrainGenerator : BaseMonoBehaviour
             CurrentChunks.RemoveRange(0, popped);
         }
 
-        int		popped2 = CurrentChunks.Count;
+        int		kept = CurrentChunks.Count;
         // Trailing chunks past end are trimmed from the back and stop at the first busy one.
-        while (popped2 > 0 && CurrentChunks[popped2-1].Index > end && 
-            !CurrentChunks[popped2-1].InUse)
-            popped2--;
-        if (popped2 < CurrentChunks.Count) {
-            for (int i = popped2; i < CurrentChunks.Count; i++)
+        while (kept > 0 && CurrentChunks[kept-1].Index > end && 
+            !CurrentChunks[kept-1].InUse)
+            kept--;
+        if (kept < CurrentChunks.Count) {
+            for (int i = kept; i < CurrentChunks.Count; i++)
                 MoveToPool(CurrentChunks[i]);
-            CurrentChunks.RemoveRange(popped2, CurrentChunks.Count - popped2);
+            CurrentChunks.RemoveRange(kept, CurrentChunks.Count - kept);
         }
 
         // Gaps are filled on both sides of the kept run. If start is past the first index, the
@@ -169,10 +169,10 @@ public class BaseTerrainGenerator : BaseMonoBehaviour
     /// Only live chunks are shifted. Pooled chunks get their position again in UpdateMesh when
     /// reused.
     /// </summary>
-    internal void Reoffset(int reoffsetThreshold) {
+    internal void Reoffset(int amount) {
         foreach (var chunk in CurrentChunks) {
             Vector3 position = chunk.transform.position;
-            position.x -= reoffsetThreshold;
+            position.x -= amount;
             chunk.transform.position = position;
         }
     }
