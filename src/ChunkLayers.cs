@@ -83,9 +83,8 @@ public class ChunkLayers
     /// </summary>
     public void GenerateThread() {
         ready = false;
-        int	RangeWidth = Width;
         foreach (var Layer in Data.Layers)
-            Layer.GenerateMesh(meshData, colliderMeshData, From, RangeWidth+1);
+            Layer.GenerateMesh(meshData, colliderMeshData, From, Width+1);
         meshData.MergeVertices();
         ready = true;
     }

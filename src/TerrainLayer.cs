@@ -230,7 +230,6 @@ public class TerrainLayer
         // is called.
         Initialize();
         from += NoiseStartX;
-        float[,] v = heights;
         float previousNoise = TerrainNoise(from - 1);
         float previousSlope = Mathf.Ceil((previousNoise / 2f + 0.5f) * 0.5f + BaseDepth);
 
@@ -253,23 +252,23 @@ public class TerrainLayer
 
             // Example: noise 0.2, NoiseOffset 1, HeightScale 10, factor 1 and Offset.y 0 give a
             // height of 6. Negative results clamp to 0.
-            v[i, 0] = Mathf.Max((previousMostRecentNoise + NoiseOffset) / 2f * HeightScale * HeightFactorFunc.Invoke(i + from) + Offset.y, 0.0f);
+            heights[i, 0] = Mathf.Max((previousMostRecentNoise + NoiseOffset) / 2f * HeightScale * HeightFactorFunc.Invoke(i + from) + Offset.y, 0.0f);
             if (GenerateBorders)
             {
-                v[i, 1] = previousMostRecentNoise / 2f + 0.5f;
+                heights[i, 1] = previousMostRecentNoise / 2f + 0.5f;
             }
             else
             {
-                v[i, 1] = 0;
+                heights[i, 1] = 0;
             }
 
             // Without borders [1] is 0, so every depth is ceil(BaseDepth) and only vertical strips
             // are built. With [1] = 0.6 and BaseDepth 3, ceil(3.3) gives 4.
-            v[i, 2] = Mathf.Ceil(heights[i, 1] * 0.5f + BaseDepth);
-            v[i, 3] = 0;
-            if (GenerateBorders && previousSlope != v[i, 2])
-                v[i, 3] = 1;
-            previousSlope = v[i, 2];
+            heights[i, 2] = Mathf.Ceil(heights[i, 1] * 0.5f + BaseDepth);
+            heights[i, 3] = 0;
+            if (GenerateBorders && previousSlope != heights[i, 2])
+                heights[i, 3] = 1;
+            previousSlope = heights[i, 2];
             previousNoise = previousMostRecentNoise;
         }
     }

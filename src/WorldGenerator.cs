@@ -24,8 +24,7 @@ public class WorldGenerator : SingletonMonoBehaviour<WorldGenerator>
             return;
         }
         Bounds bounds = Game.Instance.MainCamera.GamePlaneBounds;
-        float xMin = bounds.min.x;
-        Generate(xMin, bounds.max.x, frames>4);
+        Generate(bounds.min.x, bounds.max.x, frames>4);
 
         foreach (BaseTerrainGenerator generator in BackgroundGenerators)
         {
