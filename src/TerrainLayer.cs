@@ -231,7 +231,7 @@ public class TerrainLayer
         Initialize();
         from += NoiseStartX;
         float previousNoise = TerrainNoise(from - 1);
-        float previousSlope = Mathf.Ceil((previousNoise / 2f + 0.5f) * 0.5f + BaseDepth);
+        float previousDepth = Mathf.Ceil((previousNoise / 2f + 0.5f) * 0.5f + BaseDepth);
 
         float noise = TerrainNoise(from);
         for (int i = 0; i < blocks + 2; i++)
@@ -266,9 +266,9 @@ public class TerrainLayer
             // are built. With [1] = 0.6 and BaseDepth 3, ceil(3.3) gives 4.
             heights[i, 2] = Mathf.Ceil(heights[i, 1] * 0.5f + BaseDepth);
             heights[i, 3] = 0;
-            if (GenerateBorders && previousSlope != heights[i, 2])
+            if (GenerateBorders && previousDepth != heights[i, 2])
                 heights[i, 3] = 1;
-            previousSlope = heights[i, 2];
+            previousDepth = heights[i, 2];
             previousNoise = previousMostRecentNoise;
         }
     }
