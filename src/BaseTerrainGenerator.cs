@@ -99,8 +99,8 @@ public class BaseTerrainGenerator : BaseMonoBehaviour
     public void Generate(float startX, float endX, int offset = 0, bool threaded = false) {
         float	ResolutionPerChunk = ChunkWidth * transform.localScale.x;
         // The resolution is truncated before dividing the offset, so 12.5 becomes 12.
-        int		start	= Mathf.FloorToInt(startX / ResolutionPerChunk) - 1 + (int)(offset / (int)ResolutionPerChunk);
-        int		end		= Mathf.CeilToInt (endX / ResolutionPerChunk) + 2 + (int)(offset / (int)ResolutionPerChunk);
+        int		start	= Mathf.FloorToInt(startX / ResolutionPerChunk) - 1 + offset / (int)ResolutionPerChunk;
+        int		end		= Mathf.CeilToInt (endX / ResolutionPerChunk) + 2 + offset / (int)ResolutionPerChunk;
 
         int		popped = 0;
         // Only chunks more than two below start are dropped, and only from the front. It stops at
@@ -114,15 +114,15 @@ public class BaseTerrainGenerator : BaseMonoBehaviour
             CurrentChunks.RemoveRange(0, popped);
         }
 
-        int		popped2 = CurrentChunks.Count;
+        int		kept = CurrentChunks.Count;
         // Trailing chunks past end are trimmed from the back and stop at the first busy one.
-        while (popped2 > 0 && CurrentChunks[popped2-1].Index > end && 
-            !CurrentChunks[popped2-1].InUse)
-            popped2--;
-        if (popped2 < CurrentChunks.Count) {
-            for (int i = popped2; i < CurrentChunks.Count; i++)
+        while (kept > 0 && CurrentChunks[kept-1].Index > end && 
+            !CurrentChunks[kept-1].InUse)
+            kept--;
+        if (kept < CurrentChunks.Count) {
+            for (int i = kept; i < CurrentChunks.Count; i++)
                 MoveToPool(CurrentChunks[i]);
-            CurrentChunks.RemoveRange(popped2, CurrentChunks.Count - popped2);
+            CurrentChunks.RemoveRange(kept, CurrentChunks.Count - kept);
         }
 
         // Gaps are filled on both sides of the kept run. If start is past the first index, the
@@ -140,8 +140,8 @@ public class BaseTerrainGenerator : BaseMonoBehaviour
     /// </summary>
     internal bool RangeReady(float startX, float endX, int offset) {
         float	ResolutionPerChunk = ChunkWidth * transform.localScale.x;
-        int		start	= Mathf.FloorToInt(startX / ResolutionPerChunk) - 1+ (int)(offset / (int)ResolutionPerChunk);
-        int		end		= Mathf.CeilToInt (endX / ResolutionPerChunk) + 2+ (int)(offset / (int)ResolutionPerChunk);
+        int		start	= Mathf.FloorToInt(startX / ResolutionPerChunk) - 1+ offset / (int)ResolutionPerChunk;
+        int		end		= Mathf.CeilToInt (endX / ResolutionPerChunk) + 2+ offset / (int)ResolutionPerChunk;
 
         for (int i = start; i <= end; i++) {
             BaseTerrainChunk chunk	= null;
@@ -169,10 +169,10 @@ public class BaseTerrainGenerator : BaseMonoBehaviour
     /// Only live chunks are shifted. Pooled chunks get their position again in UpdateMesh when
     /// reused.
     /// </summary>
-    internal void Reoffset(int reoffsetThreshold) {
+    internal void Reoffset(int amount) {
         foreach (var chunk in CurrentChunks) {
             Vector3 position = chunk.transform.position;
-            position.x -= reoffsetThreshold;
+            position.x -= amount;
             chunk.transform.position = position;
         }
     }
