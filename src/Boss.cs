@@ -19,7 +19,7 @@ public class BallCannon : MonoBehaviour
 	{
 		while (true)
 		{
-			GameObject ball = (GameObject)GameObject.Instantiate(BallPrefab);
+			GameObject ball = GameObject.Instantiate(BallPrefab);
 			// Each ball removes itself once no camera renders it.
 			ball.AddComponent<AutoDestroyBall>();
 			ball.transform.position = transform.position;

@@ -46,38 +46,38 @@ public class Bounce : MonoBehaviour
             SingletonMonoBehaviour<Game>.Instance.CurrentLander.BounceCount++;
             
 
-            float rv = collision.relativeVelocity.magnitude;
+            float impactSpeed = collision.relativeVelocity.magnitude;
 
             // Snaps the contact normal to the closest of the four axis directions, starting from
             // up. On a tie, the earlier direction is kept.
             Vector3 normal = Vector3.up;
-            Vector3 cnormal = collision.contacts[0].normal;
+            Vector3 contactNormal = collision.contacts[0].normal;
             foreach (Vector3 v in cubeNormals)
             {
-                if (Vector3.Angle(cnormal, v) < Vector3.Angle(cnormal, normal))
+                if (Vector3.Angle(contactNormal, v) < Vector3.Angle(contactNormal, normal))
                 {
                     normal = v;
                 }
             }
 
-            Vector3 force = Vector3.Reflect(collision.relativeVelocity / rv, normal);
+            Vector3 force = Vector3.Reflect(collision.relativeVelocity / impactSpeed, normal);
             // With the defaults, speed 0.5 gives 4 (raised to the minimum), speed 1 gives 6, and
             // speed 2 gives 10 (capped at the maximum).
-            float mult = Mathf.Clamp(rv * ForceFactor, MinForce, MaxForce);
+            float mult = Mathf.Clamp(impactSpeed * ForceFactor, MinForce, MaxForce);
 
             // VelocityChange ignores the lander's mass.
             rigidbody.AddForce(force * mult, ForceMode.VelocityChange);
 
-            Rigidbody li = GetComponent<Rigidbody>();
+            Rigidbody counterBody = GetComponent<Rigidbody>();
             if (ApplyForceTo)
             {
-                li = ApplyForceTo;
+                counterBody = ApplyForceTo;
             }
-            if (li)
+            if (counterBody)
             {
                 // The counter-push goes to ApplyForceTo if set, otherwise to this object's own
                 // rigidbody, and is scaled by OtherForceScaling.
-                li.AddForce(-force * mult * OtherForceScaling, ForceMode.Impulse);
+                counterBody.AddForce(-force * mult * OtherForceScaling, ForceMode.Impulse);
             }
             
         }

@@ -36,11 +36,11 @@ public class CoinDrop : MonoBehaviour {
 		transform.parent = Game.Instance.MainCamera.transform;
 		float startTime = Time.time;
 		Vector3 startPosition = transform.localPosition;
-		float delta = 0.5f;
+		float duration = 0.5f;
 		// Eased move over 0.5 s; the box keeps spinning in every phase.
-		while (Time.time - startTime < delta)
+		while (Time.time - startTime < duration)
 		{
-			float t = (Time.time - startTime) / delta;
+			float t = (Time.time - startTime) / duration;
 			t = Tween.CubicEaseInOut(t, 0, 1, 1);
 			transform.localPosition = Vector3.Lerp(startPosition, TargetCameraPosition, t);
 			RotateStep();

@@ -35,22 +35,22 @@ public class CowPicker : MonoBehaviour
 		}
 	}
 
-	IEnumerator FadeOutObject(GameObject gameObject)
+	IEnumerator FadeOutObject(GameObject target)
 	{
 		var startTime = Time.time;
-		var startScale = gameObject.transform.localScale;
-		var time = 0.3f;
-		while ((Time.time - startTime) < time)
+		var startScale = target.transform.localScale;
+		var duration = 0.3f;
+		while ((Time.time - startTime) < duration)
 		{
-			var value = (Time.time - startTime) / time;
+			var value = (Time.time - startTime) / duration;
 			value = Tween.QuadEaseIn(value, 0, 1, 1);
 
-			gameObject.transform.localScale = (1 - value) * startScale;
+			target.transform.localScale = (1 - value) * startScale;
 			yield return null;
 		}
 		// Scale is restored before deactivating, so a reactivated object is full size.
-		gameObject.transform.localScale = startScale;
-		gameObject.SetActive(false);
+		target.transform.localScale = startScale;
+		target.SetActive(false);
 
 		yield break;
 	}
