@@ -125,13 +125,13 @@ public class GameInput : SingletonMonoBehaviour<GameInput>
             Touch	Touch = Input.GetTouch (i);
             // On Android with a known dpi, touches within 0.03 inch of the right or top screen
             // edge never start a press.
-            bool	Rate = Screen.dpi > 0 && Application.platform == RuntimePlatform.Android && 
+            bool	NearEdge = Screen.dpi > 0 && Application.platform == RuntimePlatform.Android && 
                 (Touch.position.x > Screen.width - 0.03f * Screen.dpi ||
                     Touch.position.y > Screen.height - 0.03f * Screen.dpi);
             // Only a new touch outside every GUI view presses. Its side comes from which half of
             // the screen it lands on.
             if (Touch.phase == TouchPhase.Began && 
-                Gui.Instance.FindViewInPosition(Touch.position) == null && !Rate) {
+                Gui.Instance.FindViewInPosition(Touch.position) == null && !NearEdge) {
                 if (Touch.position.x < Screen.width/2) {
                     LeftTouchId = Touch.fingerId;
                     LeftFound = true;

@@ -19,17 +19,17 @@ public class HeadTurner : MonoBehaviour {
   }
 
   private void LateUpdate() {
-    Transform t = null;
-    var g = SingletonMonoBehaviour<WorldGenerator>.Instance.PlatformGenerator.GetInstance(
+    Transform target = null;
+    var nextPlatform = SingletonMonoBehaviour<WorldGenerator>.Instance.PlatformGenerator.GetInstance(
       SaveGame.Instance.LanderPlatform + 1);
-    if (g) {
-      t = g.transform;
+    if (nextPlatform) {
+      target = nextPlatform.transform;
     }
     // Without an instance for the next platform, the head keeps its last pose.
-    if (t == null) {
+    if (target == null) {
       return;
     }
-    Vector3 direction = t.position - Head.transform.position;
+    Vector3 direction = target.position - Head.transform.position;
     // x is the pitch above or below horizontal, signed by height. y is the yaw around up from
     // forward. A target 45° up straight ahead gives (45, 0).
     var euler = new Vector3(

@@ -203,8 +203,8 @@ public class Lander : BaseMonoBehaviour {
 		if (thrusterForce != Vector3.zero && !InfiniteFuel) {
 			// Fuel drains at the higher of the two pressures, so both thrusters cost the same as
 			// one. Example: 0.01 per step at full pressure empties a fuel of 1 in 100 steps.
-			float fuel = FuelPerFrame * Mathf.Max(SingletonMonoBehaviour<GameInput>.Instance.LeftPressure, SingletonMonoBehaviour<GameInput>.Instance.RightPressure);
-			Fuel = Mathf.Max(0, Fuel - fuel);
+			float fuelUsed = FuelPerFrame * Mathf.Max(SingletonMonoBehaviour<GameInput>.Instance.LeftPressure, SingletonMonoBehaviour<GameInput>.Instance.RightPressure);
+			Fuel = Mathf.Max(0, Fuel - fuelUsed);
 		}
 	}
 	
@@ -358,29 +358,29 @@ public class Lander : BaseMonoBehaviour {
 		if (platform < 0 || platform >= SingletonMonoBehaviour<WorldGenerator>.Instance.PlatformGenerator.PrePosition.Values.Length) {
 			Debug.LogError("GetPositionInPlatform can't find platform " + platform);
 		}
-		Vector3 plat = SingletonMonoBehaviour<WorldGenerator>.Instance.PlatformGenerator.PrePosition.Values[platform].Position - new Vector3(SingletonMonoBehaviour<Game>.Instance.Offset, 0);
+		Vector3 platformPosition = SingletonMonoBehaviour<WorldGenerator>.Instance.PlatformGenerator.PrePosition.Values[platform].Position - new Vector3(SingletonMonoBehaviour<Game>.Instance.Offset, 0);
 		Bounds platformBounds = SingletonMonoBehaviour<WorldGenerator>.Instance.PlatformGenerator.Prefab.GetComponentInChildren<Collider>().bounds;
 		// The prefab collider's bounds are moved from the prefab's position to this platform's
 		// position.
-		platformBounds.center = platformBounds.center - SingletonMonoBehaviour<WorldGenerator>.Instance.PlatformGenerator.Prefab.transform.position + plat;
-		Vector3 p = transform.position;
-		p.x = plat.x;
+		platformBounds.center = platformBounds.center - SingletonMonoBehaviour<WorldGenerator>.Instance.PlatformGenerator.Prefab.transform.position + platformPosition;
+		Vector3 position = transform.position;
+		position.x = platformPosition.x;
 		// Lifts the lander so its collider bottom rests on the platform top. Example: top 3,
 		// bottom 2.4 raises y by 0.6.
-		p.y += platformBounds.max.y - landerBounds.min.y;
-		return p;
+		position.y += platformBounds.max.y - landerBounds.min.y;
+		return position;
 	}
 	
 	private IEnumerator MoveToPosition(Vector3 endPosition) {
-		float delta = 0.5f;
+		float duration = 0.5f;
 		float startTime = Time.time;
 		// Both ends carry the Offset at the start, and each frame the current Offset is
 		// subtracted, so the move survives a world shift.
 		Vector3 startPosition = transform.position + new Vector3(SingletonMonoBehaviour<Game>.Instance.Offset, 0);
 		endPosition += new Vector3(SingletonMonoBehaviour<Game>.Instance.Offset, 0);
 		// Eases over 0.5 s and stops early if the lander leaves the platform.
-		while (Time.time - startTime < delta && SingletonMonoBehaviour<Game>.Instance.OnPlatform) {
-			float t = (Time.time - startTime) / delta;
+		while (Time.time - startTime < duration && SingletonMonoBehaviour<Game>.Instance.OnPlatform) {
+			float t = (Time.time - startTime) / duration;
 			t = Tween.CubicEaseOut(t, 0, 1, 1);
 			transform.position = Vector3.Lerp(startPosition, endPosition, t) - new Vector3(SingletonMonoBehaviour<Game>.Instance.Offset, 0);
 			yield return null;
@@ -479,13 +479,13 @@ public class Lander : BaseMonoBehaviour {
 	public Vector3 Acceleration(bool left, bool right) {
 		// Gravity plus full-pressure thrust. Mass has no effect because thrust is applied as
 		// acceleration.
-		Vector3 gravity = Physics.gravity;
+		Vector3 acceleration = Physics.gravity;
 		if (left) {
-			gravity += LeftThruster * Factor;
+			acceleration += LeftThruster * Factor;
 		}
 		if (right) {
-			gravity += RightThruster * Factor;
+			acceleration += RightThruster * Factor;
 		}
-		return gravity;
+		return acceleration;
 	}
 }

@@ -86,7 +86,6 @@ public class LanderDiscrete : Lander {
 		// Counts the pulses a full tank allows, each a velocity change of LeftThruster's magnitude
 		// times Factor. For example, MaxFuel 1 and FuelPerThrust 0.1 give 10 pulses.
 		float ticks = MaxFuel / FuelPerThrust;
-		float deltaV = ticks * LeftThruster.magnitude * Factor;
-		return deltaV;
+		return ticks * LeftThruster.magnitude * Factor;
 	}
 }

@@ -13,7 +13,7 @@ public class LanderThrusterAudio : MonoBehaviour {
 	public float FadeOutTime = 0.3f;
 
 	private Lander lander;
-	private IEnumerator fadeOut;
+	private IEnumerator fade;
 	private bool playing = false;
 	/// <summary>
 	/// This value is shared by all instances and read once from the mixer. Zero means not yet read,
@@ -44,14 +44,14 @@ public class LanderThrusterAudio : MonoBehaviour {
 
 		if (lander.Thrusters && !playing) {
 			// A pending fade-out is stopped so it cannot pause the loop just started.
-			if(fadeOut != null) {
-				StopCoroutine(fadeOut);
-				fadeOut = null;
+			if(fade != null) {
+				StopCoroutine(fade);
+				fade = null;
 			}
 
 			Loop.pitch = 1;
 			if (FadeInTime != 0)
-				StartCoroutine (fadeOut = Fade(0, 1, FadeInTime, false));
+				StartCoroutine (fade = Fade(0, 1, FadeInTime, false));
 			else
 				Loop.volume = 1;
 			Loop.Play();
@@ -60,14 +60,14 @@ public class LanderThrusterAudio : MonoBehaviour {
 			playing = true;
 		}
 		else if (!lander.Thrusters && playing) {
-			if(fadeOut != null) {
-				StopCoroutine(fadeOut);
-				fadeOut = null;
+			if(fade != null) {
+				StopCoroutine(fade);
+				fade = null;
 			}
 
 			// The fade-out starts from the current volume, so an interrupted fade-in does not
 			// jump.
-			StartCoroutine(fadeOut = Fade(Loop.volume, 0, FadeOutTime, true));
+			StartCoroutine(fade = Fade(Loop.volume, 0, FadeOutTime, true));
 			playing = false;
 		}
 
@@ -93,6 +93,6 @@ public class LanderThrusterAudio : MonoBehaviour {
 		Loop.volume = end;
 		if(pause)
 			Loop.Pause();
-		fadeOut = null;
+		fade = null;
 	}
 }
