@@ -61,9 +61,9 @@ public class BoneExploder : MonoBehaviour {
 		}
 	}
 	
-	private void Merge(Mesh mesh, int[] triangles, BoneWeight[] boneWeights, int t, int t1) {
-		int boneIndex0 = boneWeights[triangles[t]].boneIndex0;
-		int boneIndex1 = boneWeights[triangles[t1]].boneIndex0;
+	private void Merge(Mesh mesh, int[] triangles, BoneWeight[] boneWeights, int corner0, int corner1) {
+		int boneIndex0 = boneWeights[triangles[corner0]].boneIndex0;
+		int boneIndex1 = boneWeights[triangles[corner1]].boneIndex0;
 		if (boneIndex0 == boneIndex1) {
 			return;
 		}
@@ -232,7 +232,7 @@ public class BoneExploder : MonoBehaviour {
 			}
 			
 			float startTime = Time.time;
-			WaitForFixedUpdate waitfixedupdate = new WaitForFixedUpdate();
+			WaitForFixedUpdate waitForFixedUpdate = new WaitForFixedUpdate();
 			while (Time.time - startTime < 4.0f) {
 				foreach (GameObject go in groups) {
 					if (!go.activeInHierarchy) {
@@ -258,7 +258,7 @@ public class BoneExploder : MonoBehaviour {
 						go.SetActive(false);
 					}
 				}
-				yield return waitfixedupdate;
+				yield return waitForFixedUpdate;
 			}
 		}
 

@@ -262,14 +262,14 @@ public class Platform : MonoBehaviour, PrefabInterface
 
     // The arrival message follows a box waiting on the next platform. Otherwise it hides, unless
     // it is already hiding.
-    var platform1 = WorldGenerator.Instance.PlatformGenerator.GetInstance(
+    var nextPlatform = WorldGenerator.Instance.PlatformGenerator.GetInstance(
       Index + 1);
-    if(platform1 != null && platform1.GetComponentInChildren<Platform>().
+    if(nextPlatform != null && nextPlatform.GetComponentInChildren<Platform>().
       showSupplyBox) 
     {
       if(!Gui.Views.SuppliesArrivalMessage.Visible)
         Gui.Views.SuppliesArrivalMessage.ShowAnimated();
-      Gui.Views.SuppliesArrivalMessage.Track.TrackTransform = platform1.
+      Gui.Views.SuppliesArrivalMessage.Track.TrackTransform = nextPlatform.
         GetComponentInChildren<Platform>().SupplyBox.transform;
     } else if(Gui.Views.SuppliesArrivalMessage.Visible &&
               !Gui.Views.SuppliesArrivalMessage.Hiding) {
