@@ -100,10 +100,10 @@ public class AutoLander : MonoBehaviour
 			if (DebugDraw)
 			{
 				var correctedOnTargetDistance = CorrectedOnTargetDistance(lander.transform.position, targetPosition);
-				var d = TargetDistance(result.Position, targetPosition, correctedOnTargetDistance);
+				var distance = TargetDistance(result.Position, targetPosition, correctedOnTargetDistance);
 				Debug.DrawLine(targetPosition - Vector3.right * correctedOnTargetDistance, targetPosition + Vector3.right * correctedOnTargetDistance, Color.blue);
 				Debug.DrawLine(targetPosition - Vector3.right * OnTargetDistance, targetPosition + Vector3.right * OnTargetDistance, Color.red);
-				Debug.Log($"Best: t={result.ThrustTime} L={result.Left} R={result.Right} v={result.Velocity.magnitude} d={d} tl={result.LandTime}/{result.LandThrustTime} {result.LandThrustLeft} {result.LandTimeVelocity.magnitude}");
+				Debug.Log($"Best: t={result.ThrustTime} L={result.Left} R={result.Right} v={result.Velocity.magnitude} d={distance} tl={result.LandTime}/{result.LandThrustTime} {result.LandThrustLeft} {result.LandTimeVelocity.magnitude}");
 
 				DebugDrawCross(result.Position, Color.cyan);
 			}
@@ -114,9 +114,9 @@ public class AutoLander : MonoBehaviour
 		}
 		if (DebugDraw)
 		{
-			var m = Input.mousePosition;
-			m.z = -Game.Instance.MainCamera.transform.position.z;
-			DebugDrawCross(Game.Instance.MainCamera.Camera.ScreenToWorldPoint(m), Color.white);
+			var mousePosition = Input.mousePosition;
+			mousePosition.z = -Game.Instance.MainCamera.transform.position.z;
+			DebugDrawCross(Game.Instance.MainCamera.Camera.ScreenToWorldPoint(mousePosition), Color.white);
 		}
 		lander.UpdateNow();
 	}
@@ -205,12 +205,12 @@ public class AutoLander : MonoBehaviour
 		var mid = (max + min) / 2;
 		if (step >= MaxSearchSteps)
 			return mid;
-		var la = LookAhead(lander, left, right, mid, target, false);
-		if (Vector3.Distance(la.Position, target) < 0.1f)
+		var lookAhead = LookAhead(lander, left, right, mid, target, false);
+		if (Vector3.Distance(lookAhead.Position, target) < 0.1f)
 			return mid;
 		// Only right thrust alone is treated as pushing toward -x, so the overshoot test flips.
 		var inverted = right && !left;
-		if (!inverted && la.Position.x > target.x || inverted && la.Position.x < target.x)
+		if (!inverted && lookAhead.Position.x > target.x || inverted && lookAhead.Position.x < target.x)
 			return LookAheadSearch(lander, left, right, target, min, mid, step + 1);
 		return LookAheadSearch(lander, left, right, target, mid, max, step + 1);
 	}
@@ -248,10 +248,10 @@ public class AutoLander : MonoBehaviour
 
 
 		var color = left ? right ? Color.yellow : Color.red : right ? Color.green : Color.blue;
-		var lasta = result.Position;
+		var lastPosition = result.Position;
 		// With MaxLookAhead 10 and a 0.02 s step this is 500 steps.
-		var to = Mathf.FloorToInt(MaxLookAhead / Time.fixedDeltaTime);
-		for (var i = 0; i < to; i++)
+		var steps = Mathf.FloorToInt(MaxLookAhead / Time.fixedDeltaTime);
+		for (var i = 0; i < steps; i++)
 		{
 			// Position moves with the previous velocity first, then thrust (only before
 			// thrustTime), gravity and drag update velocity.
@@ -279,15 +279,15 @@ public class AutoLander : MonoBehaviour
 			if (DebugDraw && result.Time >= thrustTime)
 				color.a = 0.5f;
 			if (DebugDraw && collisionsAndLanding)
-				Debug.DrawLine(lasta, result.Position, color);
+				Debug.DrawLine(lastPosition, result.Position, color);
 
 			// Check simulated collisions
 			if (CheckCollisions && collisionsAndLanding)
 			{
-				var cs = Physics.OverlapBox(result.Position + boundsOffset, bounds.extents);
-				for (var j = 0; j < cs.Length; j++)
+				var overlaps = Physics.OverlapBox(result.Position + boundsOffset, bounds.extents);
+				for (var j = 0; j < overlaps.Length; j++)
 				{
-					if (cs[j].GetComponent<Floor>() != null || cs[j].GetComponent<Bounce>() != null)
+					if (overlaps[j].GetComponent<Floor>() != null || overlaps[j].GetComponent<Bounce>() != null)
 					{
 						result.Dead = true;
 						if (DebugDraw)
@@ -302,9 +302,9 @@ public class AutoLander : MonoBehaviour
 			// If we can land before this point, just stop looking forward,
 			// as the hole trajectory doesn't include an impact.
 			// Same when hitting terrain.
-			if (lasta.y >= target.y && result.Position.y < target.y || result.Position.y < 0)
+			if (lastPosition.y >= target.y && result.Position.y < target.y || result.Position.y < 0)
 				break;
-			lasta = result.Position;
+			lastPosition = result.Position;
 		}
 		if (collisionsAndLanding && DebugDraw && result.LandTime < float.PositiveInfinity)
 		{
@@ -324,10 +324,10 @@ public class AutoLander : MonoBehaviour
 		var debugging = false;
 		if (DebugDraw)
 		{
-			var rscreenPos = Game.Instance.MainCamera.Camera.WorldToScreenPoint(result.Position);
-			rscreenPos.z = 0;
+			var screenPosition = Game.Instance.MainCamera.Camera.WorldToScreenPoint(result.Position);
+			screenPosition.z = 0;
 			// Extra trajectory output only for the sample within 3 pixels of the mouse.
-			if (Vector3.Distance(rscreenPos, Input.mousePosition) < 3)
+			if (Vector3.Distance(screenPosition, Input.mousePosition) < 3)
 			{
 				debugging = true;
 				if (landingTime > 0)
@@ -337,26 +337,26 @@ public class AutoLander : MonoBehaviour
 				Debug.Log("TryLanding " + landingTime);
 			}
 		}
-		// ti is the extra thruster time the landing burn costs; a trajectory with neither thruster
-		// would count as zero.
-		var ti = left || right ? landingTime : 0;
+		// landingThrustTime is the extra thruster time the landing burn costs; a trajectory with
+		// neither thruster would count as zero.
+		var landingThrustTime = left || right ? landingTime : 0;
 		// A landing is accepted only if it lies more than one fixed step ahead, the earlier burn
-		// plus ti fits within ThrusterTimeLeft, and it needs less thrust than any landing already
-		// found on this path.
-		if (!float.IsNaN(landingTime) && landingTime > Time.fixedDeltaTime && landingTime < float.PositiveInfinity && ti + result.ThrustTime < lander.ThrusterTimeLeft && ti < result.LandThrustTime)
+		// plus landingThrustTime fits within ThrusterTimeLeft, and it needs less thrust than any
+		// landing already found on this path.
+		if (!float.IsNaN(landingTime) && landingTime > Time.fixedDeltaTime && landingTime < float.PositiveInfinity && landingThrustTime + result.ThrustTime < lander.ThrusterTimeLeft && landingThrustTime < result.LandThrustTime)
 		{
 			var landingPosition = trajectory.Position(landingTime);
 			var landingVelocity = trajectory.Velocity(landingTime);
 
 			if (debugging)
 			{
-				Debug.Log($"YDistance: {Mathf.Abs(landingPosition.y - target.y)}\nVelocity: {landingVelocity} {landingVelocity.magnitude}\n{ti + result.ThrustTime} < {lander.ThrusterTimeLeft}\n{ti} < {result.LandThrustTime}");
+				Debug.Log($"YDistance: {Mathf.Abs(landingPosition.y - target.y)}\nVelocity: {landingVelocity} {landingVelocity.magnitude}\n{landingThrustTime + result.ThrustTime} < {lander.ThrusterTimeLeft}\n{landingThrustTime} < {result.LandThrustTime}");
 			}
 			// Within range
 			if (Mathf.Abs(landingPosition.y - target.y) < 0.1f && TargetDistance(landingPosition, target, OnTargetDistance) <= 0 && landingVelocity.y <= 0 && landingVelocity.magnitude <= TargetSpeed)
 			{
 				result.LandTime = result.Time;
-				result.LandThrustTime = ti;
+				result.LandThrustTime = landingThrustTime;
 				result.LandTimePosition = result.Position;
 				result.LandTimeVelocity = result.Velocity;
 				result.LandThrustLeft = left;
