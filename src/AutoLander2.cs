@@ -115,7 +115,7 @@ public class AutoLander2 : MonoBehaviour
 	{
 		if (Game.Instance.CurrentLander != null && !Game.Instance.OnPlatform && (CurrentFlightPlan.Thrusts != null))
 		{
-			var f = frameCount;
+			var frame = frameCount;
 			// frameCount starts at 1 after Optimize, so thrust i covers frames 1..Frames of its
 			// own window. Example: with 16 then 33 frames, frames 1-16 use the first thrust and
 			// 17-49 use the second. After the last thrust both thrusters are released.
@@ -128,13 +128,13 @@ public class AutoLander2 : MonoBehaviour
 					break;
 				}
 				var thrust = CurrentFlightPlan.Thrusts[i];
-				if (f <= thrust.Frames)
+				if (frame <= thrust.Frames)
 				{
 					GameInput.Instance.Left = thrust.Left;
 					GameInput.Instance.Right = thrust.Right;
 					break;
 				}
-				f -= thrust.Frames;
+				frame -= thrust.Frames;
 			}
 			// The lander is stepped here with the inputs just set, once per fixed update.
 			Game.Instance.CurrentLander.UpdateNow();
@@ -144,7 +144,7 @@ public class AutoLander2 : MonoBehaviour
 
 	public void Optimize(Lander lander, Vector3 targetPosition, Collider grab)
 	{
-		var time = Time.realtimeSinceStartup;
+		var startTime = Time.realtimeSinceStartup;
 		// A fixed Seed makes every search reproducible.
 		if (GenerateSeed) random = new Random();
 		else random = new Random(Seed);
@@ -169,7 +169,7 @@ public class AutoLander2 : MonoBehaviour
 					break;
 				case Strategy.PlayRecorded:
 					// Throws if no recording exists for the current platform.
-					plan = RecordedFlightPlans.List.First(f2 => f2.Platform == SaveGame.Instance.LanderPlatform).FlightPlan;
+					plan = RecordedFlightPlans.List.First(recorded => recorded.Platform == SaveGame.Instance.LanderPlatform).FlightPlan;
 					break;
 				default:
 					plan = GetBestFlightPlan(lander, targetPosition, grab);
@@ -180,8 +180,8 @@ public class AutoLander2 : MonoBehaviour
 			if (t == 0 || BetterFlightPlan(plan.Result, best.Result)) best = plan;
 		}
 		var result = best.Result;
-		var time2 = Time.realtimeSinceStartup - time;
-		Debug.Log("D=" + result.Distance + " V=" + result.Velocity + " F=" + result.Fuel + (result.CollideTime < float.PositiveInfinity ? "X" : string.Empty) + " G=" + result.GrabDistance + " T=" + time2 + "s");
+		var elapsed = Time.realtimeSinceStartup - startTime;
+		Debug.Log("D=" + result.Distance + " V=" + result.Velocity + " F=" + result.Fuel + (result.CollideTime < float.PositiveInfinity ? "X" : string.Empty) + " G=" + result.GrabDistance + " T=" + elapsed + "s");
 		CurrentFlightPlan = best;
 		CurrentFlightPlan.Result = result;
 		frameCount = 1;
@@ -203,9 +203,9 @@ public class AutoLander2 : MonoBehaviour
 		var plans = new List<FlightPlan>();
 		for (var i = 0; i < BaseFlightPlans.Length; i++)
 		{
-			var lp = new List<FlightPlan> { BaseFlightPlans[i] };
-			for (var j = 0; j < MaxSteps; j++) OptimizeEvolveStep(lander, lander.transform.position, lp, targetPosition, grab);
-			plans.Add(lp[0]);
+			var population = new List<FlightPlan> { BaseFlightPlans[i] };
+			for (var j = 0; j < MaxSteps; j++) OptimizeEvolveStep(lander, lander.transform.position, population, targetPosition, grab);
+			plans.Add(population[0]);
 		}
 		return GetBestPlanInList(plans);
 	}
@@ -254,18 +254,18 @@ public class AutoLander2 : MonoBehaviour
 		// them.
 		for (var d1 = 0; d1 < length; d1++)
 		{
-			var a = new int[length];
-			for (var i = 0; i < a.Length; i++)
+			var unit = new int[length];
+			for (var i = 0; i < unit.Length; i++)
 			{
-				a[i] = d1 == i ? 1 : 0;
+				unit[i] = d1 == i ? 1 : 0;
 				if (i > d1)
 				{
-					var x = new int[length];
-					for (var j = 0; j < length; j++) x[j] = d1 == j ? 1 : (i == j ? -1 : 0);
-					directions.Add(x);
+					var transfer = new int[length];
+					for (var j = 0; j < length; j++) transfer[j] = d1 == j ? 1 : (i == j ? -1 : 0);
+					directions.Add(transfer);
 				}
 			}
-			directions.Add(a);
+			directions.Add(unit);
 		}
 		directionsCache[length] = directions;
 		return directions;
@@ -403,8 +403,7 @@ public class AutoLander2 : MonoBehaviour
 	{
 		var direction = new int[plan.Thrusts.Length];
 		for (var i = 0; i < direction.Length; i++) direction[i] = random.Next(-MutationRange, MutationRange + 1);
-		var newPlan = AddPlanDirection(plan, direction, 1);
-		return newPlan;
+		return AddPlanDirection(plan, direction, 1);
 	}
 
 	private FlightPlan MutateRandomKeepDirection(FlightPlan plan, Collider grab)
@@ -412,19 +411,19 @@ public class AutoLander2 : MonoBehaviour
 		var direction = new int[plan.Thrusts.Length];
 		for (var i = 0; i < direction.Length; i++) direction[i] = random.Next(-MutationRange, MutationRange + 1);
 
-		var p = plan;
+		var current = plan;
 		// The same random offset is applied again, up to 50 times, for as long as each step lowers
 		// the cost.
 		for (var i = 0; i < 50; i++)
 		{
-			var newPlan = AddPlanDirection(p, direction, 1);
+			var newPlan = AddPlanDirection(current, direction, 1);
 			// Requires an evaluated plan, because the start and target are read from its Result.
 			// They pass the coin, so their cost compares with the plan's own.
 			newPlan.Result = GetFlightPlanResult(Game.Instance.CurrentLander, plan.Result.StartPosition, newPlan, plan.Result.TargetPosition, grab);
-			if (BetterFlightPlan(newPlan.Result, p.Result)) p = newPlan;
+			if (BetterFlightPlan(newPlan.Result, current.Result)) current = newPlan;
 			else break;
 		}
-		return p;
+		return current;
 	}
 
 	private FlightPlan MutateAddThrust(FlightPlan plan)
@@ -453,15 +452,15 @@ public class AutoLander2 : MonoBehaviour
 		// otherwise a 5-frame thrust is inserted at index. A length that reaches 0 removes the
 		// thrust.
 		var index = random.Next(0, plan.Thrusts.Length + 1);
-		var thrust = random.Next(0, 4);
-		if (index < plan.Thrusts.Length && plan.Thrusts[index].Left == (thrust == 0 || thrust == 3) && plan.Thrusts[index].Right == (thrust == 0 || thrust == 2))
+		var direction = random.Next(0, 4);
+		if (index < plan.Thrusts.Length && plan.Thrusts[index].Left == (direction == 0 || direction == 3) && plan.Thrusts[index].Right == (direction == 0 || direction == 2))
 		{
 			newPlan.Thrusts = new Thrust[plan.Thrusts.Length];
 			for (var i = 0; i < plan.Thrusts.Length; i++) newPlan.Thrusts[i] = plan.Thrusts[i];
 			newPlan.Thrusts[index] = new Thrust { Left = plan.Thrusts[index].Left, Right = plan.Thrusts[index].Right, Frames = Mathf.Max(0, plan.Thrusts[index].Frames + random.Next(-MutationRange, MutationRange + 1)) };
 			if (newPlan.Thrusts[index].Frames == 0) newPlan = RemoveThrust(newPlan, index);
 		}
-		else if (index - 1 >= 0 && plan.Thrusts[index - 1].Left == (thrust == 0 || thrust == 3) && plan.Thrusts[index - 1].Right == (thrust == 0 || thrust == 2))
+		else if (index - 1 >= 0 && plan.Thrusts[index - 1].Left == (direction == 0 || direction == 3) && plan.Thrusts[index - 1].Right == (direction == 0 || direction == 2))
 		{
 			newPlan.Thrusts = new Thrust[plan.Thrusts.Length];
 			for (var i = 0; i < plan.Thrusts.Length; i++) newPlan.Thrusts[i] = plan.Thrusts[i];
@@ -475,7 +474,7 @@ public class AutoLander2 : MonoBehaviour
 			{
 				if (i < index) newPlan.Thrusts[i] = plan.Thrusts[i];
 				else if (i > index) newPlan.Thrusts[i] = plan.Thrusts[i - 1];
-				else newPlan.Thrusts[i] = new Thrust(5, thrust == 0 || thrust == 3, thrust == 0 || thrust == 2);
+				else newPlan.Thrusts[i] = new Thrust(5, direction == 0 || direction == 3, direction == 0 || direction == 2);
 			}
 		}
 		return newPlan;
@@ -496,9 +495,8 @@ public class AutoLander2 : MonoBehaviour
 	private FlightPlan AddPlanDirection(FlightPlan plan, int[] direction, int factor)
 	{
 		var newPlan = new FlightPlan();
-		int i;
 		newPlan.Thrusts = new Thrust[plan.Thrusts.Length];
-		for (i = 0; i < plan.Thrusts.Length; i++)
+		for (var i = 0; i < plan.Thrusts.Length; i++)
 			newPlan.Thrusts[i] = new Thrust { Left = plan.Thrusts[i].Left, Right = plan.Thrusts[i].Right, Frames = Mathf.Max(0, plan.Thrusts[i].Frames + direction[i] * factor) };
 		return newPlan;
 	}
@@ -506,8 +504,8 @@ public class AutoLander2 : MonoBehaviour
 	public FlightPlanResult GetFlightPlanResult(Lander lander, Vector3 startPosition, FlightPlan plan, Vector3 target, Collider grab, bool draw = false)
 	{
 		var position = startPosition;
-		var speed = lander.LaunchForce;
-		var ret = new FlightPlanResult
+		var velocity = lander.LaunchForce;
+		var result = new FlightPlanResult
 		{
 			CollideTime = float.PositiveInfinity,
 			GrabDistance = grab == null ? 0 : float.PositiveInfinity,
@@ -519,10 +517,10 @@ public class AutoLander2 : MonoBehaviour
 		int frames = 0;
 
 		// collision
-		var cc = lander.GetComponent<CapsuleCollider>();
-		var b = cc.bounds;
-		b.extents *= ColliderFactor;
-		var off = b.center - lander.transform.position;
+		var capsule = lander.GetComponent<CapsuleCollider>();
+		var bounds = capsule.bounds;
+		bounds.extents *= ColliderFactor;
+		var boundsOffset = bounds.center - lander.transform.position;
 		// Excludes the lander's own layers. Only the first 10 overlaps per sample are examined.
 		var mask = ~(1 << LayerMask.NameToLayer("Lander") | (1 << LayerMask.NameToLayer("ExplodedCharacter")) | (1 << LayerMask.NameToLayer("LanderTest")));
 		var colliders = new Collider[10];
@@ -536,9 +534,9 @@ public class AutoLander2 : MonoBehaviour
 			if (i == plan.Thrusts.Length && !UseFreefallAtFlightPlanEnd) break;
 
 			var thrust = (i < plan.Thrusts.Length) ? plan.Thrusts[i] : new Thrust(1, false, false);
-			var trajectory = new Trajectory(position, speed, lander.GetComponent<Rigidbody>().drag, Acceleration(lander, thrust));
+			var trajectory = new Trajectory(position, velocity, lander.GetComponent<Rigidbody>().drag, Acceleration(lander, thrust));
 			// Fuel counts thrusting frames, and a frame with both thrusters counts once.
-			if (thrust.Left || thrust.Right) ret.Fuel += thrust.Frames;
+			if (thrust.Left || thrust.Right) result.Fuel += thrust.Frames;
 			float time;
 			if (i < plan.Thrusts.Length) time = thrust.Frames * Time.fixedDeltaTime;
 			else
@@ -546,51 +544,51 @@ public class AutoLander2 : MonoBehaviour
 				// The trailing freefall lasts until the target height is reached. It is dropped,
 				// and FreefallTime reset to 0, when that takes over 20 s or still misses the
 				// height tolerance. The end state then stays where the last thrust left it.
-				time = ret.FreefallTime = trajectory.TimeToHeight(target.y);
+				time = result.FreefallTime = trajectory.TimeToHeight(target.y);
 				// freefall dosn't work for this state
 				if (time > 20 || Mathf.Abs(trajectory.Position(time).y - target.y) > OnTargetDistance.y)
 				{
-					ret.FreefallTime = 0;
+					result.FreefallTime = 0;
 					break;
 				}
 			}
 
 			position = trajectory.Position(0);
-			speed = trajectory.Velocity(0);
+			velocity = trajectory.Velocity(0);
 
 			// Samples run from s = 0 to s = time inclusive, so a segment gets about Frames + 1
 			// samples, and a zero-frame segment still gets one. Float accumulation of s can shift
 			// the count by one. The samples only feed collision, coin and mean checks, because
-			// position and speed are reset analytically after the loop.
+			// position and velocity are reset analytically after the loop.
 			for (float s = 0; s <= time; s += Time.fixedDeltaTime)
 			{
-				trajectory.Step(ref position, ref speed);
-				ret.MeanPosition += position;
+				trajectory.Step(ref position, ref velocity);
+				result.MeanPosition += position;
 				frames++;
-				if (grab != null) ret.GrabDistance = Mathf.Min(ret.GrabDistance, Vector3.Distance(grab.transform.position, position));
+				if (grab != null) result.GrabDistance = Mathf.Min(result.GrabDistance, Vector3.Distance(grab.transform.position, position));
 				// collision
-				if (CheckCollisions && (ret.CollideTime == float.PositiveInfinity))
+				if (CheckCollisions && (result.CollideTime == float.PositiveInfinity))
 				{
-					var count = Physics.OverlapBoxNonAlloc(position + off, b.extents, colliders, Quaternion.identity, mask);
+					var count = Physics.OverlapBoxNonAlloc(position + boundsOffset, bounds.extents, colliders, Quaternion.identity, mask);
 					for (var j = 0; j < count; j++)
 					{
 						if (colliders[j].GetComponent<Floor>() || colliders[j].GetComponentInParent<Bounce>() || colliders[j].GetComponent<Platform>())
-							if (s < ret.CollideTime) ret.CollideTime = s;
+							if (s < result.CollideTime) result.CollideTime = s;
 						if (colliders[j] == grab)
 						{
-							Vector3 p1 = position + cc.center - Vector3.up * cc.height / 2;
-							Vector3 p2 = position + cc.center + Vector3.up * cc.height / 2;
+							Vector3 p1 = position + capsule.center - Vector3.up * capsule.height / 2;
+							Vector3 p2 = position + capsule.center + Vector3.up * capsule.height / 2;
 							// An exact capsule test against the Coin layer counts as a grab,
 							// independent of the distance to the coin's centre.
-							if (Physics.CheckCapsule(p1, p2, cc.radius, grabMask)) ret.GrabDistance = 0;
+							if (Physics.CheckCapsule(p1, p2, capsule.radius, grabMask)) result.GrabDistance = 0;
 						}
 					}
 				}
 			}
 
-			if (draw && ret.CollideTime < float.PositiveInfinity)
+			if (draw && result.CollideTime < float.PositiveInfinity)
 			{
-				DebugDraw.Cross(trajectory.Position(ret.CollideTime), Color.red);
+				DebugDraw.Cross(trajectory.Position(result.CollideTime), Color.red);
 			}
 
 			// draw
@@ -600,17 +598,17 @@ public class AutoLander2 : MonoBehaviour
 				trajectory.DebugDraw(time, Time.fixedDeltaTime, ThrustColor(thrust));
 			}
 			position = trajectory.Position(time);
-			speed = trajectory.Velocity(time);
+			velocity = trajectory.Velocity(time);
 		}
 		// Only the overshoot beyond the OnTargetDistance box counts, and horizontal overshoot is
 		// scaled by 100. Example: 1.4 off in x with a tolerance of 0.9 gives 0.5 * 100 = 50; if y
 		// is within 0.1, Distance is 50.
-		var dt = new Vector2(Mathf.Max(Mathf.Abs(position.x - target.x) - OnTargetDistance.x, 0) * 100, Mathf.Max(Mathf.Abs(position.y - target.y) - OnTargetDistance.y, 0));
-		ret.Distance = dt.magnitude;
+		var miss = new Vector2(Mathf.Max(Mathf.Abs(position.x - target.x) - OnTargetDistance.x, 0) * 100, Mathf.Max(Mathf.Abs(position.y - target.y) - OnTargetDistance.y, 0));
+		result.Distance = miss.magnitude;
 		// Only speed above the lander's fall threshold times TargetSpeedFactor is penalised.
-		ret.Velocity = Mathf.Max(0, speed.magnitude - lander.FallingFastMinThreshold * TargetSpeedFactor);
-		ret.MeanPosition = ret.MeanPosition / frames;
-		return ret;
+		result.Velocity = Mathf.Max(0, velocity.magnitude - lander.FallingFastMinThreshold * TargetSpeedFactor);
+		result.MeanPosition = result.MeanPosition / frames;
+		return result;
 	}
 
 	private bool BetterFlightPlan(FlightPlanResult result, FlightPlanResult reference)
