@@ -216,9 +216,9 @@ public class AutoLander2Coroutine : MonoBehaviour
 	{
 		init = true;
 		var prefab = WorldGenerator.Instance.PlatformGenerator.Prefab;
-		var co = prefab.GetComponentInChildren<Collider>();
-		var pos = co.bounds.center;
-		pos.y += co.bounds.extents.y;
+		var platformCollider = prefab.GetComponentInChildren<Collider>();
+		var pos = platformCollider.bounds.center;
+		pos.y += platformCollider.bounds.extents.y;
 		platformOffset = pos - prefab.transform.position;
 	}
 	
@@ -249,8 +249,8 @@ public class AutoLander2Coroutine : MonoBehaviour
 				Collider grab = null;
 				if (AutoGrabCoin)
 				{
-					var find = Physics.OverlapBox((targetPosition + lander.transform.position) / 2, new Vector3((targetPosition.x - lander.transform.position.x) / 2 + 2, 30, 1));
-					foreach (var c in find)
+					var colliders = Physics.OverlapBox((targetPosition + lander.transform.position) / 2, new Vector3((targetPosition.x - lander.transform.position.x) / 2 + 2, 30, 1));
+					foreach (var c in colliders)
 					{
 						var coin = c.GetComponent<Coin>();
 						if (coin)
@@ -379,9 +379,9 @@ public class AutoLander2Coroutine : MonoBehaviour
 
 		FlightPlanResult result = plan.Result;
 
-		float delta = Time.realtimeSinceStartup - startTime;
+		float elapsed = Time.realtimeSinceStartup - startTime;
 
-		UnityEngine.Debug.Log("D=" + result.Distance + " V=" + result.Velocity + " F=" + result.Fuel + (result.CollideTime < Mathf.Infinity ? "X" : string.Empty) + " G=" + result.GrabDistance + " T=" + delta + "s");
+		UnityEngine.Debug.Log("D=" + result.Distance + " V=" + result.Velocity + " F=" + result.Fuel + (result.CollideTime < Mathf.Infinity ? "X" : string.Empty) + " G=" + result.GrabDistance + " T=" + elapsed + "s");
 		CurrentFlightPlan = plan;
 		CurrentFlightPlan.Result = result;
 		// Must start at 1 to match the 1-based counting in FixedUpdate; starting at 0 would hold
@@ -423,7 +423,7 @@ public class AutoLander2Coroutine : MonoBehaviour
 
 	FlightPlan GetBestFlightPlanEvolveEach(Lander lander, Vector3 targetPosition, Collider grab)
 	{
-		var sortedPlans = new List<FlightPlan>();
+		var bestPlans = new List<FlightPlan>();
 
 		for (int i = 0; i < BaseFlightPlans.Length; i++)
 		{
@@ -433,10 +433,10 @@ public class AutoLander2Coroutine : MonoBehaviour
 				OptimizeEvolveStep(lander, lander.transform.position, plans, targetPosition, grab);
 			}
 
-			sortedPlans.Add(plans[0]);
+			bestPlans.Add(plans[0]);
 		}
 
-		return GetBestPlanInList(sortedPlans);
+		return GetBestPlanInList(bestPlans);
 	}
 
 	IEnumerator GetBestFlightPlan(Lander lander, Vector3 targetPosition, Collider grab, FlightPlanContainer bestFlightPlan)
@@ -503,23 +503,23 @@ public class AutoLander2Coroutine : MonoBehaviour
 
 		for (int i = 0; i < length; i++)
 		{
-			var forward = new int[length];
-			for (int j = 0; j < forward.Length; j++)
+			var unit = new int[length];
+			for (int j = 0; j < unit.Length; j++)
 			{
-				forward[j] = i == j ? 1 : 0;
+				unit[j] = i == j ? 1 : 0;
 
 				if (j > i)
 				{
-					var back = new int[length];
+					var difference = new int[length];
 					for (int k = 0; k < length; k++)
 					{
-						back[k] = i == k ? 1 : j == k ? - 1 : 0;
+						difference[k] = i == k ? 1 : j == k ? - 1 : 0;
 					}
-					directions.Add(back);
+					directions.Add(difference);
 				}
 			}
 
-			directions.Add(forward);
+			directions.Add(unit);
 		}
 
 		directionsCache[length] = directions;
@@ -638,18 +638,19 @@ public class AutoLander2Coroutine : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Adding 1-3 mod 4 means d never repeats, so neighbouring thrusts always use different pairs
-	/// (0 none, 1 both, 2 right only, 3 left only). A plan has 3-6 thrusts of 5-99 frames each.
+	/// Adding 1-3 mod 4 means direction never repeats, so neighbouring thrusts always use
+	/// different pairs (0 none, 1 both, 2 right only, 3 left only). A plan has 3-6 thrusts of 5-99
+	/// frames each.
 	/// </summary>
 	FlightPlan RandomPlan()
 	{
 		var plan = new FlightPlan();
 		plan.Thrusts = new Thrust[random.Next(3, 7)];
-		int d = random.Next(0, 4);
+		int direction = random.Next(0, 4);
 		for (int t = 0; t < plan.Thrusts.Length; t++)
 		{
-			d = (d + random.Next(1, 4)) % 4;
-			plan.Thrusts[t] = new Thrust(random.Next(5, 100), d == 1 || d == 3, d == 1 || d == 2);
+			direction = (direction + random.Next(1, 4)) % 4;
+			plan.Thrusts[t] = new Thrust(random.Next(5, 100), direction == 1 || direction == 3, direction == 1 || direction == 2);
 		}
 
 		return plan;
