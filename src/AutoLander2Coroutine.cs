@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
@@ -381,7 +380,7 @@ public class AutoLander2Coroutine : MonoBehaviour
 
 		float elapsed = Time.realtimeSinceStartup - startTime;
 
-		UnityEngine.Debug.Log("D=" + result.Distance + " V=" + result.Velocity + " F=" + result.Fuel + (result.CollideTime < Mathf.Infinity ? "X" : string.Empty) + " G=" + result.GrabDistance + " T=" + elapsed + "s");
+		Debug.Log("D=" + result.Distance + " V=" + result.Velocity + " F=" + result.Fuel + (result.CollideTime < Mathf.Infinity ? "X" : string.Empty) + " G=" + result.GrabDistance + " T=" + elapsed + "s");
 		CurrentFlightPlan = plan;
 		CurrentFlightPlan.Result = result;
 		// Must start at 1 to match the 1-based counting in FixedUpdate; starting at 0 would hold
@@ -966,7 +965,7 @@ public class AutoLander2Coroutine : MonoBehaviour
 			{
 				if (i == plan.Thrusts.Length)
 				{
-					UnityEngine.Debug.Log("Draw " + t + " " + ThrustColor(thrust));
+					Debug.Log("Draw " + t + " " + ThrustColor(thrust));
 				}
 				trajectory.DebugDraw(t, Time.fixedDeltaTime, ThrustColor(thrust));
 			}
