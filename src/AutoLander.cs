@@ -51,7 +51,7 @@ public class AutoLander : MonoBehaviour
 
 	private void Start()
 	{
-		var platform = SingletonMonoBehaviour<WorldGenerator>.Instance.PlatformGenerator.Prefab;
+		var platform = WorldGenerator.Instance.PlatformGenerator.Prefab;
 		var platformCollider = platform.GetComponentInChildren<Collider>();
 		var targetPosition = platformCollider.bounds.center;
 		targetPosition.y += platformCollider.bounds.extents.y;
@@ -69,18 +69,18 @@ public class AutoLander : MonoBehaviour
 			return;
 		}
 		frameCount = FrameSkip;
-		if (SingletonMonoBehaviour<Game>.Instance.CurrentLander == null || SingletonMonoBehaviour<Game>.Instance.CurrentLander.IsDead)
+		if (Game.Instance.CurrentLander == null || Game.Instance.CurrentLander.IsDead)
 			return;
-		var lander = SingletonMonoBehaviour<Game>.Instance.CurrentLander;
-		if (SingletonMonoBehaviour<Game>.Instance.OnPlatform)
+		var lander = Game.Instance.CurrentLander;
+		if (Game.Instance.OnPlatform)
 		{
-			SingletonMonoBehaviour<GameInput>.Instance.Launch = true;
+			GameInput.Instance.Launch = true;
 		}
 		else if (SaveGame.Instance.LanderPlatform > 0)
 		{
-			SingletonMonoBehaviour<GameInput>.Instance.Launch = false;
+			GameInput.Instance.Launch = false;
 			// Get target
-			var targetPosition = SingletonMonoBehaviour<WorldGenerator>.Instance.PlatformGenerator.GetInstancePosition(SaveGame.Instance.LanderPlatform + 1);
+			var targetPosition = WorldGenerator.Instance.PlatformGenerator.GetInstancePosition(SaveGame.Instance.LanderPlatform + 1);
 			targetPosition += targetOffset + Vector3.up * TargetHeightOffset;
 
 			lookaheads.Clear();
@@ -109,8 +109,8 @@ public class AutoLander : MonoBehaviour
 			}
 
 			// Direct input
-			SingletonMonoBehaviour<GameInput>.Instance.Left = result.Left;
-			SingletonMonoBehaviour<GameInput>.Instance.Right = result.Right;
+			GameInput.Instance.Left = result.Left;
+			GameInput.Instance.Right = result.Right;
 		}
 		if (DebugDraw)
 		{

@@ -223,7 +223,7 @@ public class BoneExploder : MonoBehaviour {
 		else {
 			// The target is stored with the current Offset added, and the Offset in force at each
 			// step is subtracted, so the target follows the world as it shifts.
-			Vector3 absorbPosition = absorb.position + new Vector3(SingletonMonoBehaviour<Game>.Instance.Offset, 0);
+			Vector3 absorbPosition = absorb.position + new Vector3(Game.Instance.Offset, 0);
 			
 			List<ParticleSystem> particles = copy.GetComponentsInChildren<ParticleSystem>().ToList();
 			for (int i = 0; i < particles.Count; i++) {
@@ -240,7 +240,7 @@ public class BoneExploder : MonoBehaviour {
 					}
 
 					Rigidbody rb = go.GetComponent<Rigidbody>();
-					Vector3 delta = absorbPosition - new Vector3(SingletonMonoBehaviour<Game>.Instance.Offset, 0, 0) - (rb.centerOfMass + go.transform.position);
+					Vector3 delta = absorbPosition - new Vector3(Game.Instance.Offset, 0, 0) - (rb.centerOfMass + go.transform.position);
 					delta.z = 0;
 					// Any velocity component pointing away from the target is removed.
 					if (Vector3.Dot(rb.velocity, delta.normalized) < 0) {

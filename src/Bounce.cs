@@ -16,18 +16,18 @@ public class Bounce : MonoBehaviour
     private float lastTimeApplied = -150f;
 
     public void OnCollisionEnter(Collision collision) {
-        if (!SingletonMonoBehaviour<Game>.HasInstance() || SingletonMonoBehaviour<Game>.Instance.CurrentLander == null) {
+        if (!Game.HasInstance() || Game.Instance.CurrentLander == null) {
             return;
         }
 
         // The death check runs before the non-lander filter. Once BounceCount reaches MaxBounces,
         // the next touch kills the lander instead of bouncing it.
-        if (collision.gameObject == SingletonMonoBehaviour<Game>.Instance.CurrentLander.gameObject && SingletonMonoBehaviour<Game>.Instance.CurrentLander.BounceCount >= SingletonMonoBehaviour<Game>.Instance.CurrentLander.MaxBounces) {
-            SingletonMonoBehaviour<Game>.Instance.CurrentLander.Die(-collision.relativeVelocity);
+        if (collision.gameObject == Game.Instance.CurrentLander.gameObject && Game.Instance.CurrentLander.BounceCount >= Game.Instance.CurrentLander.MaxBounces) {
+            Game.Instance.CurrentLander.Die(-collision.relativeVelocity);
             return;
         }
 
-        if (collision.gameObject != SingletonMonoBehaviour<Game>.Instance.CurrentLander.gameObject) {
+        if (collision.gameObject != Game.Instance.CurrentLander.gameObject) {
             return;
         }
 
@@ -42,8 +42,8 @@ public class Bounce : MonoBehaviour
 
             lastTimeApplied = Time.time;
             
-            SingletonMonoBehaviour<Game>.Instance.Bounce.Play();
-            SingletonMonoBehaviour<Game>.Instance.CurrentLander.BounceCount++;
+            Game.Instance.Bounce.Play();
+            Game.Instance.CurrentLander.BounceCount++;
             
 
             float impactSpeed = collision.relativeVelocity.magnitude;

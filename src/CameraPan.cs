@@ -8,10 +8,10 @@ public class CameraPan : MonoBehaviour
     public Vector3 Speed = Vector3.right;
     
 	void Start () {
-        SingletonMonoBehaviour<Game>.Instance.MainCamera.CustomMovement = true;
+        Game.Instance.MainCamera.CustomMovement = true;
     }
 
     void FixedUpdate () {
-        SingletonMonoBehaviour<Game>.Instance.MainCamera.transform.position += Speed * Time.fixedDeltaTime;
+        Game.Instance.MainCamera.transform.position += Speed * Time.fixedDeltaTime;
     }
 }

@@ -24,9 +24,9 @@ public class CharacterGetView : GuiView
     {
         base.ShowAnimated();
         // Ambient audio is muted at -80 dB while this view is shown. Hide sets it back to 0.
-        if(SingletonMonoBehaviour<Game>.Instance.Mixer != null)
+        if(Game.Instance.Mixer != null)
         {
-            SingletonMonoBehaviour<Game>.Instance.Mixer.SetFloat("ambientVolume", -80);
+            Game.Instance.Mixer.SetFloat("ambientVolume", -80);
         }
         // This uses DestroyImmediate because childCount must drop inside the loop. With Destroy
         // the children stay until frame end and the loop never exits.
@@ -44,7 +44,7 @@ public class CharacterGetView : GuiView
         Keep.Click = () =>
         {
             HideAnimated();
-            SingletonMonoBehaviour<Game>.Instance.LoadCharacter(characterName);
+            Game.Instance.LoadCharacter(characterName);
         };
         Sell.Click = () =>
         {
@@ -54,7 +54,7 @@ public class CharacterGetView : GuiView
             SaveGame.Instance.Coins += GameVars.CoinsForDuplicateCharacter;
             SaveGame.Instance.Save();
             Gui.Views.CreditCounter.Count(GameVars.CoinsForDuplicateCharacter);
-            SingletonMonoBehaviour<Game>.Instance.LoadCharacter(characterName);
+            Game.Instance.LoadCharacter(characterName);
         };
 
         StartCoroutine(OpenCoroutine());
@@ -67,9 +67,9 @@ public class CharacterGetView : GuiView
         {
             DestroyImmediate(CharacterContainer.transform.GetChild(0).gameObject);
         }
-        if(SingletonMonoBehaviour<Game>.Instance.Mixer != null)
+        if(Game.Instance.Mixer != null)
         {
-            SingletonMonoBehaviour<Game>.Instance.Mixer.SetFloat("ambientVolume", 0);
+            Game.Instance.Mixer.SetFloat("ambientVolume", 0);
         }
     }
 

@@ -11,15 +11,15 @@ public class CharacterOffScreenView : GuiView
         base.Update();
 
         // There is nothing to track before the game exists or while no lander is active.
-        if(!SingletonMonoBehaviour<Game>.HasInstance() || SingletonMonoBehaviour<Game>.Instance.CurrentLander == null)
+        if(!Game.HasInstance() || Game.Instance.CurrentLander == null)
         {
             return;
         }
 
-        Camera characterCamera = SingletonMonoBehaviour<Game>.Instance.CharacterCamera;
-        Vector3 landerPosition = SingletonMonoBehaviour<Game>.Instance.CurrentLander.transform.position;
+        Camera characterCamera = Game.Instance.CharacterCamera;
+        Vector3 landerPosition = Game.Instance.CurrentLander.transform.position;
 
-        Camera camera = SingletonMonoBehaviour<Game>.Instance.MainCamera.Camera;
+        Camera camera = Game.Instance.MainCamera.Camera;
         Vector3 viewportPosition = camera.WorldToViewportPoint(landerPosition);
         // A viewport position strictly inside 0..1 on both axes means the lander is on screen. The
         // character camera is then switched off and the view hidden.
@@ -34,7 +34,7 @@ public class CharacterOffScreenView : GuiView
         }
         else
         {
-            Bounds gamePlaneBounds = SingletonMonoBehaviour<Game>.Instance.MainCamera.GamePlaneBounds;
+            Bounds gamePlaneBounds = Game.Instance.MainCamera.GamePlaneBounds;
             characterCamera.enabled = true;
             if (!Visible)
             {

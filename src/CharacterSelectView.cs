@@ -199,7 +199,7 @@ public class CharacterSelectView : GuiView
             return;
         }
         HideAnimated();
-        SingletonMonoBehaviour<Game>.Instance.LoadCharacter(character);
+        Game.Instance.LoadCharacter(character);
     }
 
     void GoToCharacter(int index)
@@ -297,15 +297,15 @@ public class CharacterSelectView : GuiView
 
         // Game input is off while the menu is open. The main camera is switched off only after
         // "Intro" finishes, and HideAnimated restores both.
-        if (SingletonMonoBehaviour<GameInput>.HasInstance())
+        if (GameInput.HasInstance())
         {
-            SingletonMonoBehaviour<GameInput>.Instance.Enabled = false;
+            GameInput.Instance.Enabled = false;
         }
         Play("Intro", () =>
         {
-            if (SingletonMonoBehaviour<Game>.HasInstance())
+            if (Game.HasInstance())
             {
-                SingletonMonoBehaviour<Game>.Instance.MainCamera.Camera.enabled = false;
+                Game.Instance.MainCamera.Camera.enabled = false;
             }
         });
 
@@ -384,13 +384,13 @@ public class CharacterSelectView : GuiView
     /// </summary>
     public override void HideAnimated()
     {
-        if (SingletonMonoBehaviour<GameInput>.HasInstance())
+        if (GameInput.HasInstance())
         {
-            SingletonMonoBehaviour<GameInput>.Instance.Enabled = true;
+            GameInput.Instance.Enabled = true;
         }
-        if (SingletonMonoBehaviour<Game>.HasInstance())
+        if (Game.HasInstance())
         {
-            SingletonMonoBehaviour<Game>.Instance.MainCamera.Camera.enabled = true;
+            Game.Instance.MainCamera.Camera.enabled = true;
         }
         for (int i = 0; i < Buttons.Count; i++)
         {

@@ -18,11 +18,11 @@ public class ComboCounterView : GuiView
         base.Start();
         Button.Click = () => 
         {
-            if(!SingletonMonoBehaviour<GooglePlayManager>.HasInstance())
+            if(!GooglePlayManager.HasInstance())
             {
                 return;
             }
-            if(SingletonMonoBehaviour<GooglePlayManager>.Instance.LoggedIn)
+            if(GooglePlayManager.Instance.LoggedIn)
             {
                 GooglePlayGames.PlayGamesPlatform.Instance.ShowLeaderboardUI("LEADERBOARD_ID_PLACEHOLDER");
             }

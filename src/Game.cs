@@ -96,7 +96,7 @@ public class Game : SingletonMonoBehaviour<Game>
     {
         base.Start();
 
-        Offset = SingletonMonoBehaviour<Game>.Instance.Offset;
+        Offset = Game.Instance.Offset;
 
         UpdateSoundSetting();
     }
@@ -110,7 +110,7 @@ public class Game : SingletonMonoBehaviour<Game>
                 Analytics.LogEvent("ticket.gotfunds");
             }
 
-            SingletonMonoBehaviour<WorldGenerator>.Instance.ClearOnPause();
+            WorldGenerator.Instance.ClearOnPause();
         }
     }
 
@@ -189,7 +189,7 @@ public class Game : SingletonMonoBehaviour<Game>
         }
 
         // Not Ready until the platform for the saved position has been generated.
-        while (SingletonMonoBehaviour<WorldGenerator>.Instance.PlatformGenerator.GetInstance(SaveGame.Instance.LanderPlatform) == null)
+        while (WorldGenerator.Instance.PlatformGenerator.GetInstance(SaveGame.Instance.LanderPlatform) == null)
         {
             Debug.Log("Waiting...  " + SaveGame.Instance.LanderPlatform);
             yield return null;
@@ -334,7 +334,7 @@ public class Game : SingletonMonoBehaviour<Game>
 
         SaveGame.Instance.Save();
 
-        SingletonMonoBehaviour<Arrival>.Instance.OnLand(platform);
+        Arrival.Instance.OnLand(platform);
         platform.OnLand();
 
         // Coins from this flight are kept now; Replay refunds only what this list holds.
@@ -381,7 +381,7 @@ public class Game : SingletonMonoBehaviour<Game>
 
     public void OnLaunch()
     {
-        SingletonMonoBehaviour<Game>.Instance.OnPlatform = false;
+        Game.Instance.OnPlatform = false;
 
         if (SaveGame.Instance.LanderPlatform == 1 && SaveGame.Instance.Loop == 0)
         {
@@ -416,7 +416,7 @@ public class Game : SingletonMonoBehaviour<Game>
             // Offer a revive only to players whose best combo is 8 or more and who lost a sizeable
             // streak: at least half the best, capped at 12. For example, best 30 needs combo ≥ 12,
             // and best 10 needs combo ≥ 5. Replay(0) skips this whole check.
-            if (SaveGame.Instance.BestCombo >= 8 && SaveGame.Instance.Combo >= Mathf.Min(12, SaveGame.Instance.BestCombo / 2) && SaveGame.Instance.CanRevive && !Gui.Views.ReviveMessage.Visible && !Gui.AppleTV && SingletonMonoBehaviour<SupersonicManager>.Instance.VRAvailable)
+            if (SaveGame.Instance.BestCombo >= 8 && SaveGame.Instance.Combo >= Mathf.Min(12, SaveGame.Instance.BestCombo / 2) && SaveGame.Instance.CanRevive && !Gui.Views.ReviveMessage.Visible && !Gui.AppleTV && SupersonicManager.Instance.VRAvailable)
             {
                 Gui.Views.ReviveMessage.DoReviveMessage();
                 SaveGame.Instance.CanRevive = false;
@@ -463,7 +463,7 @@ public class Game : SingletonMonoBehaviour<Game>
 
         // Teleport behind a fade when the camera is over 100 units from its target or the saved
         // platform is not generated yet. Otherwise just reset in place.
-        if (Vector3.Distance(MainCamera.Target(), MainCamera.transform.position) > 100 || SingletonMonoBehaviour<WorldGenerator>.Instance.PlatformGenerator.GetInstance(SaveGame.Instance.LanderPlatform) == null)
+        if (Vector3.Distance(MainCamera.Target(), MainCamera.transform.position) > 100 || WorldGenerator.Instance.PlatformGenerator.GetInstance(SaveGame.Instance.LanderPlatform) == null)
         {
             CurrentLander.CustomMovement = true;
             MainCamera.CustomMovement = true;
@@ -481,7 +481,7 @@ public class Game : SingletonMonoBehaviour<Game>
             MainCamera.CustomMovement = false;
 
             // Wait until both the platform and the terrain exist before lifting the fade.
-            while (SingletonMonoBehaviour<WorldGenerator>.Instance.PlatformGenerator.GetInstance(SaveGame.Instance.LanderPlatform) == null || !SingletonMonoBehaviour<WorldGenerator>.Instance.TerrainReady())
+            while (WorldGenerator.Instance.PlatformGenerator.GetInstance(SaveGame.Instance.LanderPlatform) == null || !WorldGenerator.Instance.TerrainReady())
             {
                 yield return null;
             }
@@ -569,7 +569,7 @@ public class Game : SingletonMonoBehaviour<Game>
 
     private IEnumerator LoadCharacterCoroutine(string name)
     {
-        SingletonMonoBehaviour<GameInput>.Instance.Enabled = false;
+        GameInput.Instance.Enabled = false;
 
         var character = Characters.ByName(name);
 
@@ -651,14 +651,14 @@ public class Game : SingletonMonoBehaviour<Game>
             Debug.Log("Load customizer " + CurrentCustomizer);
 
             // Prefabs cached for the previous world must not be reused in the new one.
-            SingletonMonoBehaviour<WorldGenerator>.Instance.ClearPrefabs();
+            WorldGenerator.Instance.ClearPrefabs();
         }
 
         CurrentLander.transform.position = CurrentLander.GetPositionInPlatform(SaveGame.Instance.LanderPlatform);
         CurrentLander.Rigidbody.velocity = Vector3.zero;
         MainCamera.JumpToTarget();
 
-        SingletonMonoBehaviour<GameInput>.Instance.Enabled = true;
+        GameInput.Instance.Enabled = true;
     }
 
     /// <summary>
@@ -676,7 +676,7 @@ public class Game : SingletonMonoBehaviour<Game>
 
             MainCamera.transform.AbsoluteTranslate(-reoffset_position, 0, 0);
 
-            SingletonMonoBehaviour<WorldGenerator>.Instance.Reoffset(reoffset_position);
+            WorldGenerator.Instance.Reoffset(reoffset_position);
             foreach (var reoffsetObject in ReoffsetObject.ReoffsetObjects)
             {
                 reoffsetObject.Reoffset(reoffset_position);
@@ -717,7 +717,7 @@ public class Game : SingletonMonoBehaviour<Game>
             }
 
             SaveGame.Instance.WaitingArrival = false;
-            SingletonMonoBehaviour<LocalNotifications>.Instance.ReScheduleAll();
+            LocalNotifications.Instance.ReScheduleAll();
             if (Gui.Views.OnRouteMessage.Visible && !Gui.Views.OnRouteMessage.Hiding)
             {
                 Gui.Views.OnRouteMessage.HideAnimated();
@@ -820,7 +820,7 @@ public class Game : SingletonMonoBehaviour<Game>
             selfietrigger.Reset();
         }
         // Replay(0) resets at once and skips the revive offer.
-        SingletonMonoBehaviour<Game>.Instance.Replay(0);
+        Game.Instance.Replay(0);
     }
 
     public void ShowAd()
@@ -836,14 +836,14 @@ public class Game : SingletonMonoBehaviour<Game>
     private IEnumerator ShowAdCoroutine()
     {
         Gui.Views.StoreProcessing.ShowAnimated();
-        var video = SingletonMonoBehaviour<SupersonicManager>.Instance.ShowVideo();
+        var video = SupersonicManager.Instance.ShowVideo();
         while (video.MoveNext())
         {
             yield return null;
         }
         Gui.Views.AdReward.HideAnimated();
         Gui.Views.StoreProcessing.HideAnimated();
-        if (SingletonMonoBehaviour<SupersonicManager>.Instance.GotReward)
+        if (SupersonicManager.Instance.GotReward)
         {
             Gui.Views.AdRewardSuccess.ShowAnimated();
         }
@@ -851,13 +851,13 @@ public class Game : SingletonMonoBehaviour<Game>
 
     private IEnumerator ShowAdForArriveNowCoroutine()
     {
-        var video = SingletonMonoBehaviour<SupersonicManager>.Instance.ShowVideo();
+        var video = SupersonicManager.Instance.ShowVideo();
         while (video.MoveNext())
         {
             yield return null;
         }
         Gui.Views.OnRouteMessage.HideAnimated();
-        if (SingletonMonoBehaviour<SupersonicManager>.Instance.GotReward)
+        if (SupersonicManager.Instance.GotReward)
         {
             SaveGame.Instance.LaunchArrivalTime = DateTime.Now;
             SaveGame.Instance.Save();
@@ -872,7 +872,7 @@ public class Game : SingletonMonoBehaviour<Game>
 
     public IEnumerator FadeTime(float targetTimeScale, float targetPitch, float length)
     {
-        var mixer = SingletonMonoBehaviour<Game>.Instance.CurrentLander.ExplosionSound.outputAudioMixerGroup.audioMixer;
+        var mixer = Game.Instance.CurrentLander.ExplosionSound.outputAudioMixerGroup.audioMixer;
         var startTime = Time.realtimeSinceStartup;
         var startPitch = 1f;
         mixer.GetFloat("masterPitch", out startPitch);

@@ -20,7 +20,7 @@ public class HeadTurner : MonoBehaviour {
 
   private void LateUpdate() {
     Transform target = null;
-    var nextPlatform = SingletonMonoBehaviour<WorldGenerator>.Instance.PlatformGenerator.GetInstance(
+    var nextPlatform = WorldGenerator.Instance.PlatformGenerator.GetInstance(
       SaveGame.Instance.LanderPlatform + 1);
     if (nextPlatform) {
       target = nextPlatform.transform;

@@ -129,7 +129,7 @@ public class Lander : BaseMonoBehaviour {
 	
 	protected bool IsCurrentLander {
 		get {
-			return SingletonMonoBehaviour<Game>.Instance.Ready && SingletonMonoBehaviour<Game>.Instance.CurrentLander == this;
+			return Game.Instance.Ready && Game.Instance.CurrentLander == this;
 		}
 	}
 	
@@ -158,35 +158,35 @@ public class Lander : BaseMonoBehaviour {
 		// Computed here and applied in FixedUpdate. It holds until the next Update.
 		thrusterForce = Vector3.zero;
         if (!IsDead && Fuel > 0) {
-			if (!SingletonMonoBehaviour<Game>.Instance.OnPlatform) {
-                SetEmissionEnabled(LeftParticles, SingletonMonoBehaviour<GameInput>.Instance.Left);
-				if (SingletonMonoBehaviour<GameInput>.Instance.Left) {
-					thrusterForce += LeftThruster * Factor * SingletonMonoBehaviour<GameInput>.Instance.LeftPressure;
+			if (!Game.Instance.OnPlatform) {
+                SetEmissionEnabled(LeftParticles, GameInput.Instance.Left);
+				if (GameInput.Instance.Left) {
+					thrusterForce += LeftThruster * Factor * GameInput.Instance.LeftPressure;
 				}
-                SetEmissionEnabled(RightParticles, SingletonMonoBehaviour<GameInput>.Instance.Right);
-				if (SingletonMonoBehaviour<GameInput>.Instance.Right) {
-					thrusterForce += RightThruster * Factor * SingletonMonoBehaviour<GameInput>.Instance.RightPressure;
+                SetEmissionEnabled(RightParticles, GameInput.Instance.Right);
+				if (GameInput.Instance.Right) {
+					thrusterForce += RightThruster * Factor * GameInput.Instance.RightPressure;
 				}
-            } else if (SingletonMonoBehaviour<GameInput>.Instance.Launch) {
+            } else if (GameInput.Instance.Launch) {
                 Launch();
             }
         }
 		
-		if (!SingletonMonoBehaviour<Game>.Instance.OnPlatform) {
+		if (!Game.Instance.OnPlatform) {
 			// The tap sound plays only on the frame a button goes down. The previous states are
 			// stored at the end of Update.
-			if (!previousLeft && SingletonMonoBehaviour<GameInput>.Instance.Left && TapSound != null) {
+			if (!previousLeft && GameInput.Instance.Left && TapSound != null) {
 				TapSound.Play();
 			}
-			if (!previousRight && SingletonMonoBehaviour<GameInput>.Instance.Right && TapSound != null) {
+			if (!previousRight && GameInput.Instance.Right && TapSound != null) {
 				TapSound.Play();
 			}
 		}
 			
 		UpdateAnimator();
 		
-		previousLeft = SingletonMonoBehaviour<GameInput>.Instance.Left;
-		previousRight = SingletonMonoBehaviour<GameInput>.Instance.Right;
+		previousLeft = GameInput.Instance.Left;
+		previousRight = GameInput.Instance.Right;
     }
 	
 	public bool CustomMovement;	
@@ -203,7 +203,7 @@ public class Lander : BaseMonoBehaviour {
 		if (thrusterForce != Vector3.zero && !InfiniteFuel) {
 			// Fuel drains at the higher of the two pressures, so both thrusters cost the same as
 			// one. Example: 0.01 per step at full pressure empties a fuel of 1 in 100 steps.
-			float fuelUsed = FuelPerFrame * Mathf.Max(SingletonMonoBehaviour<GameInput>.Instance.LeftPressure, SingletonMonoBehaviour<GameInput>.Instance.RightPressure);
+			float fuelUsed = FuelPerFrame * Mathf.Max(GameInput.Instance.LeftPressure, GameInput.Instance.RightPressure);
 			Fuel = Mathf.Max(0, Fuel - fuelUsed);
 		}
 	}
@@ -216,9 +216,9 @@ public class Lander : BaseMonoBehaviour {
 
     protected void UpdateAnimator() {
 		if (Animator != null && Animator.isInitialized) {
-			if (SingletonMonoBehaviour<GameInput>.HasInstance()) {
-				Animator.SetBool("button_left", SingletonMonoBehaviour<GameInput>.Instance.Left);
-				Animator.SetBool("button_right", SingletonMonoBehaviour<GameInput>.Instance.Right);
+			if (GameInput.HasInstance()) {
+				Animator.SetBool("button_left", GameInput.Instance.Left);
+				Animator.SetBool("button_right", GameInput.Instance.Right);
 			}
 			Animator.SetBool("falling_fast", FallingFast);
 			if (Rigidbody != null) {
@@ -237,7 +237,7 @@ public class Lander : BaseMonoBehaviour {
 	protected void UpdateFallingFast() {
 		lastRigidbodyVelocity = Rigidbody.velocity;
 	
-		if (IsDead || SingletonMonoBehaviour<Game>.Instance.OnPlatform || Rigidbody.velocity.y >= 0) {
+		if (IsDead || Game.Instance.OnPlatform || Rigidbody.velocity.y >= 0) {
 			FallingFast = false;
 		}
 		else {
@@ -304,7 +304,7 @@ public class Lander : BaseMonoBehaviour {
 	}
 	
 	protected virtual void OnCollisionStay(Collision collision) {
-		if (IsDead || SingletonMonoBehaviour<Game>.Instance.OnPlatform || !IsCurrentLander) {
+		if (IsDead || Game.Instance.OnPlatform || !IsCurrentLander) {
 			return;
 		}
 
@@ -333,7 +333,7 @@ public class Lander : BaseMonoBehaviour {
 		if (LandSound && platform.Index != SaveGame.Instance.LanderPlatform) {
             LandSound.Play();
 		}
-        SingletonMonoBehaviour<Game>.Instance.OnLand(platform);
+        Game.Instance.OnLand(platform);
 		
 		if (Animator != null) {
 			Animator.SetBool("flying", false);
@@ -355,14 +355,14 @@ public class Lander : BaseMonoBehaviour {
 
 		// Platform numbers start at 1, while PrePosition is indexed from 0.
 		platform -= 1;
-		if (platform < 0 || platform >= SingletonMonoBehaviour<WorldGenerator>.Instance.PlatformGenerator.PrePosition.Values.Length) {
+		if (platform < 0 || platform >= WorldGenerator.Instance.PlatformGenerator.PrePosition.Values.Length) {
 			Debug.LogError("GetPositionInPlatform can't find platform " + platform);
 		}
-		Vector3 platformPosition = SingletonMonoBehaviour<WorldGenerator>.Instance.PlatformGenerator.PrePosition.Values[platform].Position - new Vector3(SingletonMonoBehaviour<Game>.Instance.Offset, 0);
-		Bounds platformBounds = SingletonMonoBehaviour<WorldGenerator>.Instance.PlatformGenerator.Prefab.GetComponentInChildren<Collider>().bounds;
+		Vector3 platformPosition = WorldGenerator.Instance.PlatformGenerator.PrePosition.Values[platform].Position - new Vector3(Game.Instance.Offset, 0);
+		Bounds platformBounds = WorldGenerator.Instance.PlatformGenerator.Prefab.GetComponentInChildren<Collider>().bounds;
 		// The prefab collider's bounds are moved from the prefab's position to this platform's
 		// position.
-		platformBounds.center = platformBounds.center - SingletonMonoBehaviour<WorldGenerator>.Instance.PlatformGenerator.Prefab.transform.position + platformPosition;
+		platformBounds.center = platformBounds.center - WorldGenerator.Instance.PlatformGenerator.Prefab.transform.position + platformPosition;
 		Vector3 position = transform.position;
 		position.x = platformPosition.x;
 		// Lifts the lander so its collider bottom rests on the platform top. Example: top 3,
@@ -376,13 +376,13 @@ public class Lander : BaseMonoBehaviour {
 		float startTime = Time.time;
 		// Both ends carry the Offset at the start, and each frame the current Offset is
 		// subtracted, so the move survives a world shift.
-		Vector3 startPosition = transform.position + new Vector3(SingletonMonoBehaviour<Game>.Instance.Offset, 0);
-		endPosition += new Vector3(SingletonMonoBehaviour<Game>.Instance.Offset, 0);
+		Vector3 startPosition = transform.position + new Vector3(Game.Instance.Offset, 0);
+		endPosition += new Vector3(Game.Instance.Offset, 0);
 		// Eases over 0.5 s and stops early if the lander leaves the platform.
-		while (Time.time - startTime < duration && SingletonMonoBehaviour<Game>.Instance.OnPlatform) {
+		while (Time.time - startTime < duration && Game.Instance.OnPlatform) {
 			float t = (Time.time - startTime) / duration;
 			t = Tween.CubicEaseOut(t, 0, 1, 1);
-			transform.position = Vector3.Lerp(startPosition, endPosition, t) - new Vector3(SingletonMonoBehaviour<Game>.Instance.Offset, 0);
+			transform.position = Vector3.Lerp(startPosition, endPosition, t) - new Vector3(Game.Instance.Offset, 0);
 			yield return null;
 		}
 	}
@@ -394,7 +394,7 @@ public class Lander : BaseMonoBehaviour {
 		
 		// Sets the velocity directly, whatever the lander's mass.
 		Rigidbody.velocity = LaunchForce;
-		SingletonMonoBehaviour<Game>.Instance.OnLaunch();
+		Game.Instance.OnLaunch();
         LaunchExplosion.Play();
         LaunchSound.Play();
 		if (Animator != null) {
@@ -408,7 +408,7 @@ public class Lander : BaseMonoBehaviour {
 				return false;
 			}
 		}
-		if (SingletonMonoBehaviour<Arrival>.Instance.WaitingForTap) {
+		if (Arrival.Instance.WaitingForTap) {
 			return false;
 		}
 		if (Gui.Views.MenuPlatform.BackButton.gameObject.activeInHierarchy) {
@@ -433,14 +433,14 @@ public class Lander : BaseMonoBehaviour {
 	        Explosion.Play();
             ExplosionSound.Play();
 	        if (SaveGame.Instance.LanderPlatform > 2) {
-		        SingletonMonoBehaviour<Game>.Instance.MainCamera.Shake();
+		        Game.Instance.MainCamera.Shake();
 	        }
         }
         else if (floor.DeathMode == FloorDeathMode.Absorb) {
 	        if (BoneExploder != null) {
 		        BoneExploder.ExplodeAndAbsorb(collisionVelocity, floor.transform);
 	        }
-	        SingletonMonoBehaviour<Game>.Instance.MainCamera.ShakeAbsorb();
+	        Game.Instance.MainCamera.ShakeAbsorb();
         }
 
         foreach (Renderer r in MeshObject.GetComponentsInChildren<Renderer>()) {
@@ -450,7 +450,7 @@ public class Lander : BaseMonoBehaviour {
             }
         }
 		IsDead = true;
-        SingletonMonoBehaviour<Game>.Instance.Replay(0.66f);
+        Game.Instance.Replay(0.66f);
     }
 	
 	public virtual void Reset() {
@@ -462,7 +462,7 @@ public class Lander : BaseMonoBehaviour {
 		FallingFast = false;
 		Rigidbody.velocity = Vector3.zero;
 		Rigidbody.angularVelocity = Vector3.zero;
-		SingletonMonoBehaviour<Game>.Instance.OnPlatform = true;
+		Game.Instance.OnPlatform = true;
 		transform.position = GetPositionInPlatform(SaveGame.Instance.LanderPlatform);
 		transform.localRotation = Quaternion.identity;
 		Fuel = MaxFuel;

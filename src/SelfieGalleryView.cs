@@ -86,8 +86,8 @@ public class SelfieGalleryView : GuiView
 
 		// Game input and the main camera stay off while the gallery is up. HideAnimated turns both
 		// back on.
-		SingletonMonoBehaviour<GameInput>.Instance.Enabled = false;
-		Play("Intro", () => { if (SingletonMonoBehaviour<Game>.HasInstance()) SingletonMonoBehaviour<Game>.Instance.MainCamera.Camera.enabled = false; });
+		GameInput.Instance.Enabled = false;
+		Play("Intro", () => { if (Game.HasInstance()) Game.Instance.MainCamera.Camera.enabled = false; });
 	}
 
 	public override void HideAnimated()
@@ -100,8 +100,8 @@ public class SelfieGalleryView : GuiView
 
 		base.HideAnimated();
 
-		SingletonMonoBehaviour<GameInput>.Instance.Enabled = true;
-		if (SingletonMonoBehaviour<Game>.HasInstance()) SingletonMonoBehaviour<Game>.Instance.MainCamera.Camera.enabled = true;
+		GameInput.Instance.Enabled = true;
+		if (Game.HasInstance()) Game.Instance.MainCamera.Camera.enabled = true;
 	}
 
 	IEnumerator ShowItems()
@@ -247,7 +247,7 @@ public class SelfieGalleryView : GuiView
 			var thumbPath = Selfies.GetThumbnailPath(scenename);
 			var thumbnailExists = Selfies.ThumbnailExists(scenename);
 			// Reading runs as a job. data, width and height are read only after it clears loading.
-			SingletonMonoBehaviour<Jobs>.Instance.AddJob(() =>
+			Jobs.Instance.AddJob(() =>
 			{
 				if (thumbnailExists)
 				{
@@ -325,7 +325,7 @@ public class SelfieGalleryView : GuiView
 			item.Button.Click = () =>
 			{
 				HideAnimated();
-				SingletonMonoBehaviour<Game>.Instance.GoBackToPlatform(item.Milestone.Platform);
+				Game.Instance.GoBackToPlatform(item.Milestone.Platform);
 			};
 			item.EmptyBox.gameObject.SetActive(false);
 			item.SkippedBox.gameObject.SetActive(true);

@@ -48,7 +48,7 @@ public class SelfieView : GuiView {
             {
                 Gui.Views.SelfieGallery.HideAnimated();
             }
-            SingletonMonoBehaviour<Game>.Instance.GoBackToPlatform(milestone.Platform);
+            Game.Instance.GoBackToPlatform(milestone.Platform);
         };
     }
 

@@ -14,7 +14,7 @@ public class SoundButton : GuiButton {
 			SaveGame.Instance.SoundSetting = !SaveGame.Instance.SoundSetting;
 			SaveGame.Instance.Save();
 
-			SingletonMonoBehaviour<Game>.Instance.UpdateSoundSetting();
+			Game.Instance.UpdateSoundSetting();
 			UpdateOnOff();
 		};
 	}

@@ -28,7 +28,7 @@ public class StartTutorialView : GuiView {
 
   public void DoTutorial() {
     // Skipped when the lander is auto-controlled.
-    if (SingletonMonoBehaviour<Game>.Instance.CurrentLander.GetComponent<AutoLander>() != null || SingletonMonoBehaviour<Game>.Instance.CurrentLander.GetComponent<AutoLander2> () != null) {
+    if (Game.Instance.CurrentLander.GetComponent<AutoLander>() != null || Game.Instance.CurrentLander.GetComponent<AutoLander2> () != null) {
       return;
     }
     StartCoroutine(DoTutorialCoroutine());
@@ -36,36 +36,36 @@ public class StartTutorialView : GuiView {
 
   private IEnumerator DoTutorialCoroutine() {
     // Input stays off during the opening wait so no thrust lands before the hints appear.
-    SingletonMonoBehaviour<GameInput>.Instance.Enabled = false;
+    GameInput.Instance.Enabled = false;
 
     yield return new WaitForSeconds(StartWaitTime);
 
     Quaternion previousCameraRotation =
-      SingletonMonoBehaviour<Game>.Instance.MainCamera.transform.rotation;
-    var target = SingletonMonoBehaviour<Game>.Instance.CurrentLander.transform.position;
-    target.z = SingletonMonoBehaviour<Game>.Instance.MainCamera.transform.position.z;
-    SingletonMonoBehaviour<Game>.Instance.MainCamera.CustomMovement = true;
+      Game.Instance.MainCamera.transform.rotation;
+    var target = Game.Instance.CurrentLander.transform.position;
+    target.z = Game.Instance.MainCamera.transform.position.z;
+    Game.Instance.MainCamera.CustomMovement = true;
 
     // Practice thrust burns no fuel; the saved rate is put back after the lesson.
-    float fuelPerFrame = SingletonMonoBehaviour<Game>.Instance.CurrentLander.FuelPerFrame;
-    SingletonMonoBehaviour<Game>.Instance.CurrentLander.FuelPerFrame = 0;
+    float fuelPerFrame = Game.Instance.CurrentLander.FuelPerFrame;
+    Game.Instance.CurrentLander.FuelPerFrame = 0;
 
     Gui.Instance.OnlyTouchView = this;
     Gui.Instance.OnlyVisibleView = this;
 
-    var rigidbody = SingletonMonoBehaviour<Game>.Instance.CurrentLander.Rigidbody;
+    var rigidbody = Game.Instance.CurrentLander.Rigidbody;
     // No gravity and extra drag hold the lander in place while the player practises; both are
     // restored before the drop.
     rigidbody.useGravity = false;
     float previousDrag = rigidbody.drag;
     rigidbody.drag = 1;
 
-    float startFov = SingletonMonoBehaviour<Game>.Instance.MainCamera.HorizontalFov.HorizontalFieldOfView;
+    float startFov = Game.Instance.MainCamera.HorizontalFov.HorizontalFieldOfView;
     // The target position is read each frame, so the camera keeps following the drifting lander
     // while it zooms to a third of the starting FOV.
     var animation = AnimateMainCamera(() => {
-      var position = SingletonMonoBehaviour<Game>.Instance.CurrentLander.transform.position;
-      position.z = SingletonMonoBehaviour<Game>.Instance.MainCamera.transform.position.z;
+      var position = Game.Instance.CurrentLander.transform.position;
+      position.z = Game.Instance.MainCamera.transform.position.z;
       return position;
     }, Quaternion.AngleAxis(90, Vector3.right), startFov / 3, 0.8f);
     // Velocity shrinks 5% per physics step while the camera moves, e.g. 0.95^10 ≈ 0.6 after ten
@@ -76,10 +76,10 @@ public class StartTutorialView : GuiView {
     }
     rigidbody.velocity = Vector3.zero;
 
-    SingletonMonoBehaviour<Game>.Instance.MainCamera.Camera.GetComponent<FlareLayer>().enabled = false;
-    int previousCullingMask = SingletonMonoBehaviour<Game>.Instance.MainCamera.Camera.cullingMask;
+    Game.Instance.MainCamera.Camera.GetComponent<FlareLayer>().enabled = false;
+    int previousCullingMask = Game.Instance.MainCamera.Camera.cullingMask;
     // Hides the Default layer until the lesson ends; the saved mask is restored afterwards.
-    SingletonMonoBehaviour<Game>.Instance.MainCamera.Camera.cullingMask =
+    Game.Instance.MainCamera.Camera.cullingMask =
       previousCullingMask & ~(1 << LayerMask.NameToLayer("Default"));
 
     // Never ends by itself and must be stopped before the return animation moves the camera.
@@ -91,13 +91,13 @@ public class StartTutorialView : GuiView {
 
     Show();
     Play("Intro");
-    SingletonMonoBehaviour<GameInput>.Instance.Enabled = true;
+    GameInput.Instance.Enabled = true;
     // Part 1 accepts only left thrust.
-    SingletonMonoBehaviour<GameInput>.Instance.RightEnabled = false;
+    GameInput.Instance.RightEnabled = false;
 
     while (true) {
       PlaySingle("LeftIntro");
-      while (!SingletonMonoBehaviour<GameInput>.Instance.Left) {
+      while (!GameInput.Instance.Left) {
         if (!LeftHint.isPlaying) {
           LeftHint.gameObject.SetActive(true);
           LeftHint.Play();
@@ -117,7 +117,7 @@ public class StartTutorialView : GuiView {
       timerSequence.SetCurrentFrame(0);
       // Releasing early ends this loop short of the hold time, and the outer loop starts the left
       // prompt again.
-      while (SingletonMonoBehaviour<GameInput>.Instance.Left &&
+      while (GameInput.Instance.Left &&
           Time.realtimeSinceStartup - startTime < MinimumHoldTime) {
         // Fraction of the hold done, 0 to 1; e.g. 0.5 s of a 1 s hold on a 20-frame timer shows
         // frame 10.
@@ -139,22 +139,22 @@ public class StartTutorialView : GuiView {
       // Waits up to 3 s for the player to let go. The flags are then cleared so the next part does
       // not see a held press.
       float startTime = Time.realtimeSinceStartup;
-      while ((SingletonMonoBehaviour<GameInput>.Instance.Left ||
-          SingletonMonoBehaviour<GameInput>.Instance.Right) &&
+      while ((GameInput.Instance.Left ||
+          GameInput.Instance.Right) &&
           Time.realtimeSinceStartup - startTime < 3) {
         yield return null;
       }
     }
-    SingletonMonoBehaviour<GameInput>.Instance.Left =
-      SingletonMonoBehaviour<GameInput>.Instance.Right = false;
+    GameInput.Instance.Left =
+      GameInput.Instance.Right = false;
 
     Play("Part2In");
-    SingletonMonoBehaviour<GameInput>.Instance.RightEnabled = true;
+    GameInput.Instance.RightEnabled = true;
     // Part 2 accepts only right thrust.
-    SingletonMonoBehaviour<GameInput>.Instance.LeftEnabled = false;
+    GameInput.Instance.LeftEnabled = false;
     while (true) {
       PlaySingle("RightIntro");
-      while (!SingletonMonoBehaviour<GameInput>.Instance.Right) {
+      while (!GameInput.Instance.Right) {
         if (!RightHint.isPlaying) {
           RightHint.gameObject.SetActive(true);
           RightHint.Play();
@@ -171,7 +171,7 @@ public class StartTutorialView : GuiView {
       float startTime = Time.realtimeSinceStartup;
       PlaySingle("TimerIntro");
       timerSequence.SetCurrentFrame(0);
-      while (SingletonMonoBehaviour<GameInput>.Instance.Right &&
+      while (GameInput.Instance.Right &&
           Time.realtimeSinceStartup - startTime < MinimumHoldTime) {
         float amount =
           (Time.realtimeSinceStartup - startTime) / MinimumHoldTime;
@@ -186,25 +186,25 @@ public class StartTutorialView : GuiView {
       PlaySingle("TimerOutro");
     }
 
-    SingletonMonoBehaviour<GameInput>.Instance.LeftEnabled = true;
+    GameInput.Instance.LeftEnabled = true;
     Play("Part2Out");
     {
       float startTime = Time.realtimeSinceStartup;
-      while ((SingletonMonoBehaviour<GameInput>.Instance.Left ||
-          SingletonMonoBehaviour<GameInput>.Instance.Right) &&
+      while ((GameInput.Instance.Left ||
+          GameInput.Instance.Right) &&
           Time.realtimeSinceStartup - startTime < 3) {
         yield return null;
       }
     }
-    SingletonMonoBehaviour<GameInput>.Instance.Left =
-      SingletonMonoBehaviour<GameInput>.Instance.Right = false;
+    GameInput.Instance.Left =
+      GameInput.Instance.Right = false;
 
     Play("Part3In");
     PlaySingle("LeftIntro");
     PlaySingle("RightIntro");
     // Both buttons must be down in the same frame.
-    while (!(SingletonMonoBehaviour<GameInput>.Instance.Right &&
-        SingletonMonoBehaviour<GameInput>.Instance.Left)) {
+    while (!(GameInput.Instance.Right &&
+        GameInput.Instance.Left)) {
       if (!LeftHint.isPlaying) {
         LeftHint.gameObject.SetActive(true);
         LeftHint.Play();
@@ -228,22 +228,22 @@ public class StartTutorialView : GuiView {
 
     // Moves the lander above platform 2 by LandPlatformOffset; it falls at LandPlatformVelocity
     // once physics is restored.
-    SingletonMonoBehaviour<Game>.Instance.CurrentLander.transform.position =
-      SingletonMonoBehaviour<WorldGenerator>.Instance.PlatformGenerator.GetInstancePosition(2) +
+    Game.Instance.CurrentLander.transform.position =
+      WorldGenerator.Instance.PlatformGenerator.GetInstancePosition(2) +
         LandPlatformOffset;
 
     // Gives the follow coroutine one frame with the moved lander before it is stopped.
     yield return null;
 
     StopCoroutine(updateCoroutine);
-    SingletonMonoBehaviour<Game>.Instance.MainCamera.Camera.GetComponent<FlareLayer>().enabled = true;
-    SingletonMonoBehaviour<Game>.Instance.CurrentLander.FuelPerFrame = fuelPerFrame;
-    SingletonMonoBehaviour<Game>.Instance.MainCamera.Camera.cullingMask = previousCullingMask;
+    Game.Instance.MainCamera.Camera.GetComponent<FlareLayer>().enabled = true;
+    Game.Instance.CurrentLander.FuelPerFrame = fuelPerFrame;
+    Game.Instance.MainCamera.Camera.cullingMask = previousCullingMask;
     rigidbody.drag = previousDrag;
     rigidbody.useGravity = true;
     rigidbody.velocity = LandPlatformVelocity;
 
-    animation = AnimateMainCamera(SingletonMonoBehaviour<Game>.Instance.MainCamera.Target, 
+    animation = AnimateMainCamera(Game.Instance.MainCamera.Target, 
         previousCameraRotation,
         startFov);
     while (animation.MoveNext()) {
@@ -252,10 +252,10 @@ public class StartTutorialView : GuiView {
 
     // Stays raised until the lander reaches platform 2, then reverts.
     float previousFallingFastMinThreshold =
-      SingletonMonoBehaviour<Game>.Instance.CurrentLander.FallingFastMinThreshold;
-    SingletonMonoBehaviour<Game>.Instance.CurrentLander.FallingFastMinThreshold = 10;
+      Game.Instance.CurrentLander.FallingFastMinThreshold;
+    Game.Instance.CurrentLander.FallingFastMinThreshold = 10;
 
-    SingletonMonoBehaviour<Game>.Instance.MainCamera.CustomMovement = false;
+    Game.Instance.MainCamera.CustomMovement = false;
 
     while (IsPlaying) {
       yield return null;
@@ -271,7 +271,7 @@ public class StartTutorialView : GuiView {
       yield return null;
     }
 
-    SingletonMonoBehaviour<Game>.Instance.CurrentLander.FallingFastMinThreshold =
+    Game.Instance.CurrentLander.FallingFastMinThreshold =
       previousFallingFastMinThreshold;
   }
 
@@ -282,22 +282,22 @@ public class StartTutorialView : GuiView {
   private static IEnumerator AnimateMainCamera(Func<Vector3> targetPosition,
       Quaternion targetRotation, float targetFov, float duration = 0.3f) {
     float startTime = Time.time;
-    var cameraFov = SingletonMonoBehaviour<Game>.Instance.MainCamera.HorizontalFov;
+    var cameraFov = Game.Instance.MainCamera.HorizontalFov;
     float startFov = cameraFov.HorizontalFieldOfView;
-    var startPosition = SingletonMonoBehaviour<Game>.Instance.MainCamera.transform.position;
-    var startRotation = SingletonMonoBehaviour<Game>.Instance.MainCamera.transform.rotation;
+    var startPosition = Game.Instance.MainCamera.transform.position;
+    var startRotation = Game.Instance.MainCamera.transform.rotation;
     while (Time.time - startTime < duration) {
       float t = (Time.time - startTime) / duration;
       t = Tween.CubicEaseInOut(t, 0, 1, 1);
       cameraFov.HorizontalFieldOfView = Mathf.Lerp(startFov, targetFov, t);
-      SingletonMonoBehaviour<Game>.Instance.MainCamera.transform.position =
+      Game.Instance.MainCamera.transform.position =
         Vector3.Lerp(startPosition, targetPosition(), t);
-      SingletonMonoBehaviour<Game>.Instance.MainCamera.transform.rotation = Quaternion.Slerp(
+      Game.Instance.MainCamera.transform.rotation = Quaternion.Slerp(
           startRotation, targetRotation, t);
       yield return null;
     }
-    SingletonMonoBehaviour<Game>.Instance.MainCamera.transform.position = targetPosition();
-    SingletonMonoBehaviour<Game>.Instance.MainCamera.transform.rotation = targetRotation;
+    Game.Instance.MainCamera.transform.position = targetPosition();
+    Game.Instance.MainCamera.transform.rotation = targetRotation;
     cameraFov.HorizontalFieldOfView = targetFov;
   }
 
@@ -306,9 +306,9 @@ public class StartTutorialView : GuiView {
   /// </summary>
   private IEnumerator UpdateCoroutine() {
     while (true) {
-      var position = SingletonMonoBehaviour<Game>.Instance.CurrentLander.transform.position;
-      position.z = SingletonMonoBehaviour<Game>.Instance.MainCamera.transform.position.z;
-      SingletonMonoBehaviour<Game>.Instance.MainCamera.transform.position = position;
+      var position = Game.Instance.CurrentLander.transform.position;
+      position.z = Game.Instance.MainCamera.transform.position.z;
+      Game.Instance.MainCamera.transform.position = position;
       yield return null;
     }
   }

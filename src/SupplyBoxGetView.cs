@@ -24,9 +24,9 @@ public class SupplyBoxGetView : GuiView {
       SaveGame.Instance.Coins += coins;
       SaveGame.Instance.SupplyBoxCount++;
       SaveGame.Instance.Save();
-      SingletonMonoBehaviour<LocalNotifications>.Instance.ReScheduleAll();
+      LocalNotifications.Instance.ReScheduleAll();
       Gui.Views.CreditCounter.Count(coins);
-      SingletonMonoBehaviour<Game>.Instance.DoTicketTutorial();
+      Game.Instance.DoTicketTutorial();
     };
 
     OpenButton.Click = () => {
@@ -71,12 +71,12 @@ public class SupplyBoxGetView : GuiView {
 
     Gui.Instance.UpdateFocus(OpenButton);
 
-    SingletonMonoBehaviour<Game>.Instance.FadeAmbient(0f, -6f, 0.5f);
+    Game.Instance.FadeAmbient(0f, -6f, 0.5f);
   }
 
   public override void HideAnimated() {
     base.HideAnimated();
-    SingletonMonoBehaviour<Game>.Instance.FadeAmbient(-6f, 0f, 0.5f);
+    Game.Instance.FadeAmbient(-6f, 0f, 0.5f);
   }
 
   /// <summary>

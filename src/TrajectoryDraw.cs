@@ -18,7 +18,7 @@ public class TrajectoryDraw : MonoBehaviour {
         Rigidbody = GetComponent<Rigidbody>();
         lander = GetComponent<Lander>();
 
-        GameObject platform = SingletonMonoBehaviour<WorldGenerator>.Instance.PlatformGenerator.Prefab;
+        GameObject platform = WorldGenerator.Instance.PlatformGenerator.Prefab;
         Collider collider = platform.GetComponentInChildren<Collider>();
         Vector3 center = collider.bounds.center;
         center.y += collider.bounds.extents.y;
@@ -44,12 +44,12 @@ public class TrajectoryDraw : MonoBehaviour {
 
         if (lander != null && UseLanderAcceleration)
         {
-            if (SingletonMonoBehaviour<GameInput>.Instance.Left)
+            if (GameInput.Instance.Left)
             {
                 a += lander.LeftThruster * lander.Factor;
             }
 
-            if (SingletonMonoBehaviour<GameInput>.Instance.Right)
+            if (GameInput.Instance.Right)
             {
                 a += lander.RightThruster * lander.Factor;
             }
@@ -64,7 +64,7 @@ public class TrajectoryDraw : MonoBehaviour {
         Vector3 previousPosition = currentPosition;
         Vector3 currentVelocity = Rigidbody.velocity;
         // LanderPlatform + 1 is the platform the lander is flying towards.
-        Vector3 platform = SingletonMonoBehaviour<WorldGenerator>.Instance.PlatformGenerator.GetInstancePosition(SaveGame.Instance.LanderPlatform + 1);
+        Vector3 platform = WorldGenerator.Instance.PlatformGenerator.GetInstancePosition(SaveGame.Instance.LanderPlatform + 1);
         platform += targetOffset;
 
         // test with linear iteration
@@ -89,7 +89,7 @@ public class TrajectoryDraw : MonoBehaviour {
         trajectory.DebugDraw(TimeLength, Time.fixedDeltaTime, color);
 
         // target is some point on platform
-        Vector3 target = SingletonMonoBehaviour<WorldGenerator>.Instance.PlatformGenerator.GetInstancePosition(SaveGame.Instance.LanderPlatform + 1);
+        Vector3 target = WorldGenerator.Instance.PlatformGenerator.GetInstancePosition(SaveGame.Instance.LanderPlatform + 1);
         target += targetOffset;
         // A result of 0 means no crossing was found, and the cross is then drawn at the current
         // position.

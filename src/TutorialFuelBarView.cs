@@ -23,8 +23,8 @@ public class TutorialFuelBarView : GuiView {
 
     // Stays up while on the platform, out of fuel, or animating. It goes once the lander is
     // airborne with fuel.
-    while (SingletonMonoBehaviour<Game>.Instance.OnPlatform ||
-        SingletonMonoBehaviour<Game>.Instance.CurrentLander.Fuel == 0 || IsPlaying) {
+    while (Game.Instance.OnPlatform ||
+        Game.Instance.CurrentLander.Fuel == 0 || IsPlaying) {
       yield return null;
     }
 

@@ -35,23 +35,23 @@ public class TutorialLandingView : GuiView {
     Gui.Views.FuelBar.ForceHide = true;
    
     // Time slows while the hint shows and returns to normal after the wait below.
-    var coroutine = SingletonMonoBehaviour<Game>.Instance.FadeTime(0.09f, 0.2f, 0.3f);
+    var coroutine = Game.Instance.FadeTime(0.09f, 0.2f, 0.3f);
     while (coroutine.MoveNext()) {
       yield return null;
     }
 
-    while (Visible && SingletonMonoBehaviour<Game>.Instance.CurrentLander.IsDead) {
+    while (Visible && Game.Instance.CurrentLander.IsDead) {
       yield return null;
     }
 
-    coroutine = SingletonMonoBehaviour<Game>.Instance.FadeTime(1.0f, 1.0f, 1.0f);
+    coroutine = Game.Instance.FadeTime(1.0f, 1.0f, 1.0f);
     while (coroutine.MoveNext()) {
       yield return null;
     }
 
     // Up to 0.2 real seconds more while still on the platform.
     float startTime = Time.realtimeSinceStartup;
-    while (SingletonMonoBehaviour<Game>.Instance.OnPlatform &&
+    while (Game.Instance.OnPlatform &&
         Time.realtimeSinceStartup - startTime < 0.2f) {
       yield return null;
     }

@@ -34,7 +34,7 @@ public class TutorialTicketView : GuiView {
       // Otherwise it stays at least 5 s, or longer while on the platform. It ends early if the
       // button deactivates or the route message or launch menu shows.
       float startTime = Time.time;
-      while ((SingletonMonoBehaviour<Game>.Instance.OnPlatform || Time.time - startTime < 5) &&
+      while ((Game.Instance.OnPlatform || Time.time - startTime < 5) &&
           Gui.Views.CreditCounter.Button.gameObject.activeInHierarchy &&
           !Gui.Views.OnRouteMessage.Visible &&
           !Gui.Views.LaunchMenu.Visible) {
