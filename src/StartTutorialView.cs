@@ -42,8 +42,6 @@ public class StartTutorialView : GuiView {
 
     Quaternion previousCameraRotation =
       Game.Instance.MainCamera.transform.rotation;
-    var target = Game.Instance.CurrentLander.transform.position;
-    target.z = Game.Instance.MainCamera.transform.position.z;
     Game.Instance.MainCamera.CustomMovement = true;
 
     // Practice thrust burns no fuel; the saved rate is put back after the lesson.
