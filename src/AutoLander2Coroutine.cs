@@ -977,8 +977,8 @@ public class AutoLander2Coroutine : MonoBehaviour
 		// The x miss beyond the tolerance is weighted 100 times the y miss. Example: x off by 1.4
 		// with tolerance 0.9 and y within 0.1 gives Distance 50. Inside the tolerance box Distance
 		// is exactly 0, which FlightPlanCost treats as on target.
-		var delta = new Vector2(Mathf.Max(Mathf.Abs(position.x - target.x) - OnTargetDistance.x, 0) * 100, Mathf.Max(Mathf.Abs(position.y - target.y) - OnTargetDistance.y, 0));
-		result.Distance = delta.magnitude;
+		var miss = new Vector2(Mathf.Max(Mathf.Abs(position.x - target.x) - OnTargetDistance.x, 0) * 100, Mathf.Max(Mathf.Abs(position.y - target.y) - OnTargetDistance.y, 0));
+		result.Distance = miss.magnitude;
 		// Only speed above FallingFastMinThreshold times TargetSpeedFactor is penalised; zero
 		// means slow enough.
 		result.Velocity = Mathf.Max(0, velocity.magnitude - lander.FallingFastMinThreshold * TargetSpeedFactor);
